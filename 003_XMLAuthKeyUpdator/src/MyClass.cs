@@ -45,6 +45,8 @@ namespace XMLAuthKeyUpdator
 			{
 				foreach(XmlNode node in nl) 
 				{
+					// Each plugin qualifies on its own location.
+					updated = false;
 					foreach(XmlNode childNode in node.ChildNodes)
 					{	
 						// Find the item
