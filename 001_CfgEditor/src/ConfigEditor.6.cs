@@ -147,8 +147,9 @@ namespace CfgEditor {
                                 txtboxCell.Value = "1";
                             }
                             // Escape abandons the open editor so the restored value of 1 is shown
-                            // instead of the text the user typed.
-                            SendKeys.Send("{Escape}");
+                            // instead of the text the user typed ("{ESC}" is the key name both
+                            // Windows and Mono accept).
+                            SendKeys.Send("{ESC}");
                             // Returning false tells the caller the disable was refused and the
                             // symbology stays enabled.
                             return false;
