@@ -94,6 +94,12 @@ namespace CfgEditor
                 _bIsCFGEditorLaunched = true;
                 ConfigManager.GetCfgData();
                 _bIsCFGEditorLaunched = false;
+                // Portrait mode keys that disagreed while the CFG was read are brought to one value.
+                if (_bIsPortraitModeMismatchFound)
+                {
+                    _bIsPortraitModeMismatchFound = false;
+                    CameraPortraitMode.GetPortraitInstance().UpdatePortraitModeKeyValueToTheCFGFile();
+                }
 
                 if (cfgExist)
                 {
@@ -130,6 +136,11 @@ namespace CfgEditor
                         _bIsCFGEditorLaunched = true;
                         xmlManager.Merge();
                         _bIsCFGEditorLaunched = false;
+                        if (_bIsPortraitModeMismatchFound)
+                        {
+                            _bIsPortraitModeMismatchFound = false;
+                            CameraPortraitMode.GetPortraitInstance().UpdatePortraitModeKeyValueToTheCFGFile();
+                        }
                         bc_object.GetListOfBCPluginSymbologies();
                         if (bc_object.IsIntermecPlugin)
                         {

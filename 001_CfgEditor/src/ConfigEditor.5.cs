@@ -859,6 +859,8 @@ namespace CfgEditor
                     {
                         mIndexedData.Add(strKey, cellValue);
                     }
+                    // An edited portrait mode key gives its value to all portrait mode keys.
+                    CameraPortraitMode.GetPortraitInstance().UpdateCameraPortraitModeKeyValue(strKey, cellValue);
                 }
                 if (mUserCfgData.Count > 0)
                 {
