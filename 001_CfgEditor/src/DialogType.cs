@@ -1,0 +1,15 @@
+using System;
+
+namespace CfgEditor
+{
+    /// <summary>
+    /// Dialogs the text-and-button control can open
+    /// </summary>
+    public enum DialogType
+    {
+        OpenFileDialog,
+        FolderBrowser,
+        FolderBrowserDialog,
+        RangePair
+    }
+}
