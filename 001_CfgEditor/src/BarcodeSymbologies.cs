@@ -191,7 +191,7 @@ namespace CfgEditor
         }
 
         /// <summary>
-        /// The scan-type list without the named symbology; "0" (none) when nothing is left.
+        /// The scan-type list without the named symbology; "0" (all enabled ones) when nothing is left.
         /// </summary>
         internal string GetNewKeyValue(string[] values, string strDefaultHandlerName)
         {
