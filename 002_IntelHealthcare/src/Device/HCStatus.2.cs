@@ -11,6 +11,8 @@ namespace Intel.Healthcare.Device
         // General 
         HC_Success          =  0,     // Generic success code.
 
+        HC_Ok               =  0,     // Success code of the button calls (same as HC_Success).
+
         HC_Error            = -20,    // Generic error code. All undefined errors will map to this code.
     
         HC_OutOfMemoryError = -100,   // There is not enough memory to create modules.
