@@ -129,6 +129,12 @@ namespace Intel.Healthcare.Device
     private HCButtonProc ButtonProcDelegate =
       new HCButtonProc(ButtonCallback);
 
+    /// <summary>
+    /// This instance as the native userData. A class cannot be marshalled, so it goes through
+    /// native code as a GCHandle, which also keeps the instance and its delegate alive.
+    /// </summary>
+    private GCHandle mSelfHandle;
+
     #endregion
 
 
@@ -566,6 +572,7 @@ namespace Intel.Healthcare.Device
                 )
             );
       }
+      mSelfHandle = GCHandle.Alloc(this);
     }
 
 
@@ -807,7 +814,7 @@ namespace Intel.Healthcare.Device
     {
       HCStatus hcStatus = NativeMethods.BN_RegisterAction(
         btnType, ref mWindowHandle,
-        HCButtonAction.BA_Callback, ButtonProcDelegate, this);
+        HCButtonAction.BA_Callback, ButtonProcDelegate, GCHandle.ToIntPtr(mSelfHandle));
 
       if (hcStatus != HCStatus.HC_Ok)
       {
@@ -844,7 +851,7 @@ namespace Intel.Healthcare.Device
     {
       HCStatus hcStatus = NativeMethods.BN_RegisterAction(
         btnType, ref mWindowHandle,
-        HCButtonAction.BA_CallbackNoData, ButtonProcDelegate, this);
+        HCButtonAction.BA_CallbackNoData, ButtonProcDelegate, GCHandle.ToIntPtr(mSelfHandle));
 
       if (hcStatus != HCStatus.HC_Ok)
       {
@@ -963,7 +970,7 @@ namespace Intel.Healthcare.Device
         int buttonExtra,
         IntPtr capturedData,
         int sizeBytes,
-        Buttons userData
+        IntPtr userData
         );
 
 
@@ -988,7 +995,7 @@ namespace Intel.Healthcare.Device
         ref IntPtr panel,
         HCButtonAction buttonAction,
         HCButtonProc buttonProc,
-        Buttons userData);
+        IntPtr userData);
 
       [DllImport("IntelHealthcareSDK.dll",
          EntryPoint = "BN_UnregisterAction")]
@@ -1068,8 +1075,10 @@ namespace Intel.Healthcare.Device
           int buttonExtra,
           IntPtr capturedData,
           int sizeBytes,
-          Buttons userData)
+          IntPtr userDataHandle)
     {
+      Buttons userData = (IntPtr.Zero == userDataHandle) ? null :
+        GCHandle.FromIntPtr(userDataHandle).Target as Buttons;
       if ((userData == null) ||
           (!userData.GetType().Equals(typeof(Buttons))))
       {
