@@ -316,7 +316,7 @@ int32_t RF_GetTagData(void *h, void *t, uint8_t *buf, uint32_t *size) {
 }
 int32_t RF_WriteTagData(void *h, void *t, const uint8_t *data, int32_t n, int32_t first) {
   ENTER(K_RF); Obj *x = tag(o, t, &st, 1);
-  if (x && (n < 0 || first < 0 || (n && !data) || first + n > tags[x->tag].size))
+  if (x && (n < 0 || first < 0 || (n && !data) || (int64_t)first + n > tags[x->tag].size))
     st = fail(o, HC_InvalidParameter, "cannot write %d bytes at byte %d of a %d-byte tag", n, first, tags[x->tag].size);
   else if (x && n) memcpy(tags[x->tag].mem + first, data, n);
   LEAVE;
