@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Xml;
+using Microsoft.Win32;
 using Xunit;
 
 namespace CfgEditor.Tests
@@ -77,6 +79,244 @@ namespace CfgEditor.Tests
             ConfigEditor.mUserCfgData.Clear();
             ConfigEditor.mIndexedData.Clear();
             ConfigEditor.arrRemovedData.Clear();
+        }
+
+        /// <summary>
+        /// A CFG as the editor creates it (merge mode builds no window), with the values of the
+        /// keys ending in each given end set, or the key added when the end is a whole key.
+        /// </summary>
+        private static void PrepareCfg(EditorFixture fixture, params string[] keyEndsAndValues)
+        {
+            FreshProcess();
+            using (fixture.CreateEditor(false, true)) { }
+            Hashtable cfg = ReadCfg(fixture);
+            for (int i = 0; i < keyEndsAndValues.Length; i += 2)
+            {
+                bool found = false;
+                foreach (string key in new ArrayList(cfg.Keys))
+                    if (key.EndsWith(keyEndsAndValues[i]))
+                    {
+                        cfg[key] = keyEndsAndValues[i + 1];
+                        found = true;
+                    }
+                if (!found)
+                    cfg[keyEndsAndValues[i]] = keyEndsAndValues[i + 1];
+            }
+            List<string> lines = new List<string>();
+            foreach (DictionaryEntry entry in cfg)
+                lines.Add(entry.Key + "=" + entry.Value);
+            WriteCfg(fixture, lines.ToArray());
+            FreshProcess();
+        }
+
+        private static string CfgValue(EditorFixture fixture, string keyEnd)
+        {
+            foreach (DictionaryEntry entry in ReadCfg(fixture))
+                if (entry.Key.ToString().EndsWith(keyEnd))
+                    return entry.Value.ToString();
+            return null;
+        }
+
+        /// <summary>
+        /// Shows the editor, selects the tree node and returns the value cell of the key.
+        /// </summary>
+        private static DataGridViewCell ShowCell(ConfigEditor editor, string nodeName, string keyEnd)
+        {
+            editor.Show();
+            TreeView tree = (TreeView)editor.Controls.Find("treeView1", true)[0];
+            tree.SelectedNode = tree.Nodes.Find(nodeName, true)[0];
+            foreach (DataGridViewRow row in ConfigEditor.dgvWrapperControl.Rows)
+                if (row.Cells[0].Tag != null && row.Cells[0].Tag.ToString().EndsWith(keyEnd))
+                    return row.Cells[1];
+            return null;
+        }
+
+        /// <summary>
+        /// The user's edit of a cell: it becomes the current cell and takes the value.
+        /// </summary>
+        private static void Edit(DataGridViewCell cell, string value)
+        {
+            cell.DataGridView.CurrentCell = cell;
+            cell.Value = value;
+        }
+
+        private static void Apply(ConfigEditor editor)
+        {
+            ((Button)editor.Controls.Find("BtnApply", true)[0]).PerformClick();
+        }
+
+        [Fact]
+        public void DisablingAScannedSymbologyAsksAndOnYesDropsItFromTheHandlers()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                PrepareCfg(fixture, "Symbology/Code39", "1", Handler + "BC-ScanTypes", "Code39,Code128");
+                using (MessageBoxDriver boxes = new MessageBoxDriver(DialogResult.Yes))
+                using (ConfigEditor editor = fixture.CreateEditor())
+                {
+                    Edit(ShowCell(editor, "Barcode Scanner", "Symbology/Code39"), "0");
+                    Apply(editor);
+                    Assert.Equal(new[] { Resources.IDS_DISABLESYMBOLOGY }, boxes.Texts.ToArray());
+                }
+                Assert.Equal("0", CfgValue(fixture, "Symbology/Code39"));
+                Assert.Equal("Code128", CfgValue(fixture, Handler + "BC-ScanTypes"));
+            }
+        }
+
+        [Fact]
+        public void DisablingAScannedSymbologyOnNoKeepsItEnabled()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                PrepareCfg(fixture, "Symbology/Code39", "1", Handler + "BC-ScanTypes", "Code39,Code128");
+                using (MessageBoxDriver boxes = new MessageBoxDriver(DialogResult.No))
+                using (ConfigEditor editor = fixture.CreateEditor())
+                {
+                    DataGridViewCell cell = ShowCell(editor, "Barcode Scanner", "Symbology/Code39");
+                    Edit(cell, "0");
+                    Assert.Equal("1", cell.Value);
+                    Assert.Single(boxes.Texts);
+                    foreach (object key in ConfigEditor.mUserCfgData.Keys)
+                        Assert.DoesNotContain("Symbology/Code39", key.ToString());
+                    Assert.False(ConfigEditor.mUserCfgData.ContainsKey(Handler + "BC-ScanTypes"));
+                    Assert.True(BarcodeSymbologies.InitializeBarcodeSymbologies().IsParentExistsAndEnabled("Code39"));
+                }
+            }
+        }
+
+        [Fact]
+        public void DisablingWithAutomaticSyncAsksNothing()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                PrepareCfg(fixture, "Symbology/Code39", "1", "AutomaticSymbologySync", "1", Handler + "BC-ScanTypes", "Code39");
+                using (MessageBoxDriver boxes = new MessageBoxDriver())
+                using (ConfigEditor editor = fixture.CreateEditor())
+                {
+                    Edit(ShowCell(editor, "Barcode Scanner", "Symbology/Code39"), "0");
+                    Apply(editor);
+                    Assert.Empty(boxes.Texts);
+                }
+                Assert.Equal("0", CfgValue(fixture, "Symbology/Code39"));
+                Assert.Equal("0", CfgValue(fixture, Handler + "BC-ScanTypes"));
+            }
+        }
+
+        [Fact]
+        public void EnablingASymbologyShowsItsMessage()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                PrepareCfg(fixture, "Symbology/EAN13", "0");
+                using (MessageBoxDriver boxes = new MessageBoxDriver())
+                using (ConfigEditor editor = fixture.CreateEditor())
+                {
+                    Edit(ShowCell(editor, "Barcode Scanner", "Symbology/EAN13"), "1");
+                    Apply(editor);
+                    Assert.Equal(new[] { Resources.IDS_PLUGINSYMBOLOGYENABLEDMSG }, boxes.Texts.ToArray());
+                }
+                Assert.Equal("1", CfgValue(fixture, "Symbology/EAN13"));
+            }
+        }
+
+        [Fact]
+        public void ScanTypesListOffersOnlyEnabledSymbologies()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                PrepareCfg(fixture, "Symbology/Code39", "1", "Symbology/Code128", "0", "Symbology/EAN13", "1");
+                using (ConfigEditor editor = fixture.CreateEditor())
+                {
+                    // The grid builds a scan-types cell from the handler template's values.
+                    XmlNode values = XMLMgr.getXMLMgr().GetTemplateNode("BarcodeDefaultHandler", false).SelectSingleNode(".//item[@key='BC-ScanTypes']/values");
+                    MethodInfo create = typeof(ConfigEditor).GetMethod("CreateValuesControl", BindingFlags.NonPublic | BindingFlags.Instance);
+                    DataGridViewCheckedListbox cell = (DataGridViewCheckedListbox)create.Invoke(editor, new object[] { values, "0", Handler + "BC-ScanTypes" });
+                    List<string> offered = new List<string>();
+                    foreach (AddValue value in (ArrayList)cell.DataSource)
+                        offered.Add(value.Value);
+                    Assert.Equal(new[] { "0", "Code39", "EAN13" }, offered.ToArray());
+                }
+            }
+        }
+
+        [Fact]
+        public void StartAndMergeCorrectScanTypesOfDisabledSymbologies()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                PrepareCfg(fixture, "Symbology/Code128", "0", "Symbology/EAN13", "0", Handler + "BC-ScanTypes", "Code39,Code128,EAN13");
+                using (MessageBoxDriver boxes = new MessageBoxDriver())
+                using (fixture.CreateEditor())
+                    Assert.Equal(new[] { Resources.IDS_SYMBOLOGIESMSG + " Code128,EAN13" }, boxes.Texts.ToArray());
+                Assert.Equal("Code39", CfgValue(fixture, Handler + "BC-ScanTypes"));
+
+                PrepareCfg(fixture, "Symbology/Code39", "0", Handler + "BC-ScanTypes", "Code39,Code128");
+                using (MessageBoxDriver boxes = new MessageBoxDriver())
+                using (fixture.CreateEditor(false, true))
+                    Assert.Empty(boxes.Texts);
+                Assert.Equal("Code128", CfgValue(fixture, Handler + "BC-ScanTypes"));
+            }
+        }
+
+        [Fact]
+        public void DisagreeingPortraitKeysAreSettledAtStart()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                PrepareCfg(fixture, "/EnablePortraitMode", "1", "/CA-EnablePortraitMode", "0");
+                using (MessageBoxDriver boxes = new MessageBoxDriver())
+                using (fixture.CreateEditor())
+                    Assert.Equal(new[] { Resources.IDS_CAPORTRAITMISMATCH + " " + Resources.IDS_TRUE }, boxes.Texts.ToArray());
+                Assert.Equal("1", CfgValue(fixture, "/EnablePortraitMode"));
+                Assert.Equal("1", CfgValue(fixture, "/CA-EnablePortraitMode"));
+            }
+        }
+
+        [Fact]
+        public void EditingOnePortraitKeyChangesAllOnApply()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                PrepareCfg(fixture, "EnablePortraitMode", "0");
+                using (MessageBoxDriver boxes = new MessageBoxDriver())
+                using (ConfigEditor editor = fixture.CreateEditor())
+                {
+                    Edit(ShowCell(editor, "Camera", "/CA-EnablePortraitMode"), "1");
+                    Apply(editor);
+                    Assert.Empty(boxes.Texts);
+                }
+                Assert.Equal("1", CfgValue(fixture, "/EnablePortraitMode"));
+                Assert.Equal("1", CfgValue(fixture, "/CA-EnablePortraitMode"));
+            }
+        }
+
+        [Fact]
+        public void CameraMruValuesReachTheCfgOnApply()
+        {
+            const string mru = @"SOFTWARE\Intel\HealthcareSDK\CameraMRU";
+            const string camera = "/Intel/HealthcareSDK/ToolTray/DefaultHandler/CameraDefaultHandler.dll/";
+            using (EditorFixture fixture = new EditorFixture())
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(mru))
+            {
+                key.SetValue("SymTest.exe_Path", "/tmp/mru-pictures");
+                key.SetValue("DefaultHandler_Type", "png");
+                try
+                {
+                    PrepareCfg(fixture, camera + "SymTest.exe*CA-DefaultPath", "/old", camera + "CA-DefaultImageType", "bmp");
+                    using (ConfigEditor editor = fixture.CreateEditor())
+                    {
+                        ShowCell(editor, "Camera", "");
+                        Apply(editor);
+                    }
+                    Assert.Equal("/tmp/mru-pictures", CfgValue(fixture, camera + "SymTest.exe*CA-DefaultPath"));
+                    Assert.Equal("png", CfgValue(fixture, camera + "CA-DefaultImageType"));
+                }
+                finally
+                {
+                    key.DeleteValue("SymTest.exe_Path", false);
+                    key.DeleteValue("DefaultHandler_Type", false);
+                }
+            }
         }
 
         [Fact]
