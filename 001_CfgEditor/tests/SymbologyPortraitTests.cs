@@ -250,7 +250,7 @@ namespace CfgEditor.Tests
                     Assert.Equal(new[] { Resources.IDS_SYMBOLOGIESMSG + " Code128,EAN13" }, boxes.Texts.ToArray());
                 Assert.Equal("Code39", CfgValue(fixture, Handler + "BC-ScanTypes"));
 
-                PrepareCfg(fixture, "Symbology/Code39", "0", Handler + "BC-ScanTypes", "Code39,Code128");
+                PrepareCfg(fixture, "Symbology/Code39", "0", "Symbology/Code128", "1", Handler + "BC-ScanTypes", "Code39,Code128");
                 using (MessageBoxDriver boxes = new MessageBoxDriver())
                 using (fixture.CreateEditor(false, true))
                     Assert.Empty(boxes.Texts);
