@@ -777,7 +777,7 @@ namespace CfgEditor
             // The source folder is taken from the first file; a multi-select dialog returns files
             // from a single folder.
             string strSourceXMLFolder = System.IO.Path.GetDirectoryName(selectedXMLs[0]);
-            string strDestinationFloder = strCurrentExePath + "\\Xml";
+            string strDestinationFloder = strCurrentExePath + Path.DirectorySeparatorChar + "Xml";
 
             // The paths are compared as text without regard to case.
             IsSrcDestSame = (string.Compare(strSourceXMLFolder, strDestinationFloder, true) == 0);
@@ -905,7 +905,7 @@ namespace CfgEditor
             bool isSuccess = true;
             try
             {
-                string destBackupFolder = strCurrentExePath + "/xml\\backup";
+                string destBackupFolder = strCurrentExePath + "/Xml/backup";
                 if (!System.IO.Directory.Exists(destBackupFolder))
                 {
                     System.IO.Directory.CreateDirectory(destBackupFolder);
@@ -1028,9 +1028,9 @@ namespace CfgEditor
                 string[] files = System.IO.Directory.GetFiles(strCurrentExePath, filePattern);
                 foreach (string eachFile in files)
                 {
-                    // GetFiles returns full paths, so the last part after splitting on backslashes
-                    // is the file name.
-                    string[] splitedPath = eachFile.Split("\\\\".ToCharArray());
+                    // GetFiles returns full paths, so the last part after splitting on the directory
+                    // separator is the file name.
+                    string[] splitedPath = eachFile.Split(Path.DirectorySeparatorChar);
                     string fileName = splitedPath[(splitedPath.Length - 1)];
                     // A file is deleted only after its copy has succeeded. When there is no backup
                     // folder, nothing is copied or deleted.
@@ -1061,7 +1061,7 @@ namespace CfgEditor
                 string[] files = System.IO.Directory.GetFiles(strBackupDir, filePattern);
                 foreach (string eachFile in files)
                 {
-                    string[] splitedPath = eachFile.Split("\\\\".ToCharArray());
+                    string[] splitedPath = eachFile.Split(Path.DirectorySeparatorChar);
                     string fileName = splitedPath[(splitedPath.Length - 1)];
                     if (System.IO.File.Exists(eachFile) &&
                         System.IO.Directory.Exists(strCurrentExePath))
@@ -1074,7 +1074,7 @@ namespace CfgEditor
                 files = System.IO.Directory.GetFiles(strBackupDir, filePattern);
                 foreach (string eachFile in files)
                 {
-                    string[] splitedPath = eachFile.Split("\\\\".ToCharArray());
+                    string[] splitedPath = eachFile.Split(Path.DirectorySeparatorChar);
                     string fileName = splitedPath[(splitedPath.Length - 1)];
                     if (System.IO.File.Exists(eachFile) &&
                         System.IO.Directory.Exists(strCurrentExePath))
