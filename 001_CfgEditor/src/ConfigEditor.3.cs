@@ -379,6 +379,8 @@ namespace CfgEditor
             {
                 if (xmlNode.Name == "plugin")
                 {
+                    // The paths below start at the section, so they are taken from the plugin's parent.
+                    xmlNode = xmlNode.ParentNode;
                     XmlNodeList plugindevice = xmlNode.SelectNodes("plugin/item");
                     IsChildSectionAdvanced(plugindevice, ref returnValue);
 
