@@ -502,13 +502,22 @@ namespace CfgEditor
             }
             XmlNode location = plugin.SelectSingleNode("item[@key='" + PLUGINLOCATION + "']/default");
             string keyBase = plugin["keybase"].InnerText.Trim();
-            for (int index = 0; index <= cfgData.Count; index++)
+            int position = keyBase.IndexOf(INDEX);
+            if (position < 0)
             {
-                object value = cfgData[ReplaceFirst(keyBase, "[" + index + "]") + PLUGINLOCATION];
-                if (value != null)
+                return found;
+            }
+            string prefix = keyBase.Substring(0, position + 1);
+            string suffix = "]" + keyBase.Substring(position + INDEX.Length) + PLUGINLOCATION;
+            foreach (DictionaryEntry entry in cfgData)
+            {
+                string key = entry.Key.ToString();
+                int index;
+                if (key.StartsWith(prefix) && key.EndsWith(suffix) &&
+                    int.TryParse(key.Substring(prefix.Length, key.Length - prefix.Length - suffix.Length), NumberStyles.None, CultureInfo.InvariantCulture, out index))
                 {
-                    nextIndex = index + 1;
-                    if (found < 0 && location != null && value.ToString().Trim() == location.InnerText.Trim())
+                    nextIndex = Math.Max(nextIndex, index + 1);
+                    if (location != null && entry.Value.ToString().Trim() == location.InnerText.Trim() && (found < 0 || index < found))
                     {
                         found = index;
                     }
