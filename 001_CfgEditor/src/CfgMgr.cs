@@ -65,6 +65,16 @@ namespace CfgEditor
         {
             CfgData.Clear();
             ReadConfig(ref CfgData, ConfigEditor.blnLastSettingClicked ? LastKnownGoodFile : ConfigFile);
+            // The camera portrait mode keys are collected as they are read; while the editor
+            // starts, keys that disagree are flagged.
+            CameraPortraitMode portraitMode = CameraPortraitMode.GetPortraitInstance();
+            foreach (DictionaryEntry entry in CfgData)
+            {
+                if (portraitMode.CheckForPortraitModeKey(entry.Key.ToString()))
+                {
+                    portraitMode.AddNewKeyBase(entry.Key.ToString(), entry.Value.ToString());
+                }
+            }
         }
 
         /// <summary>
