@@ -179,6 +179,9 @@ namespace CfgEditor.Tests
                     Assert.Equal(new[] { "General", "ToolTray", "Loopback", "Barcode Scanner", "Camera", "Device Control", "RFID Reader" }, texts);
                     Assert.Equal("Port[0]", Core.Select(editor, "Loopback", "Port[0]").Text);
                     Assert.Equal("Display", Core.Select(editor, "ToolTray", "Display").Text);
+                    Assert.Equal("Applications", Core.Select(editor, "ToolTray", "Applications").Text);
+                    Core.Select(editor, "ToolTray");
+                    Assert.Equal("1", Core.Row(editor, "/ToolTray/ShowIcon").Cells[1].Value);
                 }
             }
         }
