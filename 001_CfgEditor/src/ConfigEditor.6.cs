@@ -603,10 +603,9 @@ namespace CfgEditor {
                 tnChild.Tag = tagChild;
                 tnChild.Name = strname;
 
-                // Index 2 goes first and index 1 second, so the button order is 2, 1, 3 to 9; the
-                // insert fails when the node has fewer children than the position, and indexes
-                // outside 1 to 9 are not added.
-                if (objtreenode.Nodes.Count == 0) {
+                // Index 2 goes first and index 1 second, so the button order is 2, 1, 3 to 9; a
+                // position past the last child adds at the end.
+                if (objtreenode.Nodes.Count == 0 || objtreenode.Nodes.Count < intNodeIndex - 1) {
                     objtreenode.Nodes.Add(tnChild);
                 } else if (intNodeIndex == 2) {
                     objtreenode.Nodes.Insert(0, tnChild);
@@ -822,7 +821,7 @@ namespace CfgEditor {
 
         private void GetDefaultHandlerList() {
             ArrayList arrlist = new ArrayList();
-            arrlist = FillListControlDataSource();
+            objDefaultHandlersList = arrlist = FillListControlDataSource();
         }
 
         private ArrayList FillListControlDataSource() {
@@ -830,7 +829,6 @@ namespace CfgEditor {
             string strPrefix = "";
             string strDHName = "";
             TreeNode DHTreenode = null;
-            strDefaultHandlerParentName = "DefaultHandler";
             TreeNode[] arrTreeNodes = treeView1.Nodes.Find(strDefaultHandlerParentName, true);
             if (arrTreeNodes.Length > 0)
                 DHTreenode = arrTreeNodes[0];

@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using System.Xml;
 
 namespace CfgEditor
 {
@@ -15,11 +18,58 @@ namespace CfgEditor
         internal static bool _bIsPortraitModeMismatchFound = false;
 
         /// <summary>
-        /// Adds a new local application under the clicked parent node
+        /// Adds a new local application under the clicked parent node: the next "Application[i]"
+        /// key with the file name, its "Prefix" naming a default handler of its own (the next
+        /// free "DefaultHandler[n]") that gets the DefaultHandler template's defaults, and its
+        /// tree node with a node per button handler. The new node is selected.
         /// </summary>
         /// <param name="appFileName">File name of the application's exe</param>
         private void AddingNewApplication(string appFileName)
         {
+            TreeNode parentNode = ClickedTreeNode;
+            int index = parentNode.Nodes.Count;
+            XmlNode appTemplate = xmlManager.GetTemplateNode("DefaultHandleApplication", false);
+            string strAppKey = GetKeyBaseNode(appTemplate).InnerText.Replace("...", index.ToString()).TrimEnd('/');
+
+            TreeNode appNode = new TreeNode(appFileName);
+            appNode.Name = appFileName;
+            appNode.Tag = NewNodeTag(NodeType.APPLICATION, index);
+            // Template defaults for the application's keys, then its name and own handler.
+            UpdateIndexedHashtable(appTemplate["configgroup"], appNode, index, true);
+
+            int intDHIndex = 1;
+            Regex regDHIndex = new Regex(@"DefaultHandler\[(\d+)\]");
+            foreach (DictionaryEntry de in mIndexedData)
+            {
+                foreach (Match match in new Match[] { regDHIndex.Match(de.Key.ToString()), regDHIndex.Match(Convert.ToString(de.Value)) })
+                {
+                    if (match.Success)
+                        intDHIndex = Math.Max(intDHIndex, int.Parse(match.Groups[1].Value) + 1);
+                }
+            }
+            string strPrefix = mIndexedData[strAppKey + "/Prefix"] + "[" + intDHIndex + "]";
+            mIndexedData[strAppKey] = mUserCfgData[strAppKey] = appFileName;
+            mIndexedData[strAppKey + "/Prefix"] = mUserCfgData[strAppKey + "/Prefix"] = strPrefix;
+
+            TreeNode dhNode = new TreeNode();
+            dhNode.Tag = NewNodeTag(NodeType.DEFAULTDATA, intDHIndex);
+            UpdateIndexedHashtable(xmlManager.GetTemplateNode("DefaultHandler", false)["configgroup"], dhNode, intDHIndex, true);
+
+            parentNode.Nodes.Add(appNode);
+            DisplayDefaultHandlerData(appTemplate["DefaultHandlerData"], appNode, index, true, true);
+            treeView1.SelectedNode = appNode;
+        }
+
+        /// <summary>
+        /// Tag of a node added in this session
+        /// </summary>
+        private static TreeNodeTag NewNodeTag(NodeType type, int index)
+        {
+            TreeNodeTag tag = new TreeNodeTag();
+            tag.Type = type;
+            tag.DataIndex = index;
+            tag.Newnode = true;
+            return tag;
         }
     }
 }
