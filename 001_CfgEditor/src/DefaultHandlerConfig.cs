@@ -56,7 +56,8 @@ namespace CfgEditor
         /// A section that uses a button handler template stands for that button of the absolute
         /// default handler. It is replaced, in the document, by its default handler form: the
         /// template the configuration names for the button, with the section's name and the key
-        /// base under "DefaultHandler/&lt;dll&gt;/". Any other node is returned as it is.
+        /// base under "DefaultHandler/&lt;dll&gt;/"; it keeps the section's attributes, so it is
+        /// formed again from the configuration the next time. Any other node is returned as it is.
         /// </summary>
         public static XmlNode GetDefaultHandlerXmlNode(XmlNode node)
         {
@@ -79,8 +80,8 @@ namespace CfgEditor
             XmlNode form = node.OwnerDocument.ImportNode(template, true);
             if (form["name"] != null && node["name"] != null)
                 form["name"].InnerText = node["name"].InnerText;
-            if (node.Attributes["advanced"] != null)
-                ((XmlElement)form).SetAttribute("advanced", node.Attributes["advanced"].Value);
+            foreach (XmlAttribute attribute in node.Attributes)
+                ((XmlElement)form).SetAttribute(attribute.Name, attribute.Value);
             XmlNode keybase = form["configgroup"]["keybase"];
             string strKeyBase = keybase.InnerText.Trim();
             if (!strKeyBase.EndsWith("/"))
@@ -193,29 +194,17 @@ namespace CfgEditor
 
         /// <summary>
         /// Takes the default handler data back from a key to value table (the defaults or the last
-        /// known good settings): its default handler keys are shown and saved again, and default
-        /// handler keys of the saved configuration that the table lacks are removed.
+        /// known good settings): pending handler data is dropped and the table's default handler
+        /// keys become the handler data shown.
         /// </summary>
         public void RestoreToDefaultValues(Hashtable htKeyToValue)
         {
             tempCfgData.Clear();
             bIsTemplateSelection = false;
-            Hashtable htSaved = new Hashtable();
-            CfgMgr.ReadConfig(ref htSaved, CfgMgr.ConfigFile);
             foreach (DictionaryEntry de in htKeyToValue)
             {
-                string strKey = de.Key.ToString().Trim();
-                if (!strKey.StartsWith(DEFAULTHANDLER) || de.Value == null)
-                    continue;
-                ConfigEditor.mIndexedData[strKey] = de.Value.ToString();
-                if (!de.Value.ToString().Equals(htSaved[strKey]))
-                    SetValue(strKey, de.Value.ToString());
-            }
-            foreach (DictionaryEntry de in htSaved)
-            {
-                string strKey = de.Key.ToString().Trim();
-                if (strKey.StartsWith(DEFAULTHANDLER) && !htKeyToValue.ContainsKey(strKey) && !ConfigEditor.arrRemovedData.Contains(strKey))
-                    ConfigEditor.arrRemovedData.Add(strKey);
+                if (de.Key.ToString().StartsWith(DEFAULTHANDLER) && de.Value != null)
+                    ConfigEditor.mIndexedData[de.Key.ToString()] = de.Value.ToString();
             }
         }
 
