@@ -257,7 +257,7 @@ namespace CfgEditor
                 if (item.Name != "item" || item.Attributes["key"] == null)
                     continue;
                 string strItemKey = item.Attributes["key"].Value.Trim();
-                if (blnTemplate ? strItemKey.StartsWith(strKey + TEMPLATEKEY.Substring(1)) : strItemKey == strKey)
+                if (blnTemplate ? strItemKey.StartsWith(strKey + TEMPLATEKEY) : strItemKey == strKey)
                     return item;
             }
             return null;
