@@ -365,7 +365,7 @@ namespace CfgEditor
                         if (nodeChild == nodeChild.Parent.LastNode)
                             blnLastRemovedNode = true;
                         blnLoopbackNodeRemoved = true;
-                        treeView1.Nodes.Remove(nodeChild);
+                        nodeChild.Remove();
 
                         blnLoopbackNodeRemoved = false;
                         // Later siblings are renumbered to match the shifted keys. The first
