@@ -87,19 +87,20 @@ namespace CfgEditor
         }
 
         /// <summary>
-        /// Sets every key of userData to its value and removes every key of removedKeys
+        /// Removes every key of removedKeys, then sets every key of userData to its value (a key
+        /// renumbered into a removed one's place is written)
         /// </summary>
         /// <param name="userData">Key to new value</param>
         /// <param name="removedKeys">Keys to delete</param>
         public void UpdateConfig(Hashtable userData, ArrayList removedKeys)
         {
-            foreach (DictionaryEntry entry in userData)
-            {
-                CfgData[entry.Key.ToString().Trim()] = (entry.Value == null) ? string.Empty : entry.Value.ToString();
-            }
             foreach (object key in removedKeys)
             {
                 CfgData.Remove(key.ToString().Trim());
+            }
+            foreach (DictionaryEntry entry in userData)
+            {
+                CfgData[entry.Key.ToString().Trim()] = (entry.Value == null) ? string.Empty : entry.Value.ToString();
             }
         }
 

@@ -94,8 +94,19 @@ namespace CfgEditor.Tests
             return data;
         }
 
+        /// <summary>
+        /// Starts the editor as a new process would: the editor's static data empty
+        /// </summary>
         private static ConfigEditor Start(EditorFixture fixture)
         {
+            ConfigEditor.mUserCfgData.Clear();
+            ConfigEditor.mIndexedData.Clear();
+            ConfigEditor.arrRemovedData.Clear();
+            ConfigEditor.blnIsApplicationLaunched = true;
+            CfgMgr.CfgData.Clear();
+            XMLMgr.mIndexedDefaults.Clear();
+            XMLMgr.getXMLMgr().mSystemXmlDoc = null;
+            DefaultHandlerConfig.tempCfgData.Clear();
             ConfigEditor editor = fixture.CreateEditor();
             editor.Show();
             return editor;
@@ -125,9 +136,11 @@ namespace CfgEditor.Tests
                     {
                         if (!form.Modal)
                             continue;
+                        // Mono's message box form keeps its message in a field of its own
                         string text = form.Text;
-                        foreach (Control control in form.Controls)
-                            text += "|" + control.Text;
+                        foreach (FieldInfo field in form.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                            if (field.FieldType == typeof(string))
+                                text += "|" + field.GetValue(form);
                         Texts.Add(text);
                         foreach (Control control in form.Controls)
                         {
@@ -193,6 +206,108 @@ namespace CfgEditor.Tests
 
                 editor = Start(fixture);
                 Assert.Equal(2, Node(editor, "Loopback").Nodes.Count);
+                Close(editor);
+            }
+        }
+
+        [Fact]
+        public void ApplicationIsAddedOnceWithItsOwnHandler()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                ConfigEditor editor = Start(fixture);
+                TreeNode app = AddApplication(editor, "notepad.exe");
+                Assert.Same(app, app.TreeView.SelectedNode);
+                Assert.Equal(2, app.Nodes.Count);
+                using (DialogDriver dialogs = new DialogDriver("OK"))
+                {
+                    Assert.False(editor.IsApplicationUnique("NOTEPAD.EXE"));
+                    Assert.Contains(string.Format(Resources.IDS_APP_UNIQUE, "NOTEPAD.EXE"), (string)dialogs.Texts[0]);
+                }
+                Apply(editor);
+                Hashtable cfg = Cfg();
+                Assert.Equal("notepad.exe", cfg[DH + "/Application[0]"]);
+                Assert.Equal(DH + "[1]", cfg[DH + "/Application[0]/Prefix"]);
+                Assert.Equal("BarcodeDefaultHandler.dll", cfg[DH + "[1]/HandlerList/ButtonType[1]"]);
+                Assert.Equal("BarcodeDefaultHandler", cfg[DH + "[1]/HandlerList/ButtonType[1]/DefaultHandlerTemplate/Barcode"]);
+                Assert.Equal("1", cfg[DH + "/BarcodeDefaultHandler.dll/notepad.exe*BC-AppendEnter"]);
+                Close(editor);
+
+                editor = Start(fixture);
+                app = Node(editor, "notepad.exe");
+                Assert.Equal(NodeType.APPLICATION, ((TreeNodeTag)app.Tag).Type);
+                Assert.NotEmpty(app.Nodes.Find("BarcodeDefaultHandler", false));
+                Close(editor);
+            }
+        }
+
+        [Fact]
+        public void ApplicationIsRemovedAfterConfirmationAndTheOthersMoveDown()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                ConfigEditor editor = Start(fixture);
+                AddApplication(editor, "viewer.exe");
+                AddApplication(editor, "charts.exe");
+                Apply(editor);
+                Select(editor, "viewer.exe");
+                using (DialogDriver dialogs = new DialogDriver("No"))
+                {
+                    MenuItem(editor, Node(editor, "viewer.exe"), "ConfigEditorRemove_Click");
+                    Assert.Contains(string.Format(Resources.IDS_APPREMOVE, "viewer.exe", "viewer.exe"), (string)dialogs.Texts[0]);
+                }
+                Assert.NotNull(Node(editor, "viewer.exe"));
+                using (DialogDriver dialogs = new DialogDriver("Yes"))
+                    MenuItem(editor, Node(editor, "viewer.exe"), "ConfigEditorRemove_Click");
+                Assert.Null(Node(editor, "viewer.exe"));
+                Apply(editor);
+                Hashtable cfg = Cfg();
+                Assert.Equal("charts.exe", cfg[DH + "/Application[0]"]);
+                Assert.Equal(DH + "[2]", cfg[DH + "/Application[0]/Prefix"]);
+                Assert.False(cfg.ContainsKey(DH + "/Application[1]"));
+                Assert.False(cfg.ContainsKey(DH + "[1]/HandlerList/ButtonType[1]"));
+                Assert.False(cfg.ContainsKey(DH + "/BarcodeDefaultHandler.dll/viewer.exe*BC-AppendEnter"));
+                Close(editor);
+
+                editor = Start(fixture);
+                Assert.Equal(1, Node(editor, "Applications").Nodes.Count);
+                Assert.Equal(0, ((TreeNodeTag)Node(editor, "charts.exe").Tag).DataIndex);
+                Close(editor);
+            }
+        }
+
+        [Fact]
+        public void ApplicationIsRenamedInItsNameCellOnlyToAnUnusedName()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                ConfigEditor editor = Start(fixture);
+                AddApplication(editor, "viewer.exe");
+                AddApplication(editor, "charts.exe");
+                Apply(editor);
+                Select(editor, "charts.exe");
+                using (DialogDriver dialogs = new DialogDriver("OK"))
+                {
+                    Edit(editor.dataGridView1, "Application[1]", "Viewer.exe");
+                    Assert.Contains(string.Format(Resources.IDS_APP_UNIQUE, "Viewer.exe"), (string)dialogs.Texts[0]);
+                }
+                Assert.Equal("charts.exe", Row(editor.dataGridView1, "Application[1]").Cells[1].Value);
+                using (DialogDriver dialogs = new DialogDriver("Yes"))
+                {
+                    Edit(editor.dataGridView1, "Application[1]", "scans.exe");
+                    Assert.Contains(string.Format(Resources.IDS_APPEDIT, "charts.exe", "charts.exe"), (string)dialogs.Texts[0]);
+                }
+                Assert.Null(Node(editor, "charts.exe"));
+                Apply(editor);
+                Hashtable cfg = Cfg();
+                Assert.Equal("viewer.exe", cfg[DH + "/Application[0]"]);
+                Assert.Equal("scans.exe", cfg[DH + "/Application[1]"]);
+                Assert.Equal("1", cfg[DH + "/BarcodeDefaultHandler.dll/scans.exe*BC-AppendEnter"]);
+                Assert.False(cfg.ContainsKey(DH + "/BarcodeDefaultHandler.dll/charts.exe*BC-AppendEnter"));
+                Close(editor);
+
+                editor = Start(fixture);
+                Assert.NotNull(Node(editor, "scans.exe"));
                 Close(editor);
             }
         }
