@@ -311,5 +311,172 @@ namespace CfgEditor.Tests
                 Close(editor);
             }
         }
+
+        /// <summary>
+        /// The handler control in place of the grid: the button's handler rows above and the
+        /// parameters of its template below; returns the template row's value
+        /// </summary>
+        private static string HandlerShown(ConfigEditor editor, string handlerKey, string parameterKeyEnd)
+        {
+            Assert.Null(Grid(editor, "dataGridView1"));
+            DataGridView handlers = Grid(editor, "dgvDefaultHanlderConfig");
+            Assert.Equal(handlerKey, handlers.Rows[0].Cells[0].Tag);
+            Assert.NotNull(Row(Grid(editor, "dgvDefaultHandlerParameters"), parameterKeyEnd));
+            return (string)Row(handlers, "DefaultHandlerTemplate/Barcode").Cells[1].Value;
+        }
+
+        [Fact]
+        public void HandlerControlShowsHandlerAndTemplateParametersAndAppliesAnotherTemplate()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                ConfigEditor editor = Start(fixture);
+                Select(editor, "Barcode handler");
+                Assert.Equal("BarcodeDefaultHandler", HandlerShown(editor, DH + "/HandlerList/ButtonType[1]", "/BarcodeDefaultHandler.dll/BC-AppendEnter"));
+                Edit(Grid(editor, "dgvDefaultHanlderConfig"), "DefaultHandlerTemplate/Barcode", "BarcodeKeyboardHandler");
+                Assert.Null(Row(Grid(editor, "dgvDefaultHandlerParameters"), "BC-AppendEnter"));
+                Assert.NotNull(Row(Grid(editor, "dgvDefaultHandlerParameters"), "/BarcodeDefaultHandler.dll/BC-KeyDelay"));
+
+                TreeNode app = AddApplication(editor, "viewer.exe");
+                app.TreeView.SelectedNode = app.Nodes.Find("BarcodeDefaultHandler", false)[0];
+                Assert.Equal("BarcodeDefaultHandler", HandlerShown(editor, DH + "[1]/HandlerList/ButtonType[1]", "/BarcodeDefaultHandler.dll/viewer.exe*BC-AppendEnter"));
+                Edit(Grid(editor, "dgvDefaultHanlderConfig"), "DefaultHandlerTemplate/Barcode", "BarcodeKeyboardHandler");
+                Assert.NotNull(Row(Grid(editor, "dgvDefaultHandlerParameters"), "/BarcodeDefaultHandler.dll/viewer.exe*BC-KeyDelay"));
+                Apply(editor);
+                Hashtable cfg = Cfg();
+                Assert.Equal("BarcodeKeyboardHandler", cfg[DH + "/HandlerList/ButtonType[1]/DefaultHandlerTemplate/Barcode"]);
+                Assert.Equal("0", cfg[DH + "/BarcodeDefaultHandler.dll/BC-KeyDelay"]);
+                Assert.Equal("BarcodeKeyboardHandler", cfg[DH + "[1]/HandlerList/ButtonType[1]/DefaultHandlerTemplate/Barcode"]);
+                Assert.Equal("0", cfg[DH + "/BarcodeDefaultHandler.dll/viewer.exe*BC-KeyDelay"]);
+                Close(editor);
+
+                editor = Start(fixture);
+                Select(editor, "Barcode handler");
+                Assert.Equal("BarcodeKeyboardHandler", HandlerShown(editor, DH + "/HandlerList/ButtonType[1]", "/BarcodeDefaultHandler.dll/BC-KeyDelay"));
+                app = Node(editor, "viewer.exe");
+                app.TreeView.SelectedNode = app.Nodes.Find("BarcodeKeyboardHandler", false)[0];
+                Assert.Equal("BarcodeKeyboardHandler", HandlerShown(editor, DH + "[1]/HandlerList/ButtonType[1]", "/BarcodeDefaultHandler.dll/viewer.exe*BC-KeyDelay"));
+                Close(editor);
+            }
+        }
+
+        [Fact]
+        public void RestoreLastKnownGoodAndDefaultsBringTheHandlerDataBack()
+        {
+            const string TEMPLATE = DH + "/HandlerList/ButtonType[1]/DefaultHandlerTemplate/Barcode";
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                ConfigEditor editor = Start(fixture);
+                Select(editor, "Barcode handler");
+                Edit(Grid(editor, "dgvDefaultHanlderConfig"), "DefaultHandlerTemplate/Barcode", "BarcodeKeyboardHandler");
+                Apply(editor);
+                Assert.Equal("BarcodeKeyboardHandler", Cfg()[TEMPLATE]);
+
+                Call(editor, "restoreLastknownGoodSettingsToolStripMenuItem_Click", null, EventArgs.Empty);
+                Select(editor, "Barcode handler");
+                Assert.Equal("BarcodeDefaultHandler", HandlerShown(editor, DH + "/HandlerList/ButtonType[1]", "/BarcodeDefaultHandler.dll/BC-AppendEnter"));
+                Apply(editor);
+                Assert.Equal("BarcodeDefaultHandler", Cfg()[TEMPLATE]);
+
+                Edit(Grid(editor, "dgvDefaultHanlderConfig"), "DefaultHandlerTemplate/Barcode", "BarcodeKeyboardHandler");
+                Apply(editor);
+                Call(editor, "RestoreDefaults_click", null, EventArgs.Empty);
+                Select(editor, "Barcode handler");
+                Assert.Equal("BarcodeDefaultHandler", HandlerShown(editor, DH + "/HandlerList/ButtonType[1]", "/BarcodeDefaultHandler.dll/BC-AppendEnter"));
+                Apply(editor);
+                Assert.Equal("BarcodeDefaultHandler", Cfg()[TEMPLATE]);
+                Close(editor);
+            }
+        }
+
+        [Fact]
+        public void KeyPatternsTellApplicationHandlerAndTemplateKeys()
+        {
+            Assert.True(DefaultHandlerConfig.regApp.IsMatch(DH + "/Application[12]"));
+            Assert.True(DefaultHandlerConfig.regApp.IsMatch(DH + "/Application[0]/Prefix"));
+            Assert.False(DefaultHandlerConfig.regApp.IsMatch(DH + "/Application[0]/viewer.exe*BC-AppendEnter"));
+            Assert.False(DefaultHandlerConfig.regApp.IsMatch(DH + "/BarcodeDefaultHandler.dll/viewer.exe*BC-AppendEnter"));
+            Assert.True(DefaultHandlerConfig.regAppPrefix.IsMatch(DH + "/Application[3]/Prefix"));
+            Assert.False(DefaultHandlerConfig.regAppPrefix.IsMatch(DH + "/Application[3]"));
+
+            string[] absolute = { DH + "/HandlerList/ButtonType[1]", DH + "/HandlerList/ButtonType[1]/DefaultHandlerTemplate/Barcode" };
+            string[] application = { DH + "[2]/HandlerList/ButtonType[4]", DH + "[2]/HandlerList/ButtonType[4]/DefaultHandlerTemplate/MedAppA" };
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(DefaultHandlerConfig.regDH.IsMatch(absolute[i]));
+                Assert.False(DefaultHandlerConfig.regDH.IsMatch(application[i]));
+                Assert.True(DefaultHandlerConfig.regAppDH.IsMatch(application[i]));
+                Assert.False(DefaultHandlerConfig.regAppDH.IsMatch(absolute[i]));
+                Assert.Equal(i == 1, DefaultHandlerConfig.regDHTemplate.IsMatch(absolute[i]));
+                Assert.False(DefaultHandlerConfig.regDHTemplate.IsMatch(application[i]));
+                Assert.Equal(i == 1, DefaultHandlerConfig.regAppDHTemplate.IsMatch(application[i]));
+                Assert.False(DefaultHandlerConfig.regAppDHTemplate.IsMatch(absolute[i]));
+            }
+            Assert.False(DefaultHandlerConfig.regDH.IsMatch(DH + "/BarcodeDefaultHandler.dll/BC-AppendEnter"));
+        }
+
+        [Fact]
+        public void ButtonHandlersComeFromTheDefaultHandlerTemplate()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                ConfigEditor editor = Start(fixture);
+                Assert.Equal("BarcodeDefaultHandler.dll", DefaultHandlerConfig.GetTheDHDLL("1"));
+                Assert.Equal("IntelDefaultExe.dll", DefaultHandlerConfig.GetTheDHDLL("4"));
+                Assert.Equal(string.Empty, DefaultHandlerConfig.GetTheDHDLL("7"));
+                Assert.Equal("Barcode", DefaultHandlerConfig.GetDeviceName("1"));
+                Assert.Equal("MedAppA", DefaultHandlerConfig.GetDeviceTypes("4", false));
+                Assert.Equal("4", DefaultHandlerConfig.GetDefaultActionExeIndex("MedAppADefaultActionExe"));
+                AddApplication(editor, "viewer.exe");
+                ConfigEditor.mUserCfgData[DH + "[1]/HandlerList/ButtonType[1]/DefaultHandlerTemplate/Barcode"] = "BarcodeKeyboardHandler";
+                Assert.Equal("BarcodeKeyboardHandler", DefaultHandlerConfig.InitializeDHConfig().GetTemplateForAnApplication(0, 1));
+                Assert.Equal("BarcodeDefaultHandler", DefaultHandlerConfig.InitializeDHConfig().GetTemplateForAnApplication(5, 1));
+                Close(editor);
+            }
+        }
+
+        [Fact]
+        public void RemovingMovesLaterEntriesDownAndNamesStayUnique()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                ConfigEditor editor = Start(fixture);
+                MenuItem(editor, Node(editor, "Loopback"), "ConfigEditorAdd_Click");
+                MenuItem(editor, Node(editor, "Loopback"), "ConfigEditorAdd_Click");
+                for (int i = 0; i < 3; i++)
+                {
+                    Node(editor, "Loopback").TreeView.SelectedNode = Node(editor, "Loopback").Nodes[i];
+                    Edit(editor.dataGridView1, "Port[" + i + "]/Delay", (i + 1) * 100 + "");
+                }
+                Node(editor, "Loopback").TreeView.SelectedNode = Node(editor, "Loopback").Nodes[0];
+                MenuItem(editor, Node(editor, "Loopback").Nodes[0], "ConfigEditorRemove_Click");
+                Assert.Equal("200", ConfigEditor.mUserCfgData[LOOPBACK + "[0]/Delay"]);
+                Assert.Equal("300", ConfigEditor.mUserCfgData[LOOPBACK + "[1]/Delay"]);
+                Assert.True(ConfigEditor.arrRemovedData.Contains(LOOPBACK + "[2]/Delay"));
+                Assert.Equal(new[] { "Port[0]", "Port[1]" }, new[] { Node(editor, "Loopback").Nodes[0].Text, Node(editor, "Loopback").Nodes[1].Text });
+
+                foreach (string name in new[] { "a.exe", "b.exe", "c.exe" })
+                    AddApplication(editor, name);
+                string prefixB = (string)ConfigEditor.mIndexedData[DH + "/Application[1]/Prefix"];
+                Select(editor, "a.exe");
+                using (DialogDriver dialogs = new DialogDriver("Yes"))
+                    MenuItem(editor, Node(editor, "a.exe"), "ConfigEditorRemove_Click");
+                string[] names = { (string)ConfigEditor.mIndexedData[DH + "/Application[0]"], (string)ConfigEditor.mIndexedData[DH + "/Application[1]"] };
+                Array.Sort(names);
+                Assert.Equal(new[] { "b.exe", "c.exe" }, names);
+                int indexB = Array.IndexOf(new[] { ConfigEditor.mIndexedData[DH + "/Application[0]"], ConfigEditor.mIndexedData[DH + "/Application[1]"] }, "b.exe");
+                Assert.Equal(prefixB, ConfigEditor.mIndexedData[DH + "/Application[" + indexB + "]/Prefix"]);
+                Assert.Equal(indexB, ((TreeNodeTag)Node(editor, "b.exe").Tag).DataIndex);
+                Assert.Null(ConfigEditor.mIndexedData[DH + "/Application[2]"]);
+
+                using (DialogDriver dialogs = new DialogDriver("OK"))
+                {
+                    Assert.True(editor.IsApplicationUnique("a.exe"));
+                    Assert.False(editor.IsApplicationUnique("C.EXE"));
+                    Assert.Single(dialogs.Texts);
+                }
+                Close(editor);
+            }
+        }
     }
 }
