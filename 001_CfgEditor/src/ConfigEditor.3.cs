@@ -628,8 +628,12 @@ namespace CfgEditor
             XmlNode selectedXmlNode = GetKeyBaseNode(node);
             XmlNode clonedXmlNode = selectedXmlNode.Clone();
             string actualValue = selectedXmlNode.InnerText.ToString();
+            // As in CheckForDefaultHandlerTemplateChange: a key base ending in "*" becomes a folder,
+            // and "DefaultHandler/" goes in only where the key base lacks it.
+            if (!actualValue.EndsWith("/"))
+                actualValue = actualValue.TrimEnd('*') + "/";
 
-            clonedXmlNode.InnerText = actualValue.Replace("[###]/[###]", ("DefaultHandler/" + strDLLName));
+            clonedXmlNode.InnerText = actualValue.Replace("[###]/[###]", ((actualValue.Contains("DefaultHandler") ? "" : "DefaultHandler/") + strDLLName));
             if (node["configgroup"] != null)
             {
                 node["configgroup"].ReplaceChild(clonedXmlNode, selectedXmlNode);

@@ -142,9 +142,9 @@ namespace CfgEditor
         /// <summary>
         /// Template for the handler DLL or exe just chosen in the current row of the handler grid
         /// (ConfigEditor.dgvWrapperControl): an exe runs the button's DefaultActionExe template, a
-        /// DLL keeps a template of the other kind. The template is recorded for the button and the
-        /// template selection starts; the caller ends it. An exe is also recorded as the program
-        /// the handler launches.
+        /// DLL a template of the other kind; without such a template the current one stays. The
+        /// template is recorded for the button and the template selection starts; the caller ends
+        /// it. An exe is also recorded as the program the handler launches.
         /// </summary>
         public static string GetTemplateForSelectedDLLorExe()
         {
@@ -160,7 +160,6 @@ namespace CfgEditor
             string strTemplate = GetValue(strTemplateKey);
             if (string.IsNullOrEmpty(strTemplate) || strTemplate.EndsWith(DEFAULTACTIONEXE) != blnExe)
             {
-                strTemplate = string.Empty;
                 foreach (DictionaryEntry de in XMLMgr.mTemplateNameIndexData)
                 {
                     if (((string)de.Value).Trim() == strIndex && ((string)de.Key).EndsWith(DEFAULTACTIONEXE) == blnExe)
@@ -171,7 +170,7 @@ namespace CfgEditor
                 }
             }
             bIsTemplateSelection = true;
-            if (strTemplate != string.Empty)
+            if (!string.IsNullOrEmpty(strTemplate))
                 SetValue(strTemplateKey, strTemplate);
             if (blnExe)
             {

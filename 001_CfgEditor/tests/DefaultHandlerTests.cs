@@ -478,5 +478,32 @@ namespace CfgEditor.Tests
                 Close(editor);
             }
         }
+
+        [Fact]
+        public void ProgramChosenAsAButtonsHandlerIsLaunchedThroughItsDll()
+        {
+            const string BUTTON = DH + "/HandlerList/ButtonType[4]";
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                ConfigEditor editor = Start(fixture);
+                Select(editor, "Application button A handler");
+                Assert.Equal("MedAppADefaultActionExe", (string)Row(Grid(editor, "dgvDefaultHanlderConfig"), "DefaultHandlerTemplate/MedAppA").Cells[1].Value);
+                Assert.NotNull(Row(Grid(editor, "dgvDefaultHandlerParameters"), "/IntelDefaultExe.dll/MedAppA-LaunchAppCmdLine"));
+                Edit(Grid(editor, "dgvDefaultHanlderConfig"), "ButtonType[4]", "/opt/scan.exe");
+                Assert.False(DefaultHandlerConfig.bIsTemplateSelection);
+                Apply(editor);
+                Hashtable cfg = Cfg();
+                Assert.Equal("IntelDefaultExe.dll", cfg[BUTTON]);
+                Assert.Equal("/opt/scan.exe", cfg[DH + "/IntelDefaultExe.dll/MedAppA-LaunchApp"]);
+                foreach (DictionaryEntry entry in cfg)
+                    Assert.DoesNotContain("DefaultHandler/DefaultHandler", (string)entry.Key);
+                Close(editor);
+
+                editor = Start(fixture);
+                Select(editor, "Application button A handler");
+                Assert.Equal("/opt/scan.exe", Row(Grid(editor, "dgvDefaultHanlderConfig"), "ButtonType[4]").Cells[1].Value);
+                Close(editor);
+            }
+        }
     }
 }
