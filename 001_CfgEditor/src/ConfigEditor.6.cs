@@ -604,7 +604,8 @@ namespace CfgEditor {
                 tnChild.Name = strname;
 
                 // Index 2 goes first and index 1 second, so the button order is 2, 1, 3 to 9; a
-                // position past the last child adds at the end.
+                // position past the last child adds at the end, other indexes outside 1 to 9 are
+                // not added.
                 if (objtreenode.Nodes.Count == 0 || objtreenode.Nodes.Count < intNodeIndex - 1) {
                     objtreenode.Nodes.Add(tnChild);
                 } else if (intNodeIndex == 2) {
