@@ -82,6 +82,23 @@ namespace CfgEditor.Tests
             row.Cells[1].Value = value;
         }
 
+        /// <summary>
+        /// Picks an entry of a value cell's list as the user does under Mono: the click on the
+        /// cell opens its editor, and the chosen entry itself becomes the cell's value
+        /// </summary>
+        private static void Choose(DataGridView grid, string keyEnd, string value)
+        {
+            DataGridViewRow row = Row(grid, keyEnd);
+            grid.CurrentCell = row.Cells[1];
+            Assert.True(grid.BeginEdit(true));
+            grid.CancelEdit();
+            foreach (AddValue entry in (ArrayList)((DataGridViewComboBoxCell)row.Cells[1]).DataSource)
+            {
+                if (entry.Value == value)
+                    row.Cells[1].Value = entry;
+            }
+        }
+
         private static void Apply(ConfigEditor editor)
         {
             Call(editor, "BtnApply_Click", null, EventArgs.Empty);
@@ -333,14 +350,14 @@ namespace CfgEditor.Tests
                 ConfigEditor editor = Start(fixture);
                 Select(editor, "Barcode handler");
                 Assert.Equal("BarcodeDefaultHandler", HandlerShown(editor, DH + "/HandlerList/ButtonType[1]", "/BarcodeDefaultHandler.dll/BC-AppendEnter"));
-                Edit(Grid(editor, "dgvDefaultHanlderConfig"), "DefaultHandlerTemplate/Barcode", "BarcodeKeyboardHandler");
+                Choose(Grid(editor, "dgvDefaultHanlderConfig"), "DefaultHandlerTemplate/Barcode", "BarcodeKeyboardHandler");
                 Assert.Null(Row(Grid(editor, "dgvDefaultHandlerParameters"), "BC-AppendEnter"));
                 Assert.NotNull(Row(Grid(editor, "dgvDefaultHandlerParameters"), "/BarcodeDefaultHandler.dll/BC-KeyDelay"));
 
                 TreeNode app = AddApplication(editor, "viewer.exe");
                 app.TreeView.SelectedNode = app.Nodes.Find("BarcodeDefaultHandler", false)[0];
                 Assert.Equal("BarcodeDefaultHandler", HandlerShown(editor, DH + "[1]/HandlerList/ButtonType[1]", "/BarcodeDefaultHandler.dll/viewer.exe*BC-AppendEnter"));
-                Edit(Grid(editor, "dgvDefaultHanlderConfig"), "DefaultHandlerTemplate/Barcode", "BarcodeKeyboardHandler");
+                Choose(Grid(editor, "dgvDefaultHanlderConfig"), "DefaultHandlerTemplate/Barcode", "BarcodeKeyboardHandler");
                 Assert.NotNull(Row(Grid(editor, "dgvDefaultHandlerParameters"), "/BarcodeDefaultHandler.dll/viewer.exe*BC-KeyDelay"));
                 Apply(editor);
                 Hashtable cfg = Cfg();
