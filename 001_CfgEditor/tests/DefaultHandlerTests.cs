@@ -116,6 +116,24 @@ namespace CfgEditor.Tests
         /// </summary>
         private static ConfigEditor Start(EditorFixture fixture)
         {
+            ClearStaticData();
+            ConfigEditor editor = fixture.CreateEditor();
+            editor.Show();
+            return editor;
+        }
+
+        /// <summary>
+        /// Cancel, as the process ends: no static data left for the next editor
+        /// </summary>
+        private static void Close(ConfigEditor editor)
+        {
+            Call(editor, "BtnCancel_Click", null, EventArgs.Empty);
+            editor.Dispose();
+            ClearStaticData();
+        }
+
+        private static void ClearStaticData()
+        {
             ConfigEditor.mUserCfgData.Clear();
             ConfigEditor.mIndexedData.Clear();
             ConfigEditor.arrRemovedData.Clear();
@@ -124,15 +142,6 @@ namespace CfgEditor.Tests
             XMLMgr.mIndexedDefaults.Clear();
             XMLMgr.getXMLMgr().mSystemXmlDoc = null;
             DefaultHandlerConfig.tempCfgData.Clear();
-            ConfigEditor editor = fixture.CreateEditor();
-            editor.Show();
-            return editor;
-        }
-
-        private static void Close(ConfigEditor editor)
-        {
-            Call(editor, "BtnCancel_Click", null, EventArgs.Empty);
-            editor.Dispose();
         }
 
         /// <summary>
