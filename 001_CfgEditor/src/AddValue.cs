@@ -37,14 +37,5 @@ namespace CfgEditor
         {
             get { return mValue; }
         }
-
-        /// <summary>
-        /// The stored value: Mono's combo box cell takes the chosen entry itself as the cell's
-        /// value, which the editor then reads as text
-        /// </summary>
-        public override string ToString()
-        {
-            return mValue;
-        }
     }
 }

@@ -310,9 +310,6 @@ namespace CfgEditor
         private void dataGridView1_EditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
         {
             dgvWrapperControl = (DataGridView) sender;
-            // Mono raises this for a combo box cell with no control
-            if (e.Control == null)
-                return;
             if (e.Control.GetType() == typeof(System.Windows.Forms.DataGridViewTextBoxEditingControl))
             {
                 TextBox control = (TextBox) e.Control;
