@@ -83,19 +83,19 @@ namespace CfgEditor.Tests
         }
 
         /// <summary>
-        /// Picks an entry of a value cell's list as the user does under Mono: the click on the
-        /// cell opens its editor, and the chosen entry itself becomes the cell's value
+        /// Picks an entry of a value cell's list as the user does: the click on the cell opens
+        /// its list, the entry is chosen, then another cell is clicked
         /// </summary>
         private static void Choose(DataGridView grid, string keyEnd, string value)
         {
-            DataGridViewRow row = Row(grid, keyEnd);
-            grid.CurrentCell = row.Cells[1];
-            Assert.True(grid.BeginEdit(true));
-            grid.CancelEdit();
-            foreach (AddValue entry in (ArrayList)((DataGridViewComboBoxCell)row.Cells[1]).DataSource)
+            using (DialogDriver dialogs = new DialogDriver("OK"))
             {
-                if (entry.Value == value)
-                    row.Cells[1].Value = entry;
+                DataGridViewRow row = Row(grid, keyEnd);
+                grid.CurrentCell = row.Cells[1];
+                Assert.True(grid.BeginEdit(true));
+                ((ComboBox)grid.EditingControl).SelectedValue = value;
+                grid.CurrentCell = grid.Rows[0].Cells[0];
+                Assert.Empty(dialogs.Texts);
             }
         }
 
