@@ -181,6 +181,9 @@ namespace CfgEditor
         public void LoadUI()
         {
             InitializeComponent();
+            // Made here, not on the first combo edit, where Mono's lazily made one rebinds the
+            // grid and ends that edit.
+            BindingContext = new BindingContext();
             FormClosing += new FormClosingEventHandler(ConfigEditor_FormClosing);
             RegisterDataGridViewEvents();
             RegisterTreeviewEvents();
@@ -390,6 +393,8 @@ namespace CfgEditor
             {
                 if (xmlNode.Name == "plugin")
                 {
+                    // The paths below start at the section, so they are taken from the plugin's parent.
+                    xmlNode = xmlNode.ParentNode;
                     XmlNodeList plugindevice = xmlNode.SelectNodes("plugin/item");
                     IsChildSectionAdvanced(plugindevice, ref returnValue);
 
@@ -639,8 +644,12 @@ namespace CfgEditor
             XmlNode selectedXmlNode = GetKeyBaseNode(node);
             XmlNode clonedXmlNode = selectedXmlNode.Clone();
             string actualValue = selectedXmlNode.InnerText.ToString();
+            // As in CheckForDefaultHandlerTemplateChange: a key base ending in "*" becomes a folder,
+            // and "DefaultHandler/" goes in only where the key base lacks it.
+            if (!actualValue.EndsWith("/"))
+                actualValue = actualValue.TrimEnd('*') + "/";
 
-            clonedXmlNode.InnerText = actualValue.Replace("[###]/[###]", ("DefaultHandler/" + strDLLName));
+            clonedXmlNode.InnerText = actualValue.Replace("[###]/[###]", ((actualValue.Contains("DefaultHandler") ? "" : "DefaultHandler/") + strDLLName));
             if (node["configgroup"] != null)
             {
                 node["configgroup"].ReplaceChild(clonedXmlNode, selectedXmlNode);
