@@ -25,6 +25,9 @@ namespace CfgEditor.Tests
             ConfigEditor.mIndexedData.Clear();
             ConfigEditor.arrRemovedData.Clear();
             ConfigEditor.blnLastSettingClicked = false;
+            typeof(ConfigEditor).GetField("cfgExist", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+            typeof(CameraPortraitMode).GetField("_portraitInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ConfigEditor._bIsPortraitModeMismatchFound = false;
         }
 
         public static ConfigEditor Start(EditorFixture fixture)

@@ -14,71 +14,22 @@ namespace CfgEditor.Tests
     /// Barcode symbologies kept in step with the default handlers, the camera portrait mode keys
     /// and the camera MRU values (issue 7).
     /// </summary>
-    public class SymbologyPortraitTests
+    public class SymbologyPortraitTests : IDisposable
     {
         private const string Plugin = "/Intel/HealthcareSDK/Plugins/Plugin[1]/";
         private const string Handler = "/Intel/HealthcareSDK/ToolTray/DefaultHandler/BarcodeDefaultHandler.dll/";
 
-        /// <summary>
-        /// Answers every MessageBox that opens while a message loop runs and keeps its text.
-        /// </summary>
-        private sealed class MessageBoxDriver : IDisposable
-        {
-            private readonly Timer mTimer = new Timer();
-            private readonly Queue<DialogResult> mAnswers;
-            private readonly ArrayList mSeen = new ArrayList();
-            public readonly List<string> Texts = new List<string>();
-
-            public MessageBoxDriver(params DialogResult[] answers)
-            {
-                mAnswers = new Queue<DialogResult>(answers);
-                mTimer.Interval = 20;
-                mTimer.Tick += delegate { Answer(); };
-                mTimer.Start();
-            }
-
-            private void Answer()
-            {
-                foreach (Form form in new ArrayList(Application.OpenForms))
-                {
-                    if (form.GetType().Name != "MessageBoxForm" || mSeen.Contains(form))
-                        continue;
-                    mSeen.Add(form);
-                    FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    Texts.Add(text != null ? (string)text.GetValue(form) : form.Text);
-                    form.DialogResult = mAnswers.Count > 0 ? mAnswers.Dequeue() : DialogResult.OK;
-                }
-            }
-
-            public void Dispose()
-            {
-                mTimer.Dispose();
-            }
-        }
-
         private static void WriteCfg(EditorFixture fixture, params string[] lines)
         {
-            File.WriteAllLines(Path.Combine(fixture.Folder, "IntelHealthcare.cfg"), lines);
-        }
-
-        private static Hashtable ReadCfg(EditorFixture fixture)
-        {
-            Hashtable data = new Hashtable();
-            CfgMgr.ReadConfig(ref data, Path.Combine(fixture.Folder, "IntelHealthcare.cfg"));
-            return data;
+            File.WriteAllLines(Core.CfgFile(fixture), lines);
         }
 
         /// <summary>
-        /// Forgets the state one editor leaves in statics, as a fresh process would.
+        /// Each test leaves the statics as a new process has them.
         /// </summary>
-        private static void FreshProcess()
+        public void Dispose()
         {
-            typeof(CameraPortraitMode).GetField("_portraitInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            typeof(ConfigEditor).GetField("cfgExist", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-            ConfigEditor._bIsPortraitModeMismatchFound = false;
-            ConfigEditor.mUserCfgData.Clear();
-            ConfigEditor.mIndexedData.Clear();
-            ConfigEditor.arrRemovedData.Clear();
+            Core.Fresh();
         }
 
         /// <summary>
@@ -87,9 +38,9 @@ namespace CfgEditor.Tests
         /// </summary>
         private static void PrepareCfg(EditorFixture fixture, params string[] keyEndsAndValues)
         {
-            FreshProcess();
+            Core.Fresh();
             using (fixture.CreateEditor(false, true)) { }
-            Hashtable cfg = ReadCfg(fixture);
+            Hashtable cfg = Core.ReadCfg(Core.CfgFile(fixture));
             for (int i = 0; i < keyEndsAndValues.Length; i += 2)
             {
                 bool found = false;
@@ -106,43 +57,15 @@ namespace CfgEditor.Tests
             foreach (DictionaryEntry entry in cfg)
                 lines.Add(entry.Key + "=" + entry.Value);
             WriteCfg(fixture, lines.ToArray());
-            FreshProcess();
+            Core.Fresh();
         }
 
         private static string CfgValue(EditorFixture fixture, string keyEnd)
         {
-            foreach (DictionaryEntry entry in ReadCfg(fixture))
+            foreach (DictionaryEntry entry in Core.ReadCfg(Core.CfgFile(fixture)))
                 if (entry.Key.ToString().EndsWith(keyEnd))
                     return entry.Value.ToString();
             return null;
-        }
-
-        /// <summary>
-        /// Shows the editor, selects the tree node and returns the value cell of the key.
-        /// </summary>
-        private static DataGridViewCell ShowCell(ConfigEditor editor, string nodeName, string keyEnd)
-        {
-            editor.Show();
-            TreeView tree = (TreeView)editor.Controls.Find("treeView1", true)[0];
-            tree.SelectedNode = tree.Nodes.Find(nodeName, true)[0];
-            foreach (DataGridViewRow row in ConfigEditor.dgvWrapperControl.Rows)
-                if (row.Cells[0].Tag != null && row.Cells[0].Tag.ToString().EndsWith(keyEnd))
-                    return row.Cells[1];
-            return null;
-        }
-
-        /// <summary>
-        /// The user's edit of a cell: it becomes the current cell and takes the value.
-        /// </summary>
-        private static void Edit(DataGridViewCell cell, string value)
-        {
-            cell.DataGridView.CurrentCell = cell;
-            cell.Value = value;
-        }
-
-        private static void Apply(ConfigEditor editor)
-        {
-            ((Button)editor.Controls.Find("BtnApply", true)[0]).PerformClick();
         }
 
         [Fact]
@@ -151,11 +74,12 @@ namespace CfgEditor.Tests
             using (EditorFixture fixture = new EditorFixture())
             {
                 PrepareCfg(fixture, "Symbology/Code39", "1", Handler + "BC-ScanTypes", "Code39,Code128");
-                using (MessageBoxDriver boxes = new MessageBoxDriver(DialogResult.Yes))
-                using (ConfigEditor editor = fixture.CreateEditor())
+                using (Core.Driver boxes = new Core.Driver(DialogResult.Yes))
+                using (ConfigEditor editor = Core.Start(fixture))
                 {
-                    Edit(ShowCell(editor, "Barcode Scanner", "Symbology/Code39"), "0");
-                    Apply(editor);
+                    Core.Select(editor, "Barcode Scanner");
+                    Core.Edit(editor, "Symbology/Code39", "0");
+                    Core.Click(editor, "BtnApply");
                     Assert.Equal(new[] { Resources.IDS_DISABLESYMBOLOGY }, boxes.Texts.ToArray());
                 }
                 Assert.Equal("0", CfgValue(fixture, "Symbology/Code39"));
@@ -169,12 +93,12 @@ namespace CfgEditor.Tests
             using (EditorFixture fixture = new EditorFixture())
             {
                 PrepareCfg(fixture, "Symbology/Code39", "1", Handler + "BC-ScanTypes", "Code39,Code128");
-                using (MessageBoxDriver boxes = new MessageBoxDriver(DialogResult.No))
-                using (ConfigEditor editor = fixture.CreateEditor())
+                using (Core.Driver boxes = new Core.Driver(DialogResult.No))
+                using (ConfigEditor editor = Core.Start(fixture))
                 {
-                    DataGridViewCell cell = ShowCell(editor, "Barcode Scanner", "Symbology/Code39");
-                    Edit(cell, "0");
-                    Assert.Equal("1", cell.Value);
+                    Core.Select(editor, "Barcode Scanner");
+                    Core.Edit(editor, "Symbology/Code39", "0");
+                    Assert.Equal("1", Core.Row(editor, "Symbology/Code39").Cells[1].Value);
                     Assert.Single(boxes.Texts);
                     foreach (object key in ConfigEditor.mUserCfgData.Keys)
                         Assert.DoesNotContain("Symbology/Code39", key.ToString());
@@ -190,11 +114,12 @@ namespace CfgEditor.Tests
             using (EditorFixture fixture = new EditorFixture())
             {
                 PrepareCfg(fixture, "Symbology/Code39", "1", "AutomaticSymbologySync", "1", Handler + "BC-ScanTypes", "Code39");
-                using (MessageBoxDriver boxes = new MessageBoxDriver())
-                using (ConfigEditor editor = fixture.CreateEditor())
+                using (Core.Driver boxes = new Core.Driver())
+                using (ConfigEditor editor = Core.Start(fixture))
                 {
-                    Edit(ShowCell(editor, "Barcode Scanner", "Symbology/Code39"), "0");
-                    Apply(editor);
+                    Core.Select(editor, "Barcode Scanner");
+                    Core.Edit(editor, "Symbology/Code39", "0");
+                    Core.Click(editor, "BtnApply");
                     Assert.Empty(boxes.Texts);
                 }
                 Assert.Equal("0", CfgValue(fixture, "Symbology/Code39"));
@@ -208,11 +133,12 @@ namespace CfgEditor.Tests
             using (EditorFixture fixture = new EditorFixture())
             {
                 PrepareCfg(fixture, "Symbology/EAN13", "0");
-                using (MessageBoxDriver boxes = new MessageBoxDriver())
-                using (ConfigEditor editor = fixture.CreateEditor())
+                using (Core.Driver boxes = new Core.Driver())
+                using (ConfigEditor editor = Core.Start(fixture))
                 {
-                    Edit(ShowCell(editor, "Barcode Scanner", "Symbology/EAN13"), "1");
-                    Apply(editor);
+                    Core.Select(editor, "Barcode Scanner");
+                    Core.Edit(editor, "Symbology/EAN13", "1");
+                    Core.Click(editor, "BtnApply");
                     Assert.Equal(new[] { Resources.IDS_PLUGINSYMBOLOGYENABLEDMSG }, boxes.Texts.ToArray());
                 }
                 Assert.Equal("1", CfgValue(fixture, "Symbology/EAN13"));
@@ -225,7 +151,7 @@ namespace CfgEditor.Tests
             using (EditorFixture fixture = new EditorFixture())
             {
                 PrepareCfg(fixture, "Symbology/Code39", "1", "Symbology/Code128", "0", "Symbology/EAN13", "1");
-                using (ConfigEditor editor = fixture.CreateEditor())
+                using (ConfigEditor editor = Core.Start(fixture))
                 {
                     // The grid builds a scan-types cell from the handler template's values.
                     XmlNode values = XMLMgr.getXMLMgr().GetTemplateNode("BarcodeDefaultHandler", false).SelectSingleNode(".//item[@key='BC-ScanTypes']/values");
@@ -245,13 +171,13 @@ namespace CfgEditor.Tests
             using (EditorFixture fixture = new EditorFixture())
             {
                 PrepareCfg(fixture, "Symbology/Code128", "0", "Symbology/EAN13", "0", Handler + "BC-ScanTypes", "Code39,Code128,EAN13");
-                using (MessageBoxDriver boxes = new MessageBoxDriver())
-                using (fixture.CreateEditor())
+                using (Core.Driver boxes = new Core.Driver())
+                using (Core.Start(fixture))
                     Assert.Equal(new[] { Resources.IDS_SYMBOLOGIESMSG + " Code128,EAN13" }, boxes.Texts.ToArray());
                 Assert.Equal("Code39", CfgValue(fixture, Handler + "BC-ScanTypes"));
 
                 PrepareCfg(fixture, "Symbology/Code39", "0", "Symbology/Code128", "1", Handler + "BC-ScanTypes", "Code39,Code128");
-                using (MessageBoxDriver boxes = new MessageBoxDriver())
+                using (Core.Driver boxes = new Core.Driver())
                 using (fixture.CreateEditor(false, true))
                     Assert.Empty(boxes.Texts);
                 Assert.Equal("Code128", CfgValue(fixture, Handler + "BC-ScanTypes"));
@@ -264,8 +190,8 @@ namespace CfgEditor.Tests
             using (EditorFixture fixture = new EditorFixture())
             {
                 PrepareCfg(fixture, "/EnablePortraitMode", "1", "/CA-EnablePortraitMode", "0");
-                using (MessageBoxDriver boxes = new MessageBoxDriver())
-                using (fixture.CreateEditor())
+                using (Core.Driver boxes = new Core.Driver())
+                using (Core.Start(fixture))
                     Assert.Equal(new[] { Resources.IDS_CAPORTRAITMISMATCH + " " + Resources.IDS_TRUE }, boxes.Texts.ToArray());
                 Assert.Equal("1", CfgValue(fixture, "/EnablePortraitMode"));
                 Assert.Equal("1", CfgValue(fixture, "/CA-EnablePortraitMode"));
@@ -278,11 +204,12 @@ namespace CfgEditor.Tests
             using (EditorFixture fixture = new EditorFixture())
             {
                 PrepareCfg(fixture, "EnablePortraitMode", "0");
-                using (MessageBoxDriver boxes = new MessageBoxDriver())
-                using (ConfigEditor editor = fixture.CreateEditor())
+                using (Core.Driver boxes = new Core.Driver())
+                using (ConfigEditor editor = Core.Start(fixture))
                 {
-                    Edit(ShowCell(editor, "Camera", "/CA-EnablePortraitMode"), "1");
-                    Apply(editor);
+                    Core.Select(editor, "Camera");
+                    Core.Edit(editor, "/CA-EnablePortraitMode", "1");
+                    Core.Click(editor, "BtnApply");
                     Assert.Empty(boxes.Texts);
                 }
                 Assert.Equal("1", CfgValue(fixture, "/EnablePortraitMode"));
@@ -303,10 +230,10 @@ namespace CfgEditor.Tests
                 try
                 {
                     PrepareCfg(fixture, camera + "SymTest.exe*CA-DefaultPath", "/old", camera + "CA-DefaultImageType", "bmp");
-                    using (ConfigEditor editor = fixture.CreateEditor())
+                    using (ConfigEditor editor = Core.Start(fixture))
                     {
-                        ShowCell(editor, "Camera", "");
-                        Apply(editor);
+                        Core.Select(editor, "Camera");
+                        Core.Click(editor, "BtnApply");
                     }
                     Assert.Equal("/tmp/mru-pictures", CfgValue(fixture, camera + "SymTest.exe*CA-DefaultPath"));
                     Assert.Equal("png", CfgValue(fixture, camera + "CA-DefaultImageType"));
@@ -399,7 +326,7 @@ namespace CfgEditor.Tests
         [Fact]
         public void PortraitKeysShareOneValueAndThePluginKeyWins()
         {
-            FreshProcess();
+            Core.Fresh();
             CameraPortraitMode portrait = CameraPortraitMode.GetPortraitInstance();
             const string ca = "/Intel/HealthcareSDK/Plugins/Plugin[3]/CA-EnablePortraitMode";
             const string plain = "/Intel/HealthcareSDK/Plugins/Plugin[3]/EnablePortraitMode";
@@ -412,7 +339,7 @@ namespace CfgEditor.Tests
             Assert.Equal("1", portrait.KeyValue);
 
             // The key without the CA- prefix wins, whichever comes first.
-            FreshProcess();
+            Core.Fresh();
             portrait = CameraPortraitMode.GetPortraitInstance();
             ConfigEditor._bIsCFGEditorLaunched = true;
             portrait.AddNewKeyBase(ca, "1");
@@ -420,7 +347,7 @@ namespace CfgEditor.Tests
             Assert.True(ConfigEditor._bIsPortraitModeMismatchFound);
             Assert.False(ConfigEditor._bIsCFGEditorLaunched);
             Assert.Equal("0", portrait.KeyValue);
-            FreshProcess();
+            Core.Fresh();
             portrait = CameraPortraitMode.GetPortraitInstance();
             ConfigEditor._bIsCFGEditorLaunched = true;
             portrait.AddNewKeyBase(plain, "0");
@@ -429,7 +356,7 @@ namespace CfgEditor.Tests
             Assert.Equal("0", portrait.KeyValue);
 
             // Outside reading the CFG a difference is not a mismatch.
-            FreshProcess();
+            Core.Fresh();
             portrait = CameraPortraitMode.GetPortraitInstance();
             ConfigEditor._bIsCFGEditorLaunched = false;
             portrait.AddNewKeyBase(plain, "0");
@@ -443,7 +370,7 @@ namespace CfgEditor.Tests
             Assert.Equal("1", ConfigEditor.mUserCfgData[plain]);
             Assert.Equal("1", ConfigEditor.mIndexedData[plain]);
             Assert.Equal("1", ConfigEditor.mUserCfgData[ca]);
-            FreshProcess();
+            Core.Fresh();
         }
     }
 }
