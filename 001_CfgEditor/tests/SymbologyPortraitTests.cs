@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
-using System.Xml;
 using Microsoft.Win32;
 using Xunit;
 
@@ -153,13 +151,13 @@ namespace CfgEditor.Tests
                 PrepareCfg(fixture, "Symbology/Code39", "1", "Symbology/Code128", "0", "Symbology/EAN13", "1");
                 using (ConfigEditor editor = Core.Start(fixture))
                 {
-                    // The grid builds a scan-types cell from the handler template's values.
-                    XmlNode values = XMLMgr.getXMLMgr().GetTemplateNode("BarcodeDefaultHandler", false).SelectSingleNode(".//item[@key='BC-ScanTypes']/values");
-                    MethodInfo create = typeof(ConfigEditor).GetMethod("CreateValuesControl", BindingFlags.NonPublic | BindingFlags.Instance);
-                    DataGridViewCheckedListbox cell = (DataGridViewCheckedListbox)create.Invoke(editor, new object[] { values, "0", Handler + "BC-ScanTypes" });
+                    TreeView tree = (TreeView)editor.Controls.Find("treeView1", true)[0];
+                    tree.SelectedNode = tree.Nodes.Find("Barcode handler", true)[0];
                     List<string> offered = new List<string>();
-                    foreach (AddValue value in (ArrayList)cell.DataSource)
-                        offered.Add(value.Value);
+                    foreach (DataGridViewRow row in ((DataGridView)editor.Controls.Find("dgvDefaultHandlerParameters", true)[0]).Rows)
+                        if (row.Cells[0].Tag.ToString() == Handler + "BC-ScanTypes")
+                            foreach (AddValue value in (ArrayList)((DataGridViewCheckedListbox)row.Cells[1]).DataSource)
+                                offered.Add(value.Value);
                     Assert.Equal(new[] { "0", "Code39", "EAN13" }, offered.ToArray());
                 }
             }
