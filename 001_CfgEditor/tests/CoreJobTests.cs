@@ -176,7 +176,7 @@ namespace CfgEditor.Tests
                     List<string> texts = new List<string>();
                     foreach (TreeNode node in Core.Field<TreeView>(editor, "treeView1").Nodes[0].Nodes)
                         texts.Add(node.Text);
-                    Assert.Equal(new[] { "General", "ToolTray", "Loopback", "Barcode Scanner", "Camera", "Device Control", "RFID Reader" }, texts);
+                    Assert.Equal(new[] { "General", "Devices", "ToolTray", "Loopback", "Barcode Scanner", "Camera", "Device Control", "RFID Reader" }, texts);
                     Assert.Equal("Port[0]", Core.Select(editor, "Loopback", "Port[0]").Text);
                     Assert.Equal("Display", Core.Select(editor, "ToolTray", "Display").Text);
                     Assert.Equal("Applications", Core.Select(editor, "ToolTray", "Applications").Text);
@@ -212,7 +212,7 @@ namespace CfgEditor.Tests
 
                     // The plugin section shows its device and plugin items under its index.
                     Core.Select(editor, "Barcode Scanner");
-                    Assert.NotNull(Core.Row(editor, "/Plugins/Plugin[0]/Device[0]/Port"));
+                    Assert.Equal("5", Core.Row(editor, "/Plugins/Plugin[0]/Device[0]/Timeout").Cells[1].Value);
                     Assert.NotNull(Core.Row(editor, "/Plugins/Plugin[0]/Location"));
 
                     TreeView tree = Core.Field<TreeView>(editor, "treeView1");
