@@ -281,6 +281,7 @@ namespace CfgEditor.Tests
         {
             using (EditorFixture fixture = new EditorFixture())
             using (ConfigEditor editor = Core.Start(fixture))
+            using (Core.Driver driver = new Core.Driver())
             {
                 ToolStripMenuItem lastKnownGood = Core.Field<ToolStripMenuItem>(editor, "restoreLastknownGoodSettingsToolStripMenuItem");
                 ToolStripMenuItem tools = Core.Field<ToolStripMenuItem>(editor, "optionsToolStripMenuItem");
@@ -314,6 +315,7 @@ namespace CfgEditor.Tests
                 Assert.Equal("2", Core.Cfg(fixture, "/Intel/HealthcareSDK/General/LogLevel"));
                 Assert.Equal("IntelHealthcareService", Core.Cfg(fixture, "/Intel/HealthcareSDK/General/ServiceName"));
                 Assert.Equal("Loopback", Core.Cfg(fixture, "/Intel/HealthcareSDK/Loopback/Port[0]/Name"));
+                Assert.Empty(driver.Texts);
             }
         }
 
