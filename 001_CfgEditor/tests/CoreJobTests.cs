@@ -163,6 +163,7 @@ namespace CfgEditor.Tests
         public void FirstStartCreatesTheCfgAndTheTreeShowsTheSections()
         {
             using (EditorFixture fixture = new EditorFixture())
+            using (Core.Driver driver = new Core.Driver())
             {
                 Assert.False(File.Exists(Core.CfgFile(fixture)));
                 using (ConfigEditor editor = Core.Start(fixture))
@@ -190,8 +191,14 @@ namespace CfgEditor.Tests
         public void SelectingASectionShowsItsValuesDescriptionAndTooltip()
         {
             using (EditorFixture fixture = new EditorFixture())
+            using (Core.Driver driver = new Core.Driver())
             {
-                File.WriteAllLines(Core.CfgFile(fixture), new[] { "/Intel/HealthcareSDK/General/LogLevel=4" });
+                Core.Start(fixture).Dispose();
+                List<string> lines = new List<string>();
+                foreach (string line in File.ReadAllLines(Core.CfgFile(fixture)))
+                    if (!line.Contains("General/ServiceName="))
+                        lines.Add(line.Replace("General/LogLevel=2", "General/LogLevel=4"));
+                File.WriteAllLines(Core.CfgFile(fixture), lines.ToArray());
                 using (ConfigEditor editor = Core.Start(fixture))
                 {
                     Core.Select(editor, "General");
