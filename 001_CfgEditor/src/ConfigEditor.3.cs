@@ -170,6 +170,9 @@ namespace CfgEditor
         public void LoadUI()
         {
             InitializeComponent();
+            // Made here, not on the first combo edit, where Mono's lazily made one rebinds the
+            // grid and ends that edit.
+            BindingContext = new BindingContext();
             FormClosing += new FormClosingEventHandler(ConfigEditor_FormClosing);
             RegisterDataGridViewEvents();
             RegisterTreeviewEvents();
@@ -630,8 +633,12 @@ namespace CfgEditor
             XmlNode selectedXmlNode = GetKeyBaseNode(node);
             XmlNode clonedXmlNode = selectedXmlNode.Clone();
             string actualValue = selectedXmlNode.InnerText.ToString();
+            // As in CheckForDefaultHandlerTemplateChange: a key base ending in "*" becomes a folder,
+            // and "DefaultHandler/" goes in only where the key base lacks it.
+            if (!actualValue.EndsWith("/"))
+                actualValue = actualValue.TrimEnd('*') + "/";
 
-            clonedXmlNode.InnerText = actualValue.Replace("[###]/[###]", ("DefaultHandler/" + strDLLName));
+            clonedXmlNode.InnerText = actualValue.Replace("[###]/[###]", ((actualValue.Contains("DefaultHandler") ? "" : "DefaultHandler/") + strDLLName));
             if (node["configgroup"] != null)
             {
                 node["configgroup"].ReplaceChild(clonedXmlNode, selectedXmlNode);

@@ -1,35 +1,32 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace CfgEditor.Interop
 {
     /// <summary>
-    /// Window messages to the tool tray. Compile-level skeleton; the real logic replaces it.
+    /// Window messages to the tool tray (user32)
     /// </summary>
-    public static class MCAMessage
+    internal static class MCAMessage
     {
         /// <summary>
         /// Flags of SendMessageTimeout
         /// </summary>
-        public enum SendMessageTimeoutFlags : uint
+        internal enum SendMessageTimeoutFlags : uint
         {
-            SMTO_NORMAL = 0
+            SMTO_NORMAL = 0x0000,
         }
 
         /// <summary>
-        /// Finds a top level window
+        /// Finds a top level window by class and window name
         /// </summary>
-        public static IntPtr FindWindow(string lpClassName, string lpWindowName)
-        {
-            return IntPtr.Zero;
-        }
+        [DllImport("user32.dll")]
+        internal static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
 
         /// <summary>
-        /// Sends a message and waits at most the timeout
+        /// Sends a message to a window and waits at most the timeout (ms)
         /// </summary>
-        public static IntPtr SendMessageTimeout(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam, SendMessageTimeoutFlags flags, uint timeout, out IntPtr result)
-        {
-            result = IntPtr.Zero;
-            return IntPtr.Zero;
-        }
+        [DllImport("user32.dll")]
+        internal static extern IntPtr SendMessageTimeout(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam,
+            SendMessageTimeoutFlags fuFlags, uint uTimeout, out IntPtr lpdwResult);
     }
 }
