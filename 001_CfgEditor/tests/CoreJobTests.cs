@@ -166,6 +166,7 @@ namespace CfgEditor.Tests
         public void FirstStartCreatesTheCfgAndTheTreeShowsTheSections()
         {
             using (EditorFixture fixture = new EditorFixture())
+            using (Core.Driver driver = new Core.Driver())
             {
                 Assert.False(File.Exists(Core.CfgFile(fixture)));
                 using (ConfigEditor editor = Core.Start(fixture))
@@ -179,7 +180,7 @@ namespace CfgEditor.Tests
                     List<string> texts = new List<string>();
                     foreach (TreeNode node in Core.Field<TreeView>(editor, "treeView1").Nodes[0].Nodes)
                         texts.Add(node.Text);
-                    Assert.Equal(new[] { "General", "ToolTray", "Loopback", "Barcode Scanner", "Camera", "Device Control", "RFID Reader" }, texts);
+                    Assert.Equal(new[] { "General", "Devices", "ToolTray", "Loopback", "Barcode Scanner", "Camera", "Device Control", "RFID Reader" }, texts);
                     Assert.Equal("Port[0]", Core.Select(editor, "Loopback", "Port[0]").Text);
                     Assert.Equal("Display", Core.Select(editor, "ToolTray", "Display").Text);
                     Assert.Equal("Applications", Core.Select(editor, "ToolTray", "Applications").Text);
@@ -193,8 +194,14 @@ namespace CfgEditor.Tests
         public void SelectingASectionShowsItsValuesDescriptionAndTooltip()
         {
             using (EditorFixture fixture = new EditorFixture())
+            using (Core.Driver driver = new Core.Driver())
             {
-                File.WriteAllLines(Core.CfgFile(fixture), new[] { "/Intel/HealthcareSDK/General/LogLevel=4" });
+                Core.Start(fixture).Dispose();
+                List<string> lines = new List<string>();
+                foreach (string line in File.ReadAllLines(Core.CfgFile(fixture)))
+                    if (!line.Contains("General/ServiceName="))
+                        lines.Add(line.Replace("General/LogLevel=2", "General/LogLevel=4"));
+                File.WriteAllLines(Core.CfgFile(fixture), lines.ToArray());
                 using (ConfigEditor editor = Core.Start(fixture))
                 {
                     Core.Select(editor, "General");
@@ -215,7 +222,7 @@ namespace CfgEditor.Tests
 
                     // The plugin section shows its device and plugin items under its index.
                     Core.Select(editor, "Barcode Scanner");
-                    Assert.NotNull(Core.Row(editor, "/Plugins/Plugin[0]/Device[0]/Port"));
+                    Assert.Equal("5", Core.Row(editor, "/Plugins/Plugin[0]/Device[0]/Timeout").Cells[1].Value);
                     Assert.NotNull(Core.Row(editor, "/Plugins/Plugin[0]/Location"));
 
                     TreeView tree = Core.Field<TreeView>(editor, "treeView1");
@@ -284,6 +291,7 @@ namespace CfgEditor.Tests
         {
             using (EditorFixture fixture = new EditorFixture())
             using (ConfigEditor editor = Core.Start(fixture))
+            using (Core.Driver driver = new Core.Driver())
             {
                 ToolStripMenuItem lastKnownGood = Core.Field<ToolStripMenuItem>(editor, "restoreLastknownGoodSettingsToolStripMenuItem");
                 ToolStripMenuItem tools = Core.Field<ToolStripMenuItem>(editor, "optionsToolStripMenuItem");
@@ -317,6 +325,7 @@ namespace CfgEditor.Tests
                 Assert.Equal("2", Core.Cfg(fixture, "/Intel/HealthcareSDK/General/LogLevel"));
                 Assert.Equal("IntelHealthcareService", Core.Cfg(fixture, "/Intel/HealthcareSDK/General/ServiceName"));
                 Assert.Equal("Loopback", Core.Cfg(fixture, "/Intel/HealthcareSDK/Loopback/Port[0]/Name"));
+                Assert.Empty(driver.Texts);
             }
         }
 
