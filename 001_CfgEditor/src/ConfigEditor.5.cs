@@ -235,6 +235,19 @@ namespace CfgEditor
                             }
                             if (strKey.Contains("/Symbology/"))
                             {
+                                // Mono's combo cell keeps the chosen entry's shown name; the entry's
+                                // value is acted on.
+                                DataGridViewComboBoxCell comboCell = row.Cells[Value.Index] as DataGridViewComboBoxCell;
+                                if (comboCell != null && comboCell.DataSource != null)
+                                {
+                                    foreach (AddValue entry in (ArrayList) comboCell.DataSource)
+                                    {
+                                        if (entry.Display == cellValue)
+                                        {
+                                            cellValue = entry.Value;
+                                        }
+                                    }
+                                }
                                 int symbologyId;
                                 // A numeric symbology value whose plugin update fails stops all
                                 // further handling of this change, including validation.
