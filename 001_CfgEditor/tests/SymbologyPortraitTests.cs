@@ -66,6 +66,18 @@ namespace CfgEditor.Tests
             return null;
         }
 
+        /// <summary>
+        /// Picks an entry of the key's value list as the user does: the cell's list editor opens,
+        /// the entry is chosen, then another cell is clicked.
+        /// </summary>
+        private static void Choose(ConfigEditor editor, string keyEnd, string value)
+        {
+            editor.dataGridView1.CurrentCell = Core.Row(editor, keyEnd).Cells[1];
+            Assert.True(editor.dataGridView1.BeginEdit(true));
+            ((ComboBox)editor.dataGridView1.EditingControl).SelectedValue = value;
+            editor.dataGridView1.CurrentCell = editor.dataGridView1.Rows[0].Cells[0];
+        }
+
         [Fact]
         public void DisablingAScannedSymbologyAsksAndOnYesDropsItFromTheHandlers()
         {
@@ -76,7 +88,7 @@ namespace CfgEditor.Tests
                 using (ConfigEditor editor = Core.Start(fixture))
                 {
                     Core.Select(editor, "Barcode Scanner");
-                    Core.Edit(editor, "Symbology/Code39", "0");
+                    Choose(editor, "Symbology/Code39", "0");
                     Core.Click(editor, "BtnApply");
                     Assert.Equal(new[] { Resources.IDS_DISABLESYMBOLOGY }, boxes.Texts.ToArray());
                 }
@@ -95,7 +107,7 @@ namespace CfgEditor.Tests
                 using (ConfigEditor editor = Core.Start(fixture))
                 {
                     Core.Select(editor, "Barcode Scanner");
-                    Core.Edit(editor, "Symbology/Code39", "0");
+                    Choose(editor, "Symbology/Code39", "0");
                     Assert.Equal("1", Core.Row(editor, "Symbology/Code39").Cells[1].Value);
                     Assert.Single(boxes.Texts);
                     foreach (object key in ConfigEditor.mUserCfgData.Keys)
@@ -116,7 +128,7 @@ namespace CfgEditor.Tests
                 using (ConfigEditor editor = Core.Start(fixture))
                 {
                     Core.Select(editor, "Barcode Scanner");
-                    Core.Edit(editor, "Symbology/Code39", "0");
+                    Choose(editor, "Symbology/Code39", "0");
                     Core.Click(editor, "BtnApply");
                     Assert.Empty(boxes.Texts);
                 }
@@ -135,7 +147,7 @@ namespace CfgEditor.Tests
                 using (ConfigEditor editor = Core.Start(fixture))
                 {
                     Core.Select(editor, "Barcode Scanner");
-                    Core.Edit(editor, "Symbology/EAN13", "1");
+                    Choose(editor, "Symbology/EAN13", "1");
                     Core.Click(editor, "BtnApply");
                     Assert.Equal(new[] { Resources.IDS_PLUGINSYMBOLOGYENABLEDMSG }, boxes.Texts.ToArray());
                 }
@@ -206,7 +218,7 @@ namespace CfgEditor.Tests
                 using (ConfigEditor editor = Core.Start(fixture))
                 {
                     Core.Select(editor, "Camera");
-                    Core.Edit(editor, "/CA-EnablePortraitMode", "1");
+                    Choose(editor, "/CA-EnablePortraitMode", "1");
                     Core.Click(editor, "BtnApply");
                     Assert.Empty(boxes.Texts);
                 }
