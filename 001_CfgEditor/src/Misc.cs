@@ -1,0 +1,63 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.IO.Ports;
+using System.Management;
+using System.Xml;
+
+namespace CfgEditor
+{
+    /// <summary>
+    /// Static helpers. Compile-level skeleton; the real logic replaces it.
+    /// </summary>
+    public static class Misc
+    {
+        /// <summary>
+        /// Serial ports as AddValue entries, shown by name. A numeric item stores the port's
+        /// number (COM3 gives 3), any other item the name.
+        /// </summary>
+        public static ArrayList GetComPorts(bool numeric)
+        {
+            ArrayList ports = new ArrayList();
+            foreach (string port in SerialPort.GetPortNames())
+            {
+                string value = numeric ? port.Substring(port.TrimEnd("0123456789".ToCharArray()).Length) : port;
+                ports.Add(new AddValue(port, value));
+            }
+            return ports;
+        }
+
+        /// <summary>
+        /// Video capture devices as AddValue entries, by name: the /dev/video* devices, or on
+        /// Windows the camera and imaging devices. No device gives an empty list.
+        /// </summary>
+        public static ArrayList GetImageDevices()
+        {
+            ArrayList devices = new ArrayList();
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(
+                    "SELECT Name FROM Win32_PnPEntity WHERE PNPClass = 'Image' OR PNPClass = 'Camera'");
+                foreach (ManagementBaseObject device in searcher.Get())
+                    devices.Add(new AddValue((string)device["Name"], (string)device["Name"]));
+            }
+            else
+            {
+                string[] names = Directory.GetFiles("/dev", "video*");
+                Array.Sort(names);
+                foreach (string name in names)
+                    devices.Add(new AddValue(name, name));
+            }
+            return devices;
+        }
+
+        /// <summary>
+        /// Validates a cell value against its item definition
+        /// </summary>
+        public static bool Validate(XmlNode item, string value, string key, out string errorMessage)
+        {
+            errorMessage = string.Empty;
+            return true;
+        }
+    }
+}
