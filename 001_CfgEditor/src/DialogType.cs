@@ -8,8 +8,8 @@ namespace CfgEditor
     public enum DialogType
     {
         OpenFileDialog,
-        FolderBrowser,
         FolderBrowserDialog,
+        FolderBrowser = FolderBrowserDialog,
         RangePair
     }
 }
