@@ -170,6 +170,9 @@ namespace CfgEditor
         public void LoadUI()
         {
             InitializeComponent();
+            // Made here, not on the first combo edit, where Mono's lazily made one rebinds the
+            // grid and ends that edit.
+            BindingContext = new BindingContext();
             FormClosing += new FormClosingEventHandler(ConfigEditor_FormClosing);
             RegisterDataGridViewEvents();
             RegisterTreeviewEvents();

@@ -321,6 +321,11 @@ namespace CfgEditor
             {
                 ComboBox box;
                 box = (ComboBox)e.Control;
+                // Mono's combo editor starts on its first entry; the cell's own value is chosen.
+                if (dgvWrapperControl.CurrentCell.Value != null)
+                {
+                    box.SelectedValue = dgvWrapperControl.CurrentCell.Value;
+                }
                 box.SelectedValueChanged += tb_TextChanged;
                 comboControl = e.Control as DataGridViewComboBoxEditingControl;
                 if (comboControl != null)
@@ -787,6 +792,18 @@ namespace CfgEditor
                     if (row.Cells[Value.Index].GetType().Name == "DataGridViewCheckedListbox")
                     {
                         cellValue = ((DataGridViewCheckedListbox) row.Cells[Value.Index]).OrignalValue;
+                    }
+                    // Mono's combo cell keeps the chosen entry's shown name; its value is saved.
+                    else if ((row.Cells[Value.Index] is DataGridViewComboBoxCell) && (((DataGridViewComboBoxCell) row.Cells[Value.Index]).DataSource != null))
+                    {
+                        foreach (AddValue entry in (System.Collections.ArrayList) ((DataGridViewComboBoxCell) row.Cells[Value.Index]).DataSource)
+                        {
+                            if (entry.Display == cellValue)
+                            {
+                                cellValue = entry.Value;
+                                break;
+                            }
+                        }
                     }
                     XmlNode tag = (XmlNode) row.Cells[Value.Index].Tag;
                     xmlManager.GetITEMType(tag);
