@@ -1,0 +1,275 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Ports;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace CfgEditor.Tests
+{
+    /// <summary>
+    /// The grid's value editors (issue 5), each opened from its cell on the General page of the
+    /// editor as Main builds it, and the rules they rest on.
+    /// </summary>
+    public class ValueEditorTests
+    {
+        private const string GENERAL = "/Intel/HealthcareSDK/General/";
+
+        private static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        private static void Raise(Control control, string method, EventArgs e)
+        {
+            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { e.GetType() }, null).Invoke(control, new object[] { e });
+        }
+
+        /// <summary>Starts the editor with fresh statics and shows the General page</summary>
+        private static ConfigEditor StartOnGeneral(EditorFixture fixture)
+        {
+            XMLMgr.getXMLMgr().mSystemXmlDoc = null;
+            CfgMgr.CfgData.Clear();
+            XMLMgr.mIndexedDefaults.Clear();
+            ConfigEditor.mUserCfgData.Clear();
+            ConfigEditor.mIndexedData.Clear();
+            ConfigEditor.arrRemovedData.Clear();
+            ConfigEditor editor = fixture.CreateEditor();
+            editor.Show();
+            TreeView tree = Field<TreeView>(editor, "treeView1");
+            foreach (TreeNode node in tree.Nodes[0].Nodes)
+                if (node.Text == "General")
+                    tree.SelectedNode = node;
+            return editor;
+        }
+
+        private static DataGridViewCell Cell(ConfigEditor editor, string key)
+        {
+            foreach (DataGridViewRow row in editor.dataGridView1.Rows)
+                if (row.Cells[0].Tag.ToString() == GENERAL + key)
+                    return row.Cells[1];
+            return null;
+        }
+
+        /// <summary>
+        /// Picks the first port (and camera) of this machine, as a user must where those lists
+        /// lack the defaults, so their range error does not stop Apply
+        /// </summary>
+        private static void ChoosePorts(ConfigEditor editor)
+        {
+            foreach (string key in new string[] { "SerialPort", "SerialPortNumber", "Camera" })
+            {
+                DataGridViewComboBoxCell cell = (DataGridViewComboBoxCell)Cell(editor, key);
+                if (cell.DataSource == null)
+                    continue;
+                editor.dataGridView1.CurrentCell = cell;
+                cell.Value = ((AddValue)((ArrayList)cell.DataSource)[0]).Value;
+            }
+        }
+
+        private static string Apply(EditorFixture fixture, ConfigEditor editor, string key)
+        {
+            // A row error would stop Apply behind a message box.
+            foreach (DataGridViewRow row in editor.dataGridView1.Rows)
+                Assert.Equal("", row.ErrorText);
+            Field<Button>(editor, "BtnApply").PerformClick();
+            Hashtable cfg = new Hashtable();
+            CfgMgr.ReadConfig(ref cfg, Path.Combine(fixture.Folder, "IntelHealthcare.cfg"));
+            return (string)cfg[GENERAL + key];
+        }
+
+        /// <summary>
+        /// Runs the cell's "..." button; while its dialog is up, hands that dialog to answer
+        /// (which closes it) and returns the dialog's type name
+        /// </summary>
+        private static string RunButton(ConfigEditor editor, string key, Action<Form> answer)
+        {
+            DataGridViewCell cell = Cell(editor, key);
+            editor.dataGridView1.CurrentCell = cell;
+            editor.dataGridView1.BeginEdit(false);
+            TextAndButtonControl txbtn = Field<TextAndButtonControl>(editor, "txbtnControl");
+            Assert.True(txbtn.Visible);
+            string seen = null;
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 50;
+                timer.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms)
+                        if (form != editor && form.Modal && seen == null)
+                        {
+                            // Mono shows a common dialog in a form that names its dialog as owner.
+                            FieldInfo owner = form.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance);
+                            seen = (owner != null ? owner.GetValue(form) : form).GetType().Name;
+                            answer(form);
+                            break;
+                        }
+                };
+                timer.Start();
+                ((Button)txbtn.Controls[1]).PerformClick();
+            }
+            editor.dataGridView1.EndEdit();
+            return seen;
+        }
+
+        [Fact]
+        public void CheckedListOpensAtItsCellAndSavesTheCheckedValues()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            using (ConfigEditor editor = StartOnGeneral(fixture))
+            {
+                // Stored "1,2" is shown by display name.
+                DataGridViewCheckedListbox cell = (DataGridViewCheckedListbox)Cell(editor, "Notifications");
+                Assert.Equal("Sound,Balloon", cell.Value);
+
+                editor.dataGridView1.CurrentCell = cell;
+                Raise(editor.dataGridView1, "OnCellClick", new DataGridViewCellEventArgs(cell.ColumnIndex, cell.RowIndex));
+                CheckedListPopup popup = null;
+                foreach (Form form in Application.OpenForms)
+                    popup = form as CheckedListPopup ?? popup;
+                Assert.NotNull(popup);
+                Assert.Equal(editor.dataGridView1.PointToScreen(editor.dataGridView1.GetCellDisplayRectangle(1, cell.RowIndex, true).Location).X, popup.Location.X);
+
+                // The current choices come checked; the new choice goes back as display names
+                // and stored values.
+                CheckedListBox list = (CheckedListBox)popup.Controls[0];
+                List<string> names = new List<string>();
+                foreach (AddValue entry in list.CheckedItems)
+                    names.Add(entry.Display);
+                Assert.Equal(new string[] { "Sound", "Balloon" }, names);
+                list.SetItemChecked(0, false);
+                list.SetItemChecked(2, true);
+                Raise(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
+                popup.Close();
+                Assert.Equal("Balloon,Log", cell.Value);
+                Assert.Equal("2,3", cell.OrignalValue);
+
+                ChoosePorts(editor);
+                Assert.Equal("2,3", Apply(fixture, editor, "Notifications"));
+
+                // Nothing checked gives empty lists.
+                popup = new CheckedListPopup(cell);
+                list = (CheckedListBox)popup.Controls[0];
+                popup.Show();
+                for (int i = 0; i < list.Items.Count; i++)
+                    list.SetItemChecked(i, false);
+                Raise(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
+                popup.Close();
+                Assert.Equal("", cell.Value);
+                Assert.Equal("", cell.OrignalValue);
+            }
+        }
+
+        [Fact]
+        public void RangePairButtonEditsThePairInTheDefaultsForm()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            using (ConfigEditor editor = StartOnGeneral(fixture))
+            {
+                string shown = null;
+                string seen = RunButton(editor, "WorkHours", delegate(Form form)
+                {
+                    RangePairDialog dialog = (RangePairDialog)form;
+                    shown = dialog.Range;
+                    dialog.Range = "9, 18";
+                    dialog.AcceptButton.PerformClick();
+                });
+                Assert.Equal("RangePairDialog", seen);
+                Assert.Equal("8,17", shown);
+                ChoosePorts(editor);
+                Assert.Equal("9,18", Apply(fixture, editor, "WorkHours"));
+
+                // A part that is not a number reads as 0.
+                using (RangePairDialog dialog = new RangePairDialog())
+                {
+                    dialog.Range = "x";
+                    Assert.Equal("0,0", dialog.Range);
+                }
+            }
+        }
+
+        [Fact]
+        public void FileAndFolderButtonsOpenTheirDialogs()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            using (ConfigEditor editor = StartOnGeneral(fixture))
+            {
+                // The grid asks for DialogType.FolderBrowser; the control opens the folder
+                // browser for it.
+                Assert.Equal("FolderBrowserDialog", RunButton(editor, "LogFolder", delegate(Form form) { form.DialogResult = DialogResult.Cancel; }));
+                Assert.Equal("OpenFileDialog", RunButton(editor, "LogFile", delegate(Form form) { form.DialogResult = DialogResult.Cancel; }));
+            }
+        }
+        [Fact]
+        public void ComboEditorsStartOnTheCellsValueAndSaveTheEntrysValue()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            using (ConfigEditor editor = StartOnGeneral(fixture))
+            {
+                // Virtual keys are shown by name and stored by code: VK_A is 65.
+                DataGridViewCell cell = Cell(editor, "HotKey");
+                editor.dataGridView1.CurrentCell = cell;
+                editor.dataGridView1.BeginEdit(false);
+                ComboBox box = (ComboBox)editor.dataGridView1.EditingControl;
+                Assert.Equal("65", box.SelectedValue);
+                box.SelectedValue = "66";
+                editor.dataGridView1.EndEdit();
+                Assert.Equal("66", ConfigEditor.mUserCfgData[GENERAL + "HotKey"]);
+
+                // No camera here gives a combo with nothing to choose.
+                DataGridViewComboBoxCell camera = (DataGridViewComboBoxCell)Cell(editor, "Camera");
+                Assert.Equal(Misc.GetImageDevices().Count > 0, camera.DataSource != null);
+
+                ChoosePorts(editor);
+                Assert.Equal("66", Apply(fixture, editor, "HotKey"));
+            }
+        }
+
+        [Fact]
+        public void PortsAreNamedOrNumberedAndCamerasAreTheVideoDevices()
+        {
+            string[] names = SerialPort.GetPortNames();
+            ArrayList named = Misc.GetComPorts(false);
+            ArrayList numbered = Misc.GetComPorts(true);
+            Assert.Equal(names.Length, named.Count);
+            Assert.Equal(names.Length, numbered.Count);
+            for (int i = 0; i < names.Length; i++)
+            {
+                AddValue byName = (AddValue)named[i];
+                AddValue byNumber = (AddValue)numbered[i];
+                Assert.Equal(names[i], byName.Display);
+                Assert.Equal(names[i], byName.Value);
+                Assert.Equal(names[i], byNumber.Display);
+                // COM3 and /dev/ttyS3 are both port 3.
+                Assert.Matches("^[0-9]+$", byNumber.Value);
+                Assert.EndsWith(byNumber.Value, names[i]);
+            }
+
+            string[] video = Directory.Exists("/dev") ? Directory.GetFiles("/dev", "video*") : new string[0];
+            ArrayList cameras = Misc.GetImageDevices();
+            Assert.Equal(video.Length, cameras.Count);
+            foreach (AddValue camera in cameras)
+                Assert.Contains(camera.Value, video);
+        }
+
+        [Fact]
+        public void DescriptionCopyPutsTheSelectedDescriptionOnTheClipboard()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            using (ConfigEditor editor = StartOnGeneral(fixture))
+            {
+                RichTextBox description = Field<RichTextBox>(editor, "rtbxKeyDescription");
+                Assert.Contains("Amount of detail written to the log.", description.Text);
+                description.Select(description.Text.IndexOf("Amount"), "Amount of detail".Length);
+                Raise(description, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0));
+                Assert.Same(Field<ContextMenuStrip>(editor, "ctxmnuCopy"), description.ContextMenuStrip);
+                ToolStripMenuItem copy = Field<ToolStripMenuItem>(editor, "mnuItemCopy");
+                Assert.True(copy.Enabled);
+                copy.PerformClick();
+                Assert.Equal("Amount of detail", Clipboard.GetText());
+            }
+        }
+    }
+}
