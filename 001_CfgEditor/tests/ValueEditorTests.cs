@@ -15,7 +15,7 @@ namespace CfgEditor.Tests
     /// </summary>
     public class ValueEditorTests
     {
-        private const string GENERAL = "/Intel/HealthcareSDK/General/";
+        private const string SDK = "/Intel/HealthcareSDK/";
 
         private static T Field<T>(object owner, string name)
         {
@@ -38,35 +38,54 @@ namespace CfgEditor.Tests
             ConfigEditor.arrRemovedData.Clear();
             ConfigEditor editor = fixture.CreateEditor();
             editor.Show();
+            Show(editor, "General");
+            return editor;
+        }
+
+        private static void Show(ConfigEditor editor, string section)
+        {
             TreeView tree = Field<TreeView>(editor, "treeView1");
             foreach (TreeNode node in tree.Nodes[0].Nodes)
-                if (node.Text == "General")
+                if (node.Text == section)
                     tree.SelectedNode = node;
-            return editor;
         }
 
         private static DataGridViewCell Cell(ConfigEditor editor, string key)
         {
             foreach (DataGridViewRow row in editor.dataGridView1.Rows)
-                if (row.Cells[0].Tag.ToString() == GENERAL + key)
+                if (row.Cells[0].Tag.ToString() == SDK + key)
                     return row.Cells[1];
             return null;
         }
 
         /// <summary>
-        /// Picks the first port (and camera) of this machine, as a user must where those lists
-        /// lack the defaults, so their range error does not stop Apply
+        /// Picks the first entry for each Devices row whose list lacks its value, as a user must,
+        /// so that row's range error does not stop Apply
         /// </summary>
-        private static void ChoosePorts(ConfigEditor editor)
+        private static void ChooseDevices(ConfigEditor editor)
         {
-            foreach (string key in new string[] { "SerialPort", "SerialPortNumber", "Camera" })
+            foreach (string key in new string[] { "Devices/SerialPort", "Devices/SerialPortNumber", "Devices/Camera" })
             {
                 DataGridViewComboBoxCell cell = (DataGridViewComboBoxCell)Cell(editor, key);
-                if (cell.DataSource == null)
+                if (cell.OwningRow.ErrorText == "")
                     continue;
                 editor.dataGridView1.CurrentCell = cell;
                 cell.Value = ((AddValue)((ArrayList)cell.DataSource)[0]).Value;
             }
+        }
+
+        /// <summary>Opens the cell's combo editor, which must start on the cell's value, and picks a value</summary>
+        private static string Choose(ConfigEditor editor, string key, string value)
+        {
+            DataGridViewCell cell = Cell(editor, key);
+            editor.dataGridView1.CurrentCell = cell;
+            editor.dataGridView1.BeginEdit(false);
+            ComboBox box = (ComboBox)editor.dataGridView1.EditingControl;
+            Assert.Equal(cell.Value, box.SelectedValue ?? "");
+            box.SelectedValue = value;
+            string text = box.Text;
+            editor.dataGridView1.EndEdit();
+            return text;
         }
 
         private static string Apply(EditorFixture fixture, ConfigEditor editor, string key)
@@ -77,7 +96,7 @@ namespace CfgEditor.Tests
             Field<Button>(editor, "BtnApply").PerformClick();
             Hashtable cfg = new Hashtable();
             CfgMgr.ReadConfig(ref cfg, Path.Combine(fixture.Folder, "IntelHealthcare.cfg"));
-            return (string)cfg[GENERAL + key];
+            return (string)cfg[SDK + key];
         }
 
         /// <summary>
@@ -121,7 +140,7 @@ namespace CfgEditor.Tests
             using (ConfigEditor editor = StartOnGeneral(fixture))
             {
                 // Stored "1,2" is shown by display name.
-                DataGridViewCheckedListbox cell = (DataGridViewCheckedListbox)Cell(editor, "Notifications");
+                DataGridViewCheckedListbox cell = (DataGridViewCheckedListbox)Cell(editor, "General/Notifications");
                 Assert.Equal("Sound,Balloon", cell.Value);
 
                 editor.dataGridView1.CurrentCell = cell;
@@ -146,8 +165,7 @@ namespace CfgEditor.Tests
                 Assert.Equal("Balloon,Log", cell.Value);
                 Assert.Equal("2,3", cell.OrignalValue);
 
-                ChoosePorts(editor);
-                Assert.Equal("2,3", Apply(fixture, editor, "Notifications"));
+                Assert.Equal("2,3", Apply(fixture, editor, "General/Notifications"));
 
                 // Nothing checked gives empty lists.
                 popup = new CheckedListPopup(cell);
@@ -169,7 +187,7 @@ namespace CfgEditor.Tests
             using (ConfigEditor editor = StartOnGeneral(fixture))
             {
                 string shown = null;
-                string seen = RunButton(editor, "WorkHours", delegate(Form form)
+                string seen = RunButton(editor, "General/WorkHours", delegate(Form form)
                 {
                     RangePairDialog dialog = (RangePairDialog)form;
                     shown = dialog.Range;
@@ -178,8 +196,7 @@ namespace CfgEditor.Tests
                 });
                 Assert.Equal("RangePairDialog", seen);
                 Assert.Equal("8,17", shown);
-                ChoosePorts(editor);
-                Assert.Equal("9,18", Apply(fixture, editor, "WorkHours"));
+                Assert.Equal("9,18", Apply(fixture, editor, "General/WorkHours"));
 
                 // A part that is not a number reads as 0.
                 using (RangePairDialog dialog = new RangePairDialog())
@@ -198,8 +215,8 @@ namespace CfgEditor.Tests
             {
                 // The grid asks for DialogType.FolderBrowser; the control opens the folder
                 // browser for it.
-                Assert.Equal("FolderBrowserDialog", RunButton(editor, "LogFolder", delegate(Form form) { form.DialogResult = DialogResult.Cancel; }));
-                Assert.Equal("OpenFileDialog", RunButton(editor, "LogFile", delegate(Form form) { form.DialogResult = DialogResult.Cancel; }));
+                Assert.Equal("FolderBrowserDialog", RunButton(editor, "General/LogFolder", delegate(Form form) { form.DialogResult = DialogResult.Cancel; }));
+                Assert.Equal("OpenFileDialog", RunButton(editor, "General/LogFile", delegate(Form form) { form.DialogResult = DialogResult.Cancel; }));
             }
         }
         [Fact]
@@ -209,21 +226,23 @@ namespace CfgEditor.Tests
             using (ConfigEditor editor = StartOnGeneral(fixture))
             {
                 // Virtual keys are shown by name and stored by code: VK_A is 65.
-                DataGridViewCell cell = Cell(editor, "HotKey");
-                editor.dataGridView1.CurrentCell = cell;
-                editor.dataGridView1.BeginEdit(false);
-                ComboBox box = (ComboBox)editor.dataGridView1.EditingControl;
-                Assert.Equal("65", box.SelectedValue);
-                box.SelectedValue = "66";
-                editor.dataGridView1.EndEdit();
-                Assert.Equal("66", ConfigEditor.mUserCfgData[GENERAL + "HotKey"]);
+                Assert.Equal("VK_B", Choose(editor, "General/HotKey", "66"));
+                Assert.Equal("66", ConfigEditor.mUserCfgData[SDK + "General/HotKey"]);
+                Assert.Equal("66", Apply(fixture, editor, "General/HotKey"));
 
-                // No camera here gives a combo with nothing to choose.
-                DataGridViewComboBoxCell camera = (DataGridViewComboBoxCell)Cell(editor, "Camera");
+                // The camera list is this machine's; none gives a combo with nothing to choose.
+                Show(editor, "Devices");
+                DataGridViewComboBoxCell camera = (DataGridViewComboBoxCell)Cell(editor, "Devices/Camera");
                 Assert.Equal(Misc.GetImageDevices().Count > 0, camera.DataSource != null);
 
-                ChoosePorts(editor);
-                Assert.Equal("66", Apply(fixture, editor, "HotKey"));
+                // A numbered port is shown by name and stored by number.
+                ArrayList ports = Misc.GetComPorts(true);
+                if (ports.Count == 0)
+                    return;
+                AddValue port = (AddValue)ports[ports.Count - 1];
+                Assert.Equal(port.Display, Choose(editor, "Devices/SerialPortNumber", port.Value));
+                ChooseDevices(editor);
+                Assert.Equal(port.Value, Apply(fixture, editor, "Devices/SerialPortNumber"));
             }
         }
 
