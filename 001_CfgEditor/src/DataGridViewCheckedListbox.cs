@@ -48,6 +48,17 @@ namespace CfgEditor
             Rectangle rect = DataGridView.GetCellDisplayRectangle(ColumnIndex, RowIndex, true);
             popup.Location = DataGridView.PointToScreen(new Point(rect.Left, rect.Bottom));
             popup.Show(DataGridView.FindForm());
+
+            // A click on the grid closes the list too, as no deactivation comes where no window
+            // manager runs (Mono under a bare X server).
+            DataGridView grid = DataGridView;
+            MouseEventHandler close = null;
+            close = delegate
+            {
+                grid.MouseDown -= close;
+                popup.Close();
+            };
+            grid.MouseDown += close;
         }
     }
 }

@@ -161,7 +161,9 @@ namespace CfgEditor.Tests
                 list.SetItemChecked(0, false);
                 list.SetItemChecked(2, true);
                 Raise(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
-                popup.Close();
+                // A click back on the grid closes the list.
+                Raise(editor.dataGridView1, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
+                Assert.True(popup.IsDisposed);
                 Assert.Equal("Balloon,Log", cell.Value);
                 Assert.Equal("2,3", cell.OrignalValue);
 
