@@ -202,6 +202,7 @@ namespace CfgEditor
         public void ReadSection(XmlNode section, int pluginIndex, ref Hashtable data)
         {
             List<XmlNode> groups = GetDevicePlugConfigNode(section);
+            groups.Add(section["plugin"]);
             for (int device = 0; device < groups.Count; device++)
             {
                 AddGroupDefaults(groups[device], pluginIndex, device, false, data);
@@ -216,9 +217,8 @@ namespace CfgEditor
         }
 
         /// <summary>
-        /// The groups of a plugin section whose items are shown: each plugindevice (the list
-        /// index is the device index) and last the plugin element itself (Location and the
-        /// authorization keys)
+        /// The plugindevice groups of a plugin section (the list index is the device index); the
+        /// plugin element's own items are shown with the section's other groups
         /// </summary>
         public List<XmlNode> GetDevicePlugConfigNode(XmlNode section)
         {
@@ -233,7 +233,6 @@ namespace CfgEditor
                         groups.Add(child);
                     }
                 }
-                groups.Add(plugin);
             }
             return groups;
         }
@@ -420,6 +419,7 @@ namespace CfgEditor
                     index = newIndex = Math.Max(newIndex + 1, nextIndex);
                 }
                 List<XmlNode> groups = GetDevicePlugConfigNode(section);
+                groups.Add(section["plugin"]);
                 for (int device = 0; device < groups.Count; device++)
                 {
                     AddGroupDefaults(groups[device], index, device, false, mDefaultValues);

@@ -199,7 +199,7 @@ namespace CfgEditor.Tests
                 xml.ReadSection(camera, 6, ref section);
                 Assert.Equal("PICameraDS9.dll", section["/Intel/HealthcareSDK/Plugins/Plugin[6]/Location"]);
                 Assert.Equal("0", section["/Intel/HealthcareSDK/Plugins/Plugin[6]/CA-EnablePortraitMode"]);
-                Assert.Equal(2, xml.GetDevicePlugConfigNode(xml.getXMLNode().SelectSingleNode("section[name='Barcode Scanner']")).Count);
+                Assert.Equal(1, xml.GetDevicePlugConfigNode(xml.getXMLNode().SelectSingleNode("section[name='Barcode Scanner']")).Count);
             }
         }
 
