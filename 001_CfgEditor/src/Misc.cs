@@ -9,7 +9,7 @@ using System.Xml;
 namespace CfgEditor
 {
     /// <summary>
-    /// Static helpers. Compile-level skeleton; the real logic replaces it.
+    /// Static helpers: the machine's serial ports and cameras, and cell validation.
     /// </summary>
     public static class Misc
     {
