@@ -229,9 +229,9 @@ namespace CfgEditor
             {
                 MessageBox.Show(Resources.IDS_COPYCONFIG);
 
-                if (System.IO.File.Exists("TempIntelHealthcare.cfg"))
+                if (System.IO.File.Exists(CfgMgr.TempConfigFile))
                 {
-                    System.IO.File.Delete("TempIntelHealthcare.cfg");
+                    System.IO.File.Delete(CfgMgr.TempConfigFile);
                 }
 
             }
