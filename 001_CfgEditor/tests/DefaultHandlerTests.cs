@@ -134,13 +134,8 @@ namespace CfgEditor.Tests
 
         private static void ClearStaticData()
         {
-            ConfigEditor.mUserCfgData.Clear();
-            ConfigEditor.mIndexedData.Clear();
-            ConfigEditor.arrRemovedData.Clear();
+            Core.Fresh();
             ConfigEditor.blnIsApplicationLaunched = true;
-            CfgMgr.CfgData.Clear();
-            XMLMgr.mIndexedDefaults.Clear();
-            XMLMgr.getXMLMgr().mSystemXmlDoc = null;
             DefaultHandlerConfig.tempCfgData.Clear();
         }
 

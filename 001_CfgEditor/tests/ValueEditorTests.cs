@@ -30,12 +30,7 @@ namespace CfgEditor.Tests
         /// <summary>Starts the editor with fresh statics and shows the General page</summary>
         private static ConfigEditor StartOnGeneral(EditorFixture fixture)
         {
-            XMLMgr.getXMLMgr().mSystemXmlDoc = null;
-            CfgMgr.CfgData.Clear();
-            XMLMgr.mIndexedDefaults.Clear();
-            ConfigEditor.mUserCfgData.Clear();
-            ConfigEditor.mIndexedData.Clear();
-            ConfigEditor.arrRemovedData.Clear();
+            Core.Fresh();
             ConfigEditor editor = fixture.CreateEditor();
             editor.Show();
             Show(editor, "General");
