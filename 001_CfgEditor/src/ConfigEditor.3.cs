@@ -644,12 +644,8 @@ namespace CfgEditor
             XmlNode selectedXmlNode = GetKeyBaseNode(node);
             XmlNode clonedXmlNode = selectedXmlNode.Clone();
             string actualValue = selectedXmlNode.InnerText.ToString();
-            // As in CheckForDefaultHandlerTemplateChange: a key base ending in "*" becomes a folder,
-            // and "DefaultHandler/" goes in only where the key base lacks it.
-            if (!actualValue.EndsWith("/"))
-                actualValue = actualValue.TrimEnd('*') + "/";
 
-            clonedXmlNode.InnerText = actualValue.Replace("[###]/[###]", ((actualValue.Contains("DefaultHandler") ? "" : "DefaultHandler/") + strDLLName));
+            clonedXmlNode.InnerText = DefaultHandlerConfig.FormKeyBase(actualValue, strDLLName);
             if (node["configgroup"] != null)
             {
                 node["configgroup"].ReplaceChild(clonedXmlNode, selectedXmlNode);

@@ -83,12 +83,21 @@ namespace CfgEditor
             foreach (XmlAttribute attribute in node.Attributes)
                 ((XmlElement)form).SetAttribute(attribute.Name, attribute.Value);
             XmlNode keybase = form["configgroup"]["keybase"];
-            string strKeyBase = keybase.InnerText.Trim();
-            if (!strKeyBase.EndsWith("/"))
-                strKeyBase = strKeyBase.TrimEnd('*') + "/";
-            keybase.InnerText = strKeyBase.Replace("[###]/[###]", strKeyBase.Contains("DefaultHandler") ? strDll : "DefaultHandler/" + strDll);
+            keybase.InnerText = FormKeyBase(keybase.InnerText.Trim(), strDll);
             node.ParentNode.ReplaceChild(form, node);
             return form;
+        }
+
+        /// <summary>
+        /// A template key base under the absolute default handler's DLL, as
+        /// CheckForDefaultHandlerTemplateChange forms it: a key base ending in "*" becomes a
+        /// folder, and "DefaultHandler/" goes in only where the key base lacks it
+        /// </summary>
+        internal static string FormKeyBase(string strKeyBase, string strDll)
+        {
+            if (!strKeyBase.EndsWith("/"))
+                strKeyBase = strKeyBase.TrimEnd('*') + "/";
+            return strKeyBase.Replace("[###]/[###]", strKeyBase.Contains("DefaultHandler") ? strDll : "DefaultHandler/" + strDll);
         }
 
         /// <summary>

@@ -201,18 +201,9 @@ namespace CfgEditor
         /// </summary>
         public void ReadSection(XmlNode section, int pluginIndex, ref Hashtable data)
         {
-            List<XmlNode> groups = GetDevicePlugConfigNode(section);
-            groups.Add(section["plugin"]);
-            for (int device = 0; device < groups.Count; device++)
+            foreach (DictionaryEntry entry in DefaultsAsText(AddPluginDefaults(section, pluginIndex, new Hashtable())))
             {
-                AddGroupDefaults(groups[device], pluginIndex, device, false, data);
-            }
-            foreach (object key in new ArrayList(data.Keys))
-            {
-                if (data[key] is ItemValue)
-                {
-                    data[key] = ((ItemValue)data[key]).DefaultValue;
-                }
+                data[entry.Key] = entry.Value;
             }
         }
 
@@ -418,12 +409,7 @@ namespace CfgEditor
                     // New plugins are numbered one after the other, as the tree numbers them.
                     index = newIndex = Math.Max(newIndex + 1, nextIndex);
                 }
-                List<XmlNode> groups = GetDevicePlugConfigNode(section);
-                groups.Add(section["plugin"]);
-                for (int device = 0; device < groups.Count; device++)
-                {
-                    AddGroupDefaults(groups[device], index, device, false, mDefaultValues);
-                }
+                AddPluginDefaults(section, index, mDefaultValues);
             }
             foreach (XmlNode group in root.SelectNodes("//section[not(ancestor::template)]/configgroup"))
             {
@@ -478,6 +464,21 @@ namespace CfgEditor
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Adds the defaults of a plugin section at the given index: its plugindevice groups, then
+        /// the plugin element's own items
+        /// </summary>
+        private Hashtable AddPluginDefaults(XmlNode section, int index, Hashtable data)
+        {
+            List<XmlNode> groups = GetDevicePlugConfigNode(section);
+            groups.Add(section["plugin"]);
+            for (int device = 0; device < groups.Count; device++)
+            {
+                AddGroupDefaults(groups[device], index, device, false, data);
+            }
+            return data;
         }
 
         private static string ReplaceFirst(string keyBase, string replacement)
