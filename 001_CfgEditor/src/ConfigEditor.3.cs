@@ -94,12 +94,7 @@ namespace CfgEditor
                 _bIsCFGEditorLaunched = true;
                 ConfigManager.GetCfgData();
                 _bIsCFGEditorLaunched = false;
-                // Portrait mode keys that disagreed while the CFG was read are brought to one value.
-                if (_bIsPortraitModeMismatchFound)
-                {
-                    _bIsPortraitModeMismatchFound = false;
-                    CameraPortraitMode.GetPortraitInstance().UpdatePortraitModeKeyValueToTheCFGFile();
-                }
+                SettlePortraitModeMismatch();
 
                 if (cfgExist)
                 {
@@ -136,11 +131,7 @@ namespace CfgEditor
                         _bIsCFGEditorLaunched = true;
                         xmlManager.Merge();
                         _bIsCFGEditorLaunched = false;
-                        if (_bIsPortraitModeMismatchFound)
-                        {
-                            _bIsPortraitModeMismatchFound = false;
-                            CameraPortraitMode.GetPortraitInstance().UpdatePortraitModeKeyValueToTheCFGFile();
-                        }
+                        SettlePortraitModeMismatch();
                         bc_object.GetListOfBCPluginSymbologies();
                         if (bc_object.IsIntermecPlugin)
                         {

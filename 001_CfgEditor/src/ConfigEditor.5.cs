@@ -235,19 +235,7 @@ namespace CfgEditor
                             }
                             if (strKey.Contains("/Symbology/"))
                             {
-                                // Mono's combo cell keeps the chosen entry's shown name; the entry's
-                                // value is acted on.
-                                DataGridViewComboBoxCell comboCell = row.Cells[Value.Index] as DataGridViewComboBoxCell;
-                                if (comboCell != null && comboCell.DataSource != null)
-                                {
-                                    foreach (AddValue entry in (ArrayList) comboCell.DataSource)
-                                    {
-                                        if (entry.Display == cellValue)
-                                        {
-                                            cellValue = entry.Value;
-                                        }
-                                    }
-                                }
+                                cellValue = ComboEntryValue(row.Cells[Value.Index], cellValue);
                                 int symbologyId;
                                 // A numeric symbology value whose plugin update fails stops all
                                 // further handling of this change, including validation.
@@ -806,17 +794,9 @@ namespace CfgEditor
                     {
                         cellValue = ((DataGridViewCheckedListbox) row.Cells[Value.Index]).OrignalValue;
                     }
-                    // Mono's combo cell keeps the chosen entry's shown name; its value is saved.
-                    else if ((row.Cells[Value.Index] is DataGridViewComboBoxCell) && (((DataGridViewComboBoxCell) row.Cells[Value.Index]).DataSource != null))
+                    else
                     {
-                        foreach (AddValue entry in (System.Collections.ArrayList) ((DataGridViewComboBoxCell) row.Cells[Value.Index]).DataSource)
-                        {
-                            if (entry.Display == cellValue)
-                            {
-                                cellValue = entry.Value;
-                                break;
-                            }
-                        }
+                        cellValue = ComboEntryValue(row.Cells[Value.Index], cellValue);
                     }
                     XmlNode tag = (XmlNode) row.Cells[Value.Index].Tag;
                     xmlManager.GetITEMType(tag);

@@ -18,6 +18,38 @@ namespace CfgEditor
         internal static bool _bIsPortraitModeMismatchFound = false;
 
         /// <summary>
+        /// Portrait mode keys that disagreed while the CFG was read are brought to one value
+        /// </summary>
+        private static void SettlePortraitModeMismatch()
+        {
+            if (_bIsPortraitModeMismatchFound)
+            {
+                _bIsPortraitModeMismatchFound = false;
+                CameraPortraitMode.GetPortraitInstance().UpdatePortraitModeKeyValueToTheCFGFile();
+            }
+        }
+
+        /// <summary>
+        /// Mono's combo cell keeps the chosen entry's shown name: the value of the entry shown as
+        /// cellValue, or cellValue itself for any other cell
+        /// </summary>
+        private static string ComboEntryValue(DataGridViewCell cell, string cellValue)
+        {
+            DataGridViewComboBoxCell comboCell = cell as DataGridViewComboBoxCell;
+            if (comboCell != null && comboCell.DataSource != null)
+            {
+                foreach (AddValue entry in (ArrayList) comboCell.DataSource)
+                {
+                    if (entry.Display == cellValue)
+                    {
+                        return entry.Value;
+                    }
+                }
+            }
+            return cellValue;
+        }
+
+        /// <summary>
         /// Adds a new local application under the clicked parent node: the next "Application[i]"
         /// key with the file name, its "Prefix" naming a default handler of its own (the next
         /// free "DefaultHandler[n]") that gets the DefaultHandler template's defaults, and its
