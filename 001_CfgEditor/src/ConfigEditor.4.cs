@@ -441,9 +441,9 @@ namespace CfgEditor
                     if (!dgvr.Cells[0].Tag.ToString().EndsWith(strItemKey))
                         continue;
 
-                    // The cell shows display text, so the list entries are searched for the
-                    // matching display to recover the stored value used in the NotShown
-                    // comparison.
+                    // The cell shows display text (under Mono a combo cell shows its stored value
+                    // until an entry is picked), so the list entries are searched for the matching
+                    // display or value to recover the stored value used in the NotShown comparison.
                     strEval = dgvr.Cells[1].FormattedValue.ToString();
 
                     XmlNode evalNode = dgvr.Cells[1].Tag as XmlNode;
@@ -480,7 +480,7 @@ namespace CfgEditor
                                 ArrayList alist = (ArrayList)dgc.DataSource;
                                 foreach (object o in alist)
                                 {
-                                    if (((AddValue)o).Display.ToString() == strEval)
+                                    if (((AddValue)o).Display.ToString() == strEval || ((AddValue)o).Value == strEval)
                                     {
                                         StrData = ((AddValue)o).Value.ToString();
                                         break;
@@ -517,7 +517,7 @@ namespace CfgEditor
                                 ArrayList alist = (ArrayList)dgc.DataSource;
                                 foreach (object o in alist)
                                 {
-                                    if (((AddValue)o).Display.ToString() == strEval)
+                                    if (((AddValue)o).Display.ToString() == strEval || ((AddValue)o).Value == strEval)
                                     {
                                         StrData = ((AddValue)o).Value.ToString();
                                         break;

@@ -325,7 +325,7 @@ namespace CfgEditor
                 // Mono's combo editor starts on its first entry; the cell's own value is chosen.
                 if (dgvWrapperControl.CurrentCell.Value != null)
                 {
-                    box.SelectedValue = dgvWrapperControl.CurrentCell.Value;
+                    box.SelectedValue = ComboEntryValue(dgvWrapperControl.CurrentCell, dgvWrapperControl.CurrentCell.Value.ToString());
                 }
                 box.SelectedValueChanged += tb_TextChanged;
                 comboControl = e.Control as DataGridViewComboBoxEditingControl;
@@ -516,6 +516,7 @@ namespace CfgEditor
                 if (list.Count > 0)
                 {
                     string[] defaultValues = strNA.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                    bool bDisplayFound = false;
                     for (int listIndex = 0; listIndex < list.Count; listIndex++)
                     {
                         AddValue addValue = (AddValue) list[listIndex];
@@ -523,12 +524,9 @@ namespace CfgEditor
                         {
                             if (string.Compare(addValue.Value, defaultValues[valueIndex].Trim(), true) == 0)
                             {
-                                defaultValue = addValue.Display;
-                                if ((defaultValues.Length > 1) && (valueIndex != (defaultValues.Length - 1)))
-                                {
-                                    defaultValue = defaultValue + addValue.Display;
-                                    defaultValue = defaultValue + ",";
-                                }
+                                defaultValue = (bDisplayFound ? defaultValue + "," : string.Empty) + addValue.Display;
+                                bDisplayFound = true;
+                                break;
                             }
                         }
                     }

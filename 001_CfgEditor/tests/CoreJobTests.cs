@@ -244,6 +244,8 @@ namespace CfgEditor.Tests
                 Core.Select(editor, "General");
                 Core.Edit(editor, "/General/LogLevel", "9");
                 Assert.Equal(Resources.IDS_ERROR_RANGE, Core.Row(editor, "/General/LogLevel").ErrorText);
+                // A row's error mark shows in its header.
+                Assert.True(editor.dataGridView1.RowHeadersVisible);
                 Core.Click(editor, "BtnApply");
                 Assert.Equal(new[] { Resources.IDS_ERROR_MSG }, driver.Texts);
                 Assert.Equal("2", Core.Cfg(fixture, "/Intel/HealthcareSDK/General/LogLevel"));

@@ -382,6 +382,22 @@ namespace CfgEditor.Tests
         }
 
         [Fact]
+        public void AHandlerPageMarksARefusedValueInItsRowHeader()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                ConfigEditor editor = Start(fixture);
+                Select(editor, "Barcode handler");
+                Choose(Grid(editor, "dgvDefaultHanlderConfig"), "DefaultHandlerTemplate/Barcode", "BarcodeKeyboardHandler");
+                DataGridView parameters = Grid(editor, "dgvDefaultHandlerParameters");
+                Edit(parameters, "BC-KeyDelay", "5000");
+                Assert.Equal(Resources.IDS_ERROR_RANGE, Row(parameters, "BC-KeyDelay").ErrorText);
+                Assert.True(parameters.RowHeadersVisible);
+                Close(editor);
+            }
+        }
+
+        [Fact]
         public void RestoreLastKnownGoodAndDefaultsBringTheHandlerDataBack()
         {
             const string TEMPLATE = DH + "/HandlerList/ButtonType[1]/DefaultHandlerTemplate/Barcode";

@@ -244,6 +244,50 @@ namespace CfgEditor.Tests
         }
 
         [Fact]
+        public void AComboCellEditedAgainStartsOnItsNewValue()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            using (ConfigEditor editor = StartOnGeneral(fixture))
+            {
+                Assert.Equal("German", Choose(editor, "General/Language", "de"));
+                Assert.Equal("de", Apply(fixture, editor, "General/Language"));
+                editor.dataGridView1.CurrentCell = Cell(editor, "General/Language");
+                editor.dataGridView1.BeginEdit(false);
+                Assert.Equal("de", ((ComboBox)editor.dataGridView1.EditingControl).SelectedValue);
+                editor.dataGridView1.CurrentCell = Cell(editor, "General/LogLevel");
+                Assert.Equal("de", Apply(fixture, editor, "General/Language"));
+            }
+        }
+
+        [Fact]
+        public void ProxyRowsAreLockedWhileTheProxyIsOff()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                using (ConfigEditor editor = StartOnGeneral(fixture))
+                    Assert.True(Cell(editor, "General/ProxyHost").OwningRow.ReadOnly);
+                string file = Path.Combine(fixture.Folder, "IntelHealthcare.cfg");
+                File.WriteAllText(file, File.ReadAllText(file).Replace("General/UseProxy=0", "General/UseProxy=1"));
+                using (ConfigEditor editor = StartOnGeneral(fixture))
+                    Assert.False(Cell(editor, "General/ProxyHost").OwningRow.ReadOnly);
+            }
+        }
+
+        [Fact]
+        public void TheDescriptionNamesEachEntryOfAListDefault()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            using (ConfigEditor editor = StartOnGeneral(fixture))
+            {
+                RichTextBox description = Field<RichTextBox>(editor, "rtbxKeyDescription");
+                editor.dataGridView1.CurrentCell = Cell(editor, "General/Notifications");
+                Assert.Contains(string.Format(Resources.IDS_ITEMDESC_DEFAULT_FORMAT, "Sound,Balloon") + "\n", description.Text);
+                editor.dataGridView1.CurrentCell = Cell(editor, "General/Language");
+                Assert.Contains(string.Format(Resources.IDS_ITEMDESC_DEFAULT_FORMAT, "English") + "\n", description.Text);
+            }
+        }
+
+        [Fact]
         public void PortsAreNamedOrNumberedAndCamerasAreTheVideoDevices()
         {
             string[] names = SerialPort.GetPortNames();
