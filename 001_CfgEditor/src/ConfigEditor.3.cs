@@ -934,10 +934,10 @@ namespace CfgEditor
             {
                 foreach (DictionaryEntry entry in mIndexedData)
                 {
-                    // Matches by displayed text against any value in mIndexedData, so it depends
+                    // Matches by displayed text against the application name keys, so it depends
                     // on application names being unique. ModifyApplicationName checks this through
                     // IsApplicationUnique.
-                    if (String.Compare((string)entry.Value, childNode.Text, false) == 0)
+                    if (DefaultHandlerConfig.regApp.IsMatch(entry.Key.ToString()) && String.Compare((string)entry.Value, childNode.Text, false) == 0)
                     {
                         string strKey = entry.Key.ToString();
                         // The index is taken from the first "[...]" in the key. For example,

@@ -53,7 +53,8 @@ namespace CfgEditor
         /// Adds a new local application under the clicked parent node: the next "Application[i]"
         /// key with the file name, its "Prefix" naming a default handler of its own (the next
         /// free "DefaultHandler[n]") that gets the DefaultHandler template's defaults, and its
-        /// tree node with a node per button handler. The new node is selected.
+        /// tree node with a node per button handler; its scan types join the barcode
+        /// symbologies. The new node is selected.
         /// </summary>
         /// <param name="appFileName">File name of the application's exe</param>
         private void AddingNewApplication(string appFileName)
@@ -89,6 +90,12 @@ namespace CfgEditor
 
             parentNode.Nodes.Add(appNode);
             DisplayDefaultHandlerData(appTemplate["DefaultHandlerData"], appNode, index, true, true);
+            // Its scan types reach the symbologies, as the keys read from the CFG do.
+            foreach (DictionaryEntry de in mIndexedData)
+            {
+                if (de.Key.ToString().Contains("/" + appFileName + "*" + BarcodeSymbologies.ScanTypesKey))
+                    UpdateBarcodeDefaultHandlerSymbology(de.Key.ToString(), de.Value.ToString());
+            }
             treeView1.SelectedNode = appNode;
         }
 

@@ -388,8 +388,9 @@ namespace CfgEditor
         }
 
         /// <summary>
-        /// Fills mDefaultValues with every default: section items, the IndexedData entries below
-        /// their count and the plugins (at their index in cfgData, new ones after the highest)
+        /// Fills mDefaultValues with every default: section items (a button handler page in the form
+        /// the configuration in memory names), the IndexedData entries below their count and the
+        /// plugins (at their index in cfgData, new ones after the highest)
         /// </summary>
         private Hashtable CollectDefaults(Hashtable cfgData)
         {
@@ -410,6 +411,12 @@ namespace CfgEditor
                     index = newIndex = Math.Max(newIndex + 1, nextIndex);
                 }
                 AddPluginDefaults(section, index, mDefaultValues);
+            }
+            // A button handler page stands for its default handler form, whose keys the page uses.
+            XmlNodeList handlerPages = root.SelectNodes("//section[@UseTemplate][not(ancestor::template)]");
+            for (int page = 0; page < handlerPages.Count; page++)
+            {
+                DefaultHandlerConfig.GetDefaultHandlerXmlNode(handlerPages[page]);
             }
             foreach (XmlNode group in root.SelectNodes("//section[not(ancestor::template)]/configgroup"))
             {

@@ -298,6 +298,35 @@ namespace CfgEditor.Tests
         }
 
         [Fact]
+        public void AnApplicationNamedAsAnotherSettingsValueIsRenamedAndRemoved()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                // notepad.exe is also each application's default program for button A.
+                ConfigEditor editor = Start(fixture);
+                AddApplication(editor, "viewer.exe");
+                AddApplication(editor, "notepad.exe");
+                Apply(editor);
+                Select(editor, "viewer.exe");
+                using (DialogDriver dialogs = new DialogDriver("Yes"))
+                    Edit(editor.dataGridView1, "Application[0]", "scans.exe");
+                Apply(editor);
+                Assert.Equal("notepad.exe", Cfg()[DH + "/Application[0]"]);
+                Assert.Equal("scans.exe", Cfg()[DH + "/Application[1]"]);
+                Select(editor, "scans.exe");
+                using (DialogDriver dialogs = new DialogDriver("Yes"))
+                    MenuItem(editor, Node(editor, "scans.exe"), "ConfigEditorRemove_Click");
+                Apply(editor);
+                Hashtable cfg = Cfg();
+                Assert.Equal("notepad.exe", cfg[DH + "/Application[0]"]);
+                Assert.Equal(DH + "[2]", cfg[DH + "/Application[0]/Prefix"]);
+                Assert.False(cfg.ContainsKey(DH + "/Application[1]"));
+                Assert.Equal(0, ((TreeNodeTag)Node(editor, "notepad.exe").Tag).DataIndex);
+                Close(editor);
+            }
+        }
+
+        [Fact]
         public void ApplicationIsRenamedInItsNameCellOnlyToAnUnusedName()
         {
             using (EditorFixture fixture = new EditorFixture())
@@ -344,6 +373,29 @@ namespace CfgEditor.Tests
             Assert.Equal(handlerKey, handlers.Rows[0].Cells[0].Tag);
             Assert.NotNull(Row(Grid(editor, "dgvDefaultHandlerParameters"), parameterKeyEnd));
             return (string)Row(handlers, "DefaultHandlerTemplate/Barcode").Cells[1].Value;
+        }
+
+        [Fact]
+        public void HandlerPagesKeepTheirDefaultsFromTheFirstStart()
+        {
+            const string SCANTYPES = DH + "/BarcodeDefaultHandler.dll/BC-ScanTypes";
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                ConfigEditor editor = Start(fixture);
+                Assert.Equal("0", Cfg()[SCANTYPES]);
+                Select(editor, "Application button A handler");
+                Assert.Equal("notepad.exe", Row(Grid(editor, "dgvDefaultHanlderConfig"), "ButtonType[4]").Cells[1].Value);
+                Select(editor, "Barcode handler");
+                Assert.False(Core.Field<Button>(editor, "BtnApply").Enabled);
+                TreeNode app = AddApplication(editor, "viewer.exe");
+                app.TreeView.SelectedNode = app.Nodes.Find("BarcodeDefaultHandler", false)[0];
+                Assert.Equal("All", Row(Grid(editor, "dgvDefaultHandlerParameters"), "BC-ScanTypes").Cells[1].Value);
+                Apply(editor);
+                Hashtable cfg = Cfg();
+                Assert.Equal("0", cfg[SCANTYPES]);
+                Assert.Equal("0", cfg[DH + "/BarcodeDefaultHandler.dll/viewer.exe*BC-ScanTypes"]);
+                Close(editor);
+            }
         }
 
         [Fact]
