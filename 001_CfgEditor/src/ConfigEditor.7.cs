@@ -315,9 +315,9 @@ namespace CfgEditor
                 strCurrentKey = Item.Key.ToString();
 
                 // Keys under the application prefix (the text before its first '[') are excluded,
-                // so only handler keys are shown. Any key that reaches here must contain
-                // "ButtonType[", or Substring throws.
-                if (strCurrentKey.StartsWith(strhashkeytosearch) && !strCurrentKey.StartsWith(strApplPrefixkey.Substring(0, strApplPrefixkey.IndexOf('['))) && !strCurrentKey.Contains("*"))
+                // and only the handler list keys ("ButtonType[") give nodes: the default
+                // handler's own page keys lie under the same prefix.
+                if (strCurrentKey.StartsWith(strhashkeytosearch) && !strCurrentKey.StartsWith(strApplPrefixkey.Substring(0, strApplPrefixkey.IndexOf('['))) && !strCurrentKey.Contains("*") && strCurrentKey.Contains("ButtonType["))
                 {
                     string strPartialKey = null, strButtonIndex = null; ;
                     // This takes the first bracketed value after "ButtonType". For example,

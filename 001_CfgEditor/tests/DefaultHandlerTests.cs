@@ -263,6 +263,25 @@ namespace CfgEditor.Tests
         }
 
         [Fact]
+        public void AnApplicationOnThePlainDefaultHandlerStartsBesideItsPageKeys()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                Close(Start(fixture));
+                Assert.True(Cfg().ContainsKey(DH + "/BarcodeDefaultHandler.dll/BC-ScanTypes"));
+                System.IO.File.AppendAllText(CfgMgr.ConfigFile, DH + "/Application[0]=MyApp.exe\n" + DH + "/Application[0]/Prefix=" + DH + "\n"
+                    + DH + "/BarcodeDefaultHandler.dll/MyApp.exe*BC-AppendEnter=0\n" + DH + "/BarcodeDefaultHandler.dll/MyApp.exe*BC-ScanTypes=0\n"
+                    + DH + "/IntelDefaultExe.dll/MyApp.exe*MedAppA-LaunchApp=my.exe\n" + DH + "/IntelDefaultExe.dll/MyApp.exe*MedAppA-LaunchAppCmdLine=\n");
+                ConfigEditor editor = Start(fixture);
+                TreeNode app = Node(editor, "MyApp.exe");
+                Assert.NotEmpty(app.Nodes.Find("MedAppADefaultActionExe", false));
+                app.TreeView.SelectedNode = app.Nodes.Find("BarcodeDefaultHandler", false)[0];
+                Assert.Equal("0", Row(Grid(editor, "dgvDefaultHandlerParameters"), "MyApp.exe*BC-AppendEnter").Cells[1].Value);
+                Close(editor);
+            }
+        }
+
+        [Fact]
         public void ApplicationIsRemovedAfterConfirmationAndTheOthersMoveDown()
         {
             using (EditorFixture fixture = new EditorFixture())
