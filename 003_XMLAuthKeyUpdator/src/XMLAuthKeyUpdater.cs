@@ -28,7 +28,7 @@ namespace XMLAuthKeyUpdator
 			int intBitness = 32;
 			bool allDLLs = false;
 
-			// Any parse or file error ends the whole run, leaving later files untouched.
+			// Any parse or file error ends the whole run with exit code 1, leaving later files untouched.
 			try
 			{
 				// Get all CommandLine Parameters
@@ -86,8 +86,8 @@ namespace XMLAuthKeyUpdator
 			catch(Exception ex)
 			{
 				Console.WriteLine(ex.Message);
+				return 1;
 			}
-			// The exit code is 0 even when an error was caught.
 			return 0;
 		}
 	}

@@ -122,7 +122,7 @@ namespace XMLAuthKeyUpdator.Tests
 			Console.SetOut(output);
 			try
 			{
-				Assert.Equal(0, Run("/Key:1", "*.dll"));
+				Assert.Equal(1, Run("/Key:1", "*.dll"));
 			}
 			finally
 			{
