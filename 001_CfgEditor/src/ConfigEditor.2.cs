@@ -945,8 +945,7 @@ namespace CfgEditor
                 {
                     return false;
                 }
-                // Copy failures are handled here by restoring the backup, so they do not reach the
-                // outer catch.
+                // Copy failures are handled here by restoring the backup, and the import fails.
                 try
                 {
                     for (int i = 0; i < selectedXMLs.Length; i++)
@@ -961,6 +960,7 @@ namespace CfgEditor
                 catch
                 {
                     RestoreBackupFiles();
+                    isSuccess = false;
                 }
             }
             catch

@@ -51,7 +51,7 @@ namespace CfgEditor
 
             xmlManager = XMLMgr.getXMLMgr();
             // When no CFG file exists, it is created from the XML first. An IO failure removes the
-            // temporary file and closes the form.
+            // temporary file, closes the form and ends the construction.
             if (!ConfigManager.CFGFileExists)
             {
                 cfgExist = false;
@@ -85,6 +85,7 @@ namespace CfgEditor
                             File.Delete(CfgMgr.TempConfigFile);
                         }
                         Close();
+                        return;
                     }
                 }
             }
@@ -150,12 +151,14 @@ namespace CfgEditor
                         if (File.Exists(CfgMgr.TempConfigFile))
                         { File.Delete(CfgMgr.TempConfigFile); }
                         Close();
+                        return;
                     }
                 }
             }
             blnIsApplicationLaunched = false;
             CheckWhetherNodesExists();
-            if (advanced)
+            // Merge mode builds no UI, so it has no menu to show.
+            if (advanced && !createMergeConfig)
             { UpdateXmls.Visible = true; }
         }
 
@@ -568,6 +571,8 @@ namespace CfgEditor
                             string strPrefixBase = strPrefix + "/HandlerList/ButtonType[" + strIndex + "]";
                             if (mUserCfgData.ContainsKey(strPrefixBase))
                                 strDLLName = (string)mUserCfgData[strPrefixBase];
+                            else if (mIndexedData.ContainsKey(strPrefixBase))
+                                strDLLName = (string)mIndexedData[strPrefixBase];
                         }
                         else if (mIndexedData.ContainsKey(prefix))
                         {

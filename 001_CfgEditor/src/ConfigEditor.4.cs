@@ -232,7 +232,7 @@ namespace CfgEditor
 
                             // When the key ends with "/Prefix", that suffix is cut off to reach
                             // the sibling key holding the device name.
-                            deviceNameKey = prefixKey.EndsWith("/Prefix") ? prefixKey.Substring(0, prefixKey.Length - "/Prefix".Length) : prefixKey.TrimEnd("/Prefix".ToCharArray());
+                            deviceNameKey = prefixKey.EndsWith("/Prefix") ? prefixKey.Substring(0, prefixKey.Length - "/Prefix".Length) : prefixKey;
 
                             deviceNameData = (string)htConfigData[deviceNameKey];
                             if (string.IsNullOrEmpty(deviceNameData) || mUserCfgData.ContainsKey(deviceNameKey))
@@ -559,7 +559,7 @@ namespace CfgEditor
                 {
                     DataGridViewRow dgvr = dgvWrapperControl.Rows[rowItr];
 
-                    if (mRemovableKeys.Contains(strKeyPath))
+                    if (mRemovableKeys.Contains(strKeyPath) && dgvr.Cells[0].Tag.ToString() == strKeyPath)
                     {
                         dgvr.Visible = false;
                         continue;
@@ -675,14 +675,14 @@ namespace CfgEditor
                             values.Add(new AddValue(tempNode.InnerText.Trim(), attribCollect["value"].Value.Trim()));
                         }
                     }
+                }
 
-                    if (attribCollection["ShowTemplate"] != null)
+                if (attribCollection["ShowTemplate"] != null)
+                {
+                    templateNode = xmlManager.GetTemplateNode(attribCollection["ShowTemplate"].Value.ToString(), false);
+                    foreach (XmlNode itmNode in templateNode.ChildNodes)
                     {
-                        templateNode = xmlManager.GetTemplateNode(attribCollection["ShowTemplate"].Value.ToString(), false);
-                        foreach (XmlNode itmNode in templateNode.ChildNodes)
-                        {
-                            DisplayItemData(itmNode);
-                        }
+                        DisplayItemData(itmNode);
                     }
                 }
 

@@ -140,12 +140,11 @@ namespace CfgEditor
                                 }
                             }
                         }
-                        // Child nodes are rebuilt from the snapshot taken before the renames, so
-                        // they are generated from the keys as they stood before this pass.
+                        // Child nodes are rebuilt from the keys as they stand after the renames.
                         tempnode.Nodes.Clear();
                         // With both flags false, ConstructNode is asked to neither update the
                         // hashtables nor register new entries while the nodes are redisplayed.
-                        DisplayHandlerApplicationNodes(htTempClone, strApplicationPrefix, strReplacedkey, tempnode, false, false);
+                        DisplayHandlerApplicationNodes((Hashtable)mIndexedData.Clone(), strApplicationPrefix, strReplacedkey, tempnode, false, false);
                     }
                 }
             }
@@ -219,10 +218,8 @@ namespace CfgEditor
             foreach (DictionaryEntry item in ht)
             {
                 strOldkey = item.Key.ToString();
-                // The prefix is joined with an extra "/", so the match expects a "//" segment
-                // before the application index. Keys containing "*" are wildcard template entries
-                // and are skipped.
-                if (strOldkey.StartsWith(strPartialOldKey + "/" + strApplicationNameIndex) && !strOldkey.Contains("*"))
+                // Keys containing "*" are wildcard template entries and are skipped.
+                if (strOldkey.StartsWith(strPartialOldKey + strApplicationNameIndex) && !strOldkey.Contains("*"))
                 {
                     if (mUserCfgData[strOldkey] != null)
                     {

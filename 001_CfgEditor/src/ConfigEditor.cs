@@ -319,10 +319,8 @@ namespace CfgEditor
 
                     // try the same tree node on the ui at the end of the function.
                     string selectedNodeName = treeView1.SelectedNode.Name;
-                    // This reads the parent of the selected node, so the selected node must not be
-                    // the tree root; the null check at the top of the method does not cover that
-                    // case.
-                    string selectedNodeParentName = treeView1.SelectedNode.Parent.Name;
+                    // The tree root has no parent (and no name), so no node is searched for it.
+                    string selectedNodeParentName = treeView1.SelectedNode.Parent == null ? null : treeView1.SelectedNode.Parent.Name;
 
                     if (dgvWrapperControl.CurrentRow != null)
                     {
@@ -363,7 +361,7 @@ namespace CfgEditor
 
                     // for the selected node try to locate the same and if it is present
                     // then use the same
-                    TreeNode[] foundNodes = treeView1.Nodes.Find(selectedNodeName, true);
+                    TreeNode[] foundNodes = selectedNodeParentName == null ? new TreeNode[0] : treeView1.Nodes.Find(selectedNodeName, true);
                     if (foundNodes.Length > 0)
                     {
                         if (foundNodes.Length > 1)
@@ -702,8 +700,9 @@ namespace CfgEditor
           }
 
         /// <summary>
-        /// All three grids share the main grid's handlers. The wrapper grid points at the handler
-        /// config grid when this runs, so that grid gets some handlers twice.
+        /// All three grids share the main grid's handlers. The wrapper grid (the main grid at the
+        /// start, the grid shown before on a later visit) keeps one of each: each is removed before
+        /// it is added.
         /// </summary>
         private void RegisterDefaultHandlerUIControlEvents()
         {
@@ -729,11 +728,17 @@ namespace CfgEditor
             objDefaultHandlerCntrl.dgvDefaultHandlerParameters.CellMouseEnter += new DataGridViewCellEventHandler(dataGridView1_CellMouseEnter);
             objDefaultHandlerCntrl.dgvDefaultHandlerParameters.CellClick += new DataGridViewCellEventHandler(dataGridView1_CellClick);
 
+            dgvWrapperControl.CellBeginEdit -= new DataGridViewCellCancelEventHandler(dataGridView1_CellBeginEdit);
             dgvWrapperControl.CellBeginEdit += new DataGridViewCellCancelEventHandler(dataGridView1_CellBeginEdit);
+            dgvWrapperControl.CellEndEdit -= new DataGridViewCellEventHandler(dataGridView1_CellEndEdit);
             dgvWrapperControl.CellEndEdit += new DataGridViewCellEventHandler(dataGridView1_CellEndEdit);
+            dgvWrapperControl.Scroll -= new ScrollEventHandler(dataGridView1_Scroll);
             dgvWrapperControl.Scroll += new ScrollEventHandler(dataGridView1_Scroll);
+            dgvWrapperControl.RowEnter -= new DataGridViewCellEventHandler(dataGridView1_RowEnter);
             dgvWrapperControl.RowEnter += new DataGridViewCellEventHandler(dataGridView1_RowEnter);
+            dgvWrapperControl.ColumnHeaderMouseClick -= new DataGridViewCellMouseEventHandler(dataGridView1_ColumnHeaderMouseClick);
             dgvWrapperControl.ColumnHeaderMouseClick += new DataGridViewCellMouseEventHandler(dataGridView1_ColumnHeaderMouseClick);
+            dgvWrapperControl.EditingControlShowing -= new DataGridViewEditingControlShowingEventHandler(dataGridView1_EditingControlShowing);
             dgvWrapperControl.EditingControlShowing += new DataGridViewEditingControlShowingEventHandler(dataGridView1_EditingControlShowing);
             // The text-and-button editor is moved into the handler config grid so it can sit over
             // that grid's cells.

@@ -46,8 +46,9 @@ namespace CfgEditor
 #pragma warning disable 612, 618
             ConfigEditor editor = new ConfigEditor(advanced, mergeConfig);
 #pragma warning restore 612, 618
-            // In merge mode the constructor does the work and builds no window.
-            if (!mergeConfig)
+            // In merge mode the constructor does the work and builds no window; a constructor that
+            // failed has closed the form.
+            if (!mergeConfig && !editor.IsDisposed)
                 Application.Run(editor);
         }
     }

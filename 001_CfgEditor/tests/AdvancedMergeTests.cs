@@ -176,6 +176,10 @@ namespace CfgEditor.Tests
                 Assert.Equal("7", cfg[RfidKey(cfg, "Antenna")]);
                 Assert.Equal("4", cfg["/Intel/HealthcareSDK/General/LogLevel"]);
                 Assert.Equal("50", cfg[RfidKey(cfg, "Power")]);
+
+                // Advanced mode changes nothing in a merge.
+                Core.Fresh();
+                fixture.CreateEditor(true, true).Dispose();
             }
         }
 

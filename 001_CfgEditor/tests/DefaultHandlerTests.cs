@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
@@ -493,6 +494,51 @@ namespace CfgEditor.Tests
                 Assert.Equal("BarcodeDefaultHandler", HandlerShown(editor, DH + "/HandlerList/ButtonType[1]", "/BarcodeDefaultHandler.dll/BC-AppendEnter"));
                 Apply(editor);
                 Assert.Equal("BarcodeDefaultHandler", Cfg()[TEMPLATE]);
+                Close(editor);
+            }
+        }
+
+        [Fact]
+        public void AnotherBarcodeHandlerDllTakesTheDefaultHandlersKeysOnly()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                ConfigEditor editor = Start(fixture);
+                AddApplication(editor, "viewer.exe");
+                Select(editor, "Barcode handler");
+                Edit(Grid(editor, "dgvDefaultHanlderConfig"), "ButtonType[1]", "Other.dll");
+                Apply(editor);
+                Hashtable cfg = Cfg();
+                Assert.Equal("1", cfg[DH + "/Other.dll/BC-AppendEnter"]);
+                Assert.False(cfg.ContainsKey(DH + "/BarcodeDefaultHandler.dll/BC-AppendEnter"));
+                Assert.Equal("1", cfg[DH + "/BarcodeDefaultHandler.dll/viewer.exe*BC-AppendEnter"]);
+                Close(editor);
+            }
+        }
+
+        [Fact]
+        public void AnApplicationMovedDownKeepsItsHandlerDllAndTheMainGridItsHandlers()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                ConfigEditor editor = Start(fixture);
+                object rowEnter = typeof(DataGridView).GetField("RowEnterEvent", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                EventHandlerList events = (EventHandlerList)typeof(Component).GetProperty("Events", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(editor.dataGridView1);
+                int handlers = events[rowEnter].GetInvocationList().Length;
+                AddApplication(editor, "a.exe");
+                TreeNode app = AddApplication(editor, "b.exe");
+                app.TreeView.SelectedNode = app.Nodes.Find("BarcodeDefaultHandler", false)[0];
+                Edit(Grid(editor, "dgvDefaultHanlderConfig"), "ButtonType[1]", "Other.dll");
+                Apply(editor);
+                Select(editor, "General");
+                Assert.Equal(handlers, events[rowEnter].GetInvocationList().Length);
+
+                Select(editor, "a.exe");
+                using (DialogDriver dialogs = new DialogDriver("Yes"))
+                    MenuItem(editor, Node(editor, "a.exe"), "ConfigEditorRemove_Click");
+                app = Node(editor, "b.exe");
+                app.TreeView.SelectedNode = app.Nodes.Find("BarcodeDefaultHandler", false)[0];
+                Assert.NotNull(Row(Grid(editor, "dgvDefaultHandlerParameters"), "/Other.dll/b.exe*BC-AppendEnter"));
                 Close(editor);
             }
         }

@@ -270,6 +270,41 @@ namespace CfgEditor.Tests
                 File.WriteAllText(file, File.ReadAllText(file).Replace("General/UseProxy=0", "General/UseProxy=1"));
                 using (ConfigEditor editor = StartOnGeneral(fixture))
                     Assert.False(Cell(editor, "General/ProxyHost").OwningRow.ReadOnly);
+
+                // A removable key of the group hides its own row only.
+                ConfigEditor.mRemovableKeys.Add(SDK + "General/ProxyPort");
+                try
+                {
+                    using (ConfigEditor editor = StartOnGeneral(fixture))
+                        Assert.True(Cell(editor, "General/ProxyHost").OwningRow.Visible);
+                }
+                finally
+                {
+                    ConfigEditor.mRemovableKeys.Remove(SDK + "General/ProxyPort");
+                }
+            }
+        }
+
+        [Fact]
+        public void AListShowsTheItemsOfItsShowTemplateOnce()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                // The ShowIcon list (two entries) shows the items of template Extra.
+                string file = Path.Combine(fixture.Folder, "Xml", "IMCASystem-en.xml");
+                string text = File.ReadAllText(file);
+                File.WriteAllText(file, text.Insert(text.IndexOf("<values>", text.IndexOf("ShowIcon")) + 7, " ShowTemplate=\"Extra\"").Replace("</config>",
+                    "<template name=\"Extra\"><section><keybase>" + SDK + "ToolTray/</keybase><item key=\"Extra\" type=\"STRING\"><name>Extra</name>"
+                    + "<default>x</default><description>d</description></item></section></template></config>"));
+                using (ConfigEditor editor = StartOnGeneral(fixture))
+                {
+                    Show(editor, "ToolTray");
+                    int rows = 0;
+                    foreach (DataGridViewRow row in editor.dataGridView1.Rows)
+                        if (Equals(row.Cells[0].Tag, SDK + "ToolTray/Extra"))
+                            rows++;
+                    Assert.Equal(1, rows);
+                }
             }
         }
 
