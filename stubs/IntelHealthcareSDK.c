@@ -470,7 +470,7 @@ int32_t CA_DeleteImage(void *h, void *img) {
 }
 
 /* ---- Buttons: registrations per button (callbacks, key presses); BN_UnregisterAction removes
- * the latest one for that button and window. ---- */
+ * all of them for that button and window. ---- */
 static int vkey(const uint16_t *s) {   /* "VK_..." name or a single character */
   static const char *nm[] = { "BACK", "TAB", "RETURN", "SHIFT", "CONTROL", "MENU", "PAUSE", "ESCAPE", "SPACE",
     "PRIOR", "NEXT", "END", "HOME", "LEFT", "UP", "RIGHT", "DOWN", "INSERT", "DELETE" };
@@ -498,12 +498,11 @@ int32_t BN_RegisterKeyPressAction(int32_t btn, void **panel, const uint16_t *key
   return unlock_ret(vk ? add_reg(btn, panel, 4, vk, NULL, NULL) : HC_InvalidParameter);
 }
 int32_t BN_UnregisterAction(int32_t btn, void **panel) {
-  int i; lock();
+  int i, n; lock(); n = nregs;
   for (i = nregs; i-- > 0;)
-    if (regs[i].btn == btn && regs[i].win == (panel ? *panel : NULL)) {
-      memmove(regs + i, regs + i + 1, (--nregs - i) * sizeof regs[0]); return unlock_ret(HC_Success);
-    }
-  return unlock_ret(HC_InvalidOperation);
+    if (regs[i].btn == btn && regs[i].win == (panel ? *panel : NULL))
+      memmove(regs + i, regs + i + 1, (--nregs - i) * sizeof regs[0]);
+  return unlock_ret(nregs < n ? HC_Success : HC_InvalidOperation);
 }
 int32_t BN_RedeemDeviceToken(uint32_t token, void **h, uint32_t ms) {
   lock(); Obj *o = token < (uint32_t)ntab ? tab[token] : NULL;

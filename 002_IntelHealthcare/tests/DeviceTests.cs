@@ -320,6 +320,25 @@ namespace IntelHealthcare.Tests
         }
 
         [Fact]
+        public void RemovingOneHandlerKeepsTheButtonsOthers()
+        {
+            Sim.SIM_PresentBarcode(BarcodeType.Code39, "BC-42", "");
+            var got = new List<string>();
+            EventHandler<BarcodeEventArgs> first = (s, e) => got.Add("first");
+            EventHandler<EventArgs> click = (s, e) => got.Add("click");
+            using (var buttons = new Buttons(IntPtr.Zero))
+            {
+                buttons.BarcodeButtonClick += click;
+                buttons.BarcodesScanned += first;
+                buttons.BarcodesScanned += (s, e) => got.Add(e.BarcodeReader.Barcodes[0].Value);
+                buttons.BarcodesScanned -= first;
+                buttons.BarcodeButtonClick -= click;
+                Sim.SIM_PressButton(Btn.BT_Barcode);
+                Assert.Equal(new[] { "BC-42" }, got);
+            }
+        }
+
+        [Fact]
         public void KeyPressMapping()
         {
             using (var buttons = new Buttons(IntPtr.Zero))

@@ -163,10 +163,11 @@ namespace Intel.Healthcare.Device
         if (mBarcodeAcquiredList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        // The native unregister gets only the button type and window handle. It runs on every
-        // removal, however many handlers remain here or in the click list for the same button. If
-        // it throws, the handler is already out of the list.
-        DoUnregisterAction(HCButtonType.BT_Barcode);
+        // The native unregister gets only the button type and window handle and drops every
+        // registration of that button, so it runs only once no handler remains here or in the click
+        // list for the same button. If it throws, the handler is already out of the list.
+        if (mBarcodeAcquiredList.Count == 0 && mBarcodeClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_Barcode);
       }
 
     }
@@ -189,7 +190,8 @@ namespace Intel.Healthcare.Device
         if (mRfidAcquiredList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        DoUnregisterAction(HCButtonType.BT_Rfid);
+        if (mRfidAcquiredList.Count == 0 && mRfidClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_Rfid);
       }
 
     }
@@ -212,7 +214,8 @@ namespace Intel.Healthcare.Device
         if (mPictureAcquiredList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        DoUnregisterAction(HCButtonType.BT_Picture);
+        if (mPictureAcquiredList.Count == 0 && mPictureClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_Picture);
       }
 
     }
@@ -241,8 +244,10 @@ namespace Intel.Healthcare.Device
         if (mBarcodeClickList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        // Issues the same BT_Barcode unregister that a BarcodesScanned removal issues.
-        DoUnregisterAction(HCButtonType.BT_Barcode);
+        // Issues the same BT_Barcode unregister that a BarcodesScanned removal issues, and likewise
+        // only once neither list holds a handler, so the scan event keeps its registration.
+        if (mBarcodeAcquiredList.Count == 0 && mBarcodeClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_Barcode);
       }
 
     }
@@ -269,7 +274,8 @@ namespace Intel.Healthcare.Device
         if (mRfidClickList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        DoUnregisterAction(HCButtonType.BT_Rfid);
+        if (mRfidAcquiredList.Count == 0 && mRfidClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_Rfid);
       }
 
     }
@@ -296,7 +302,8 @@ namespace Intel.Healthcare.Device
         if (mPictureClickList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        DoUnregisterAction(HCButtonType.BT_Picture);
+        if (mPictureAcquiredList.Count == 0 && mPictureClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_Picture);
       }
 
     }
@@ -327,7 +334,8 @@ namespace Intel.Healthcare.Device
         if (mMedAppAClickList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        DoUnregisterAction(HCButtonType.BT_MedAppA);
+        if (mMedAppAClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_MedAppA);
       }
 
     }
@@ -358,7 +366,8 @@ namespace Intel.Healthcare.Device
         if (mMedAppBClickList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        DoUnregisterAction(HCButtonType.BT_MedAppB);
+        if (mMedAppBClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_MedAppB);
       }
 
     }
@@ -389,7 +398,8 @@ namespace Intel.Healthcare.Device
         if (mMedAppCClickList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        DoUnregisterAction(HCButtonType.BT_MedAppC);
+        if (mMedAppCClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_MedAppC);
       }
 
     }
@@ -420,7 +430,8 @@ namespace Intel.Healthcare.Device
         if (mMedAppDClickList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        DoUnregisterAction(HCButtonType.BT_MedAppD);
+        if (mMedAppDClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_MedAppD);
       }
 
     }
@@ -451,7 +462,8 @@ namespace Intel.Healthcare.Device
         if (mMedAppEClickList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        DoUnregisterAction(HCButtonType.BT_MedAppE);
+        if (mMedAppEClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_MedAppE);
       }
 
     }
@@ -482,7 +494,8 @@ namespace Intel.Healthcare.Device
         if (mMedAppFClickList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        DoUnregisterAction(HCButtonType.BT_MedAppF);
+        if (mMedAppFClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_MedAppF);
       }
 
     }
@@ -512,7 +525,8 @@ namespace Intel.Healthcare.Device
         if (mAudioClickList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        DoUnregisterAction(HCButtonType.BT_Audio);
+        if (mAudioClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_Audio);
       }
 
     }
@@ -535,7 +549,8 @@ namespace Intel.Healthcare.Device
         if (mAlertClickList.Count != itemCount - 1)
           throw new System.InvalidOperationException(Resources.unableUnRegBtnCallback);
 
-        DoUnregisterAction(HCButtonType.BT_PatientAlert);
+        if (mAlertClickList.Count == 0)
+          DoUnregisterAction(HCButtonType.BT_PatientAlert);
       }
 
     }
