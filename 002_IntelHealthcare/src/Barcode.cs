@@ -37,7 +37,7 @@ namespace Intel.Healthcare
         {
             // The hash uses only the native handle. Objects equal under Equals share that handle,
             // so they hash alike.
-            return ((int)mBcHandle);
+            return (mBcHandle.GetHashCode());
         }
 
         /// <summary>

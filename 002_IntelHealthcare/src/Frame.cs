@@ -65,7 +65,7 @@ namespace Intel.Healthcare
     /// </summary>
     public override int GetHashCode()
     {
-      return (int) this.mImgHandle;
+      return this.mImgHandle.GetHashCode();
     }
 
 

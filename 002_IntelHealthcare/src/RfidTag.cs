@@ -21,7 +21,7 @@ namespace Intel.Healthcare
         /// <returns>hashcode for the tag</returns>
         public override int GetHashCode()
         {
-            return (int)mTagHandle;
+            return mTagHandle.GetHashCode();
         }
 
 
