@@ -160,7 +160,7 @@ namespace IntelHealthcare.Tests
                 reader.EndOfDataMarker = new byte[] { 0xFF };
                 Assert.Equal(2, reader.DataReadStart);
                 Assert.Equal(5, reader.DataReadLength);
-                Assert.Equal(0xFF, reader.EndOfDataMarker[0]);
+                Assert.Equal(new byte[] { 0xFF }, reader.EndOfDataMarker);
 
                 RfidTag tag = ScanOneTag(reader);
                 Assert.Equal(new byte[] { 3, 4, 5 }, tag.Data);

@@ -279,8 +279,8 @@ namespace Intel.Healthcare.Device
                 {
                     HandleReturnStatus(status);
                 }
-                // The whole buffer is returned, not just dataSize bytes, so unused bytes past the
-                // marker may follow it.
+                // Only the dataSize bytes that the device reported are returned.
+                Array.Resize(ref dataArray, (int)dataSize);
                 return dataArray;
 
             }
