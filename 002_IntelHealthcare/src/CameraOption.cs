@@ -98,9 +98,8 @@ public class CameraOption
 
         public override int GetHashCode()
         {
-            // Uses the reference hash, so two options equal by Equals can hash differently and
-            // hashed lookups by value will not find them.
-            return base.GetHashCode();
+            // Uses the same fields as Equals, so options equal by Equals hash alike.
+            return this.mDefaultValue.GetHashCode() ^ this.mDescription.GetHashCode();
         }
 
         /// <summary>

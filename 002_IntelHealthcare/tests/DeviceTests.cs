@@ -213,6 +213,7 @@ namespace IntelHealthcare.Tests
                 Assert.Equal("Brightness,Zoom", string.Join(",", options.Cast<CameraOption>().Select(o => o.Description)));
                 CameraOption brightness = options["Brightness"];
                 Assert.Equal(new[] { 0, 100, 50, 10 }, new[] { brightness.MinValue, brightness.MaxValue, brightness.DefaultValue, brightness.StepSize });
+                Assert.Single(new HashSet<CameraOption> { brightness, camera.SupportedOptions["Brightness"] });
 
                 Assert.Equal(50, camera.GetOptionValue(brightness));
                 camera.SetOptionValue(brightness, 70);
