@@ -378,7 +378,7 @@ namespace IntelHealthcare.Tests
                 Sim.AddTag("T2", RfidProtocol.ISO15693, 3);
                 tag = ScanOneTag(reader);
                 reader.ReleaseDevice();
-                var invalid = Assert.Throws<TimeoutException>(() => tag.Data);   // HC_InvalidHandle
+                var invalid = Assert.Throws<InvalidOperationException>(() => tag.Data);   // HC_InvalidHandle
                 Assert.Contains("not a reserved RFID reader handle", invalid.Message);
             }
         }

@@ -131,9 +131,9 @@ namespace Intel.Healthcare.Device
                         this.mDeviceType, mFriendlyName, LastError));
 
                 case HCStatus.HC_InvalidHandle:
-                    throw new TimeoutException(string.Format(
+                    throw new System.InvalidOperationException(string.Format(
                         CultureInfo.InvariantCulture,
-                        Resources.reservationTimedOutExceptionMessage,
+                        Resources.healthcareExceptionMessage,
                         this.mDeviceType, LastError));
 
                 case HCStatus.HC_InvalidParameter:
