@@ -1222,11 +1222,12 @@ namespace Intel.Healthcare.Device
         IntPtr barcodeHandle = IntPtr.Zero;
 
         // Redeem the device token for a device handle that the application
-        // can use to read the barcode data.
-        NativeMethods.BN_RedeemDeviceToken(
+        // can use to read the barcode data; without one no handler is raised.
+        if (NativeMethods.BN_RedeemDeviceToken(
             btnCapData.btnCapDataHdr.deviceToken,
             ref barcodeHandle, 10000
-            );
+            ) != HCStatus.HC_Ok)
+          return;
 
         foreach (EventHandler<BarcodeEventArgs> evt in mBarcodeAcquiredList)
         {
@@ -1256,11 +1257,12 @@ namespace Intel.Healthcare.Device
         IntPtr rfidHandle = IntPtr.Zero;
 
         // Redeem the device token for a device handle that the application
-        // can use to read the RFID tag data.
-        NativeMethods.BN_RedeemDeviceToken(
+        // can use to read the RFID tag data; without one no handler is raised.
+        if (NativeMethods.BN_RedeemDeviceToken(
             btnCapData.btnCapDataHdr.deviceToken,
             ref rfidHandle, 10000
-            );
+            ) != HCStatus.HC_Ok)
+          return;
 
         foreach (EventHandler<RfidEventArgs> evt in mRfidAcquiredList)
         {
@@ -1289,11 +1291,12 @@ namespace Intel.Healthcare.Device
         IntPtr cameraHandle = IntPtr.Zero;
 
         // Redeem the device token for a device handle that the application
-        // can use to read the captured image data.
-        NativeMethods.BN_RedeemDeviceToken(
+        // can use to read the captured image data; without one no handler is raised.
+        if (NativeMethods.BN_RedeemDeviceToken(
           btnCapData.btnCapDataHdr.deviceToken,
           ref cameraHandle, 10000
-          );
+          ) != HCStatus.HC_Ok)
+          return;
 
         foreach (EventHandler<CameraEventArgs> evt in mPictureAcquiredList)
         {
