@@ -160,7 +160,7 @@ namespace IntelHealthcare.Tests
                 reader.EndOfDataMarker = new byte[] { 0xFF };
                 Assert.Equal(2, reader.DataReadStart);
                 Assert.Equal(5, reader.DataReadLength);
-                Assert.Equal(0xFF, reader.EndOfDataMarker[0]);
+                Assert.Equal(new byte[] { 0xFF }, reader.EndOfDataMarker);
 
                 RfidTag tag = ScanOneTag(reader);
                 Assert.Equal(new byte[] { 3, 4, 5 }, tag.Data);
@@ -213,6 +213,7 @@ namespace IntelHealthcare.Tests
                 Assert.Equal("Brightness,Zoom", string.Join(",", options.Cast<CameraOption>().Select(o => o.Description)));
                 CameraOption brightness = options["Brightness"];
                 Assert.Equal(new[] { 0, 100, 50, 10 }, new[] { brightness.MinValue, brightness.MaxValue, brightness.DefaultValue, brightness.StepSize });
+                Assert.Single(new HashSet<CameraOption> { brightness, camera.SupportedOptions["Brightness"] });
 
                 Assert.Equal(50, camera.GetOptionValue(brightness));
                 camera.SetOptionValue(brightness, 70);
@@ -320,6 +321,25 @@ namespace IntelHealthcare.Tests
         }
 
         [Fact]
+        public void RemovingOneHandlerKeepsTheButtonsOthers()
+        {
+            Sim.SIM_PresentBarcode(BarcodeType.Code39, "BC-42", "");
+            var got = new List<string>();
+            EventHandler<BarcodeEventArgs> first = (s, e) => got.Add("first");
+            EventHandler<EventArgs> click = (s, e) => got.Add("click");
+            using (var buttons = new Buttons(IntPtr.Zero))
+            {
+                buttons.BarcodeButtonClick += click;
+                buttons.BarcodesScanned += first;
+                buttons.BarcodesScanned += (s, e) => got.Add(e.BarcodeReader.Barcodes[0].Value);
+                buttons.BarcodesScanned -= first;
+                buttons.BarcodeButtonClick -= click;
+                Sim.SIM_PressButton(Btn.BT_Barcode);
+                Assert.Equal(new[] { "BC-42" }, got);
+            }
+        }
+
+        [Fact]
         public void KeyPressMapping()
         {
             using (var buttons = new Buttons(IntPtr.Zero))
@@ -358,7 +378,7 @@ namespace IntelHealthcare.Tests
                 Sim.AddTag("T2", RfidProtocol.ISO15693, 3);
                 tag = ScanOneTag(reader);
                 reader.ReleaseDevice();
-                var invalid = Assert.Throws<TimeoutException>(() => tag.Data);   // HC_InvalidHandle
+                var invalid = Assert.Throws<InvalidOperationException>(() => tag.Data);   // HC_InvalidHandle
                 Assert.Contains("not a reserved RFID reader handle", invalid.Message);
             }
         }
