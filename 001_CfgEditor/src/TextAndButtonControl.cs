@@ -116,11 +116,12 @@ namespace CfgEditor
 					if (ConfigEditor.IsApplicationNameModified)
 					{
 						string fileName = string.Empty;
+						DialogResult result;
 
 						// Reopens the dialog until the user cancels, keeps the node's current
 						// name, or picks a name no other application entry uses; on cancel the
-						// last rejected name is still written below.
-						while (dialog.ShowDialog() == DialogResult.OK)
+						// cell keeps its name.
+						while ((result = dialog.ShowDialog()) == DialogResult.OK)
 						{
 							bool httpStackRegistered = true;
 							fileName = dialog.FileName;
@@ -154,8 +155,11 @@ namespace CfgEditor
 								break;
 						}
 
-						textbox1.Text = fileName;
-						dataGridView.CurrentCell.Value = fileName;
+						if (result == DialogResult.OK)
+						{
+							textbox1.Text = fileName;
+							dataGridView.CurrentCell.Value = fileName;
+						}
 						this.Visible = false;
 					}
 					else

@@ -381,6 +381,32 @@ namespace CfgEditor.Tests
             }
         }
 
+        [Fact]
+        public void CancellingTheApplicationFileDialogKeepsTheName()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            {
+                // Definitions whose application name is a file item, chosen with the "..." button
+                string xml = System.IO.Path.Combine(fixture.Folder, "Xml/IMCASystem-en.xml");
+                System.IO.File.WriteAllText(xml, System.IO.File.ReadAllText(xml).Replace("type=\"STRING\">\n          <name>Application</name>",
+                    "type=\"FILE\"><file nameonly=\"True\" />\n          <name>Application</name>"));
+                ConfigEditor editor = Start(fixture);
+                AddApplication(editor, "viewer.exe");
+                DataGridViewRow row = Row(editor.dataGridView1, "Application[0]");
+                editor.dataGridView1.CurrentCell = row.Cells[1];
+                editor.dataGridView1.BeginEdit(false);
+                TextAndButtonControl t = Core.Field<TextAndButtonControl>(editor, "txbtnControl");
+                Assert.True(t.Visible);
+                // Yes to the rename warning; the file dialog has no Yes and is closed.
+                using (DialogDriver dialogs = new DialogDriver("Yes"))
+                    ((Button)t.Controls[1]).PerformClick();
+                editor.dataGridView1.EndEdit();
+                Assert.Equal("viewer.exe", row.Cells[1].Value);
+                Assert.NotNull(Node(editor, "viewer.exe"));
+                Close(editor);
+            }
+        }
+
         /// <summary>
         /// The handler control in place of the grid: the button's handler rows above and the
         /// parameters of its template below; returns the template row's value
