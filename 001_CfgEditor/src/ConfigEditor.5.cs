@@ -191,7 +191,7 @@ namespace CfgEditor
         {
             dgvWrapperControl = (DataGridView) sender;
             // A negative current row index means no row, and the visibility check is skipped.
-            int rowIndex = ((DataGridView) sender).CurrentCell.RowIndex;
+            int rowIndex = ((DataGridView) sender).CurrentCellAddress.Y;
             if (rowIndex >= 0)
             {
                 XmlNode tag = (XmlNode) dgvWrapperControl.Rows[rowIndex].Cells[Value.Index].Tag;

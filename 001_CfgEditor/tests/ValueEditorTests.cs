@@ -288,6 +288,17 @@ namespace CfgEditor.Tests
         }
 
         [Fact]
+        public void ACellStateChangeWithNoCurrentCellIsIgnored()
+        {
+            using (EditorFixture fixture = new EditorFixture())
+            using (ConfigEditor editor = StartOnGeneral(fixture))
+            {
+                editor.dataGridView1.CurrentCell = null;
+                typeof(ConfigEditor).GetMethod("dataGridView1_CellStateChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { editor.dataGridView1, EventArgs.Empty });
+            }
+        }
+
+        [Fact]
         public void PortsAreNamedOrNumberedAndCamerasAreTheVideoDevices()
         {
             string[] names = SerialPort.GetPortNames();
