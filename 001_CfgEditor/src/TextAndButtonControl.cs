@@ -208,6 +208,7 @@ namespace CfgEditor
 					}
 					else
 						this.Visible = false;
+					dialog.Dispose();
 				}
 		}
 
