@@ -342,8 +342,9 @@ namespace CfgEditor {
                 // Copy is offered only when text is selected.
                 mnuItemCopy.Enabled = rtbxKeyDescription.SelectedText.Length == 0 ? false : true;
 
-                // This handler is added again on every right click, so one copy click can run
-                // several times.
+                // Removed first, so the handler is added once however often the box is
+                // right-clicked.
+                mnuItemCopy.Click -= new System.EventHandler(Copy_Click);
                 mnuItemCopy.Click += new System.EventHandler(Copy_Click);
             }
         }
