@@ -617,8 +617,8 @@ namespace CfgEditor
                     return flag;
                 }
                 // The file is opened before updating. An IOException while writing removes the
-                // temporary config copy and closes the form, yet the pending data is still cleared
-                // and success is returned.
+                // temporary config copy, closes the form and returns failure, keeping the pending
+                // data.
                 ConfigManager.OpenConfigFile();
                 try
                 {
@@ -633,9 +633,10 @@ namespace CfgEditor
                         File.Delete(CfgMgr.TempConfigFile);
                     }
                     base.Close();
+                    return flag;
                 }
-                // Pending edits and removals are dropped only after a write attempt, so a failed
-                // validation keeps them for the next try.
+                // Pending edits and removals are dropped only after a write, so a failed
+                // validation or write keeps them for the next try.
                 mUserCfgData.Clear();
                 DefaultHandlerConfig.tempCfgData.Clear();
                 arrRemovedData.Clear();

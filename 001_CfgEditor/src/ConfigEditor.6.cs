@@ -234,6 +234,7 @@ namespace CfgEditor {
                 if (File.Exists(CfgMgr.TempConfigFile))
                     File.Delete(CfgMgr.TempConfigFile);
                 this.Close();
+                return;
             }
 
             //Revert the changes made in memory
