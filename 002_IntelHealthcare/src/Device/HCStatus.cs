@@ -4,7 +4,7 @@ namespace Intel.Healthcare.Device
     /// <summary>
     /// Error/Status codes that the functions return
     /// </summary>
-    public enum HCStatus
+    public enum HCStatusCode
     {
         /// <summary>
         /// Info : Desired operation successfully completed
@@ -54,7 +54,7 @@ namespace Intel.Healthcare.Device
         /// Thrown by SDK if a value, parameter or Handle is unexpected or out of bounds
         /// </summary>
         HC_UnexpectedValue = 0xB,
-    }// HCStatus
+    }// HCStatusCode
 
     #endregion Error/Status Codes
 }
