@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Globalization;
-using XMLAuthKeyUpdator;
 
 namespace XMLAuthKeyUpdator
 {
@@ -69,7 +68,7 @@ namespace XMLAuthKeyUpdator
 				}
 
 				ArrayList fileList = new ArrayList();
-				MyClass myObj = new MyClass();
+				AuthKeyReplacer replacer = new AuthKeyReplacer();
 				DirectoryInfo currentDir = new DirectoryInfo(Directory.GetCurrentDirectory());
 				
 				// Only the working folder is searched, not its subfolders.
@@ -80,7 +79,7 @@ namespace XMLAuthKeyUpdator
 
 				foreach(string filename in fileList)
 				{
-					myObj.ReplaceKey(filename, intKey, strdll, intType, intBitness, allDLLs);
+					replacer.ReplaceKey(filename, intKey, strdll, intType, intBitness, allDLLs);
 				}
 			}
 			catch(Exception ex)

@@ -8,7 +8,7 @@ namespace XMLAuthKeyUpdator
 	/// Rewrites authorization keys and the key access type inside the plugin sections of one XML
 	/// config file.
 	/// </summary>
-	public class MyClass
+	public class AuthKeyReplacer
 	{
 		// Exe Config related strings
 		private const string pluginNode = "config/section/plugin";
