@@ -19,7 +19,7 @@ namespace XMLAuthKeyUpdator
 		public static int Main(string [] args)
 		{
 			// Variable initializations
-			long intKey = 0x00;
+			long lngKey = 0x00;
 			string strdll = string.Empty;
 			// Without /Key: the key stays 0, so only the type (default 2) is rewritten, for 32-bit
 			// entries.
@@ -42,7 +42,7 @@ namespace XMLAuthKeyUpdator
 						{
 							// The value is read after the last colon as hex without a "0x" prefix,
 							// so "/Key:1A2B" gives 6699.
-							intKey = Int64.Parse(argument.Substring(argument.LastIndexOf(strColon) + 1), NumberStyles.HexNumber);
+							lngKey = Int64.Parse(argument.Substring(argument.LastIndexOf(strColon) + 1), NumberStyles.HexNumber);
 						}
 
 						else if(argument.StartsWith(CommandLineParameter_DLL, true, null))
@@ -79,7 +79,7 @@ namespace XMLAuthKeyUpdator
 
 				foreach(string filename in fileList)
 				{
-					replacer.ReplaceKey(filename, intKey, strdll, intType, intBitness, allDLLs);
+					replacer.ReplaceKey(filename, lngKey, strdll, intType, intBitness, allDLLs);
 				}
 			}
 			catch(Exception ex)
