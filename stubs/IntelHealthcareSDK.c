@@ -3,7 +3,7 @@
  * [DllImport]. Built as libIntelHealthcareSDK.so beside Intel.Healthcare.dll.
  *
  * It exports the functions the wrapper imports (HC_, BC_, RF_, CA_, BN_) with the status numbers
- * of src/Device/HCStatus.2.cs, and keeps the state of one simulated device of each kind. What the
+ * of src/Device/HCStatus.cs, and keeps the state of one simulated device of each kind. What the
  * simulated world holds (which devices exist, their capabilities, barcodes in front of the reader,
  * tags in the field, button presses) is set by the caller through the SIM_ functions at the end.
  * Strings are UTF-16 (uint16_t). */
