@@ -122,7 +122,7 @@ namespace Intel.Healthcare
         }
 
         // allocate the buffer size required.
-        buffer = new Byte[(long)bufferSize];
+        buffer = new Byte[bufferSize];
 
         // get the data for this image result.
         status = NativeMethods.CA_GetImage(

@@ -45,7 +45,7 @@ namespace Intel.Healthcare
               // still cleared.
               if (HCStatus.HC_NoMoreItems == status)
                         status = HCStatus.HC_Success;
-              if ((int)HCStatus.HC_Success != (int)status)
+              if (HCStatus.HC_Success != status)
                         mCamera.HandleReturnStatus(status);
               else
                         InnerList.Clear();
@@ -58,7 +58,7 @@ namespace Intel.Healthcare
             
             status = NativeMethods.CA_DeleteImage(mCamera.deviceHandle.rawHandle, frame.mImgHandle);
             // A frame leaves the list only after the device confirms the delete.
-            if ((int)HCStatus.HC_Success == (int)status)
+            if (HCStatus.HC_Success == status)
                 InnerList.RemoveAt(index);
             else
                 mCamera.HandleReturnStatus(status);

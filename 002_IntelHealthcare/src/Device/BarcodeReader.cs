@@ -93,7 +93,7 @@ namespace Intel.Healthcare.Device
                     typeList = new BarcodeType[numberOfTypes + 1];
                     status = NativeMethods.BC_GetSupportedTypes(mDeviceHandle, typeList, ref numberOfTypes);
                 }
-                if ((int)HCStatus.HC_Success != (int)status)
+                if (HCStatus.HC_Success != status)
                     HandleReturnStatus(status);
 
                 // Only the first numberOfTypes entries are filled by the native call; the rest of
@@ -127,7 +127,7 @@ namespace Intel.Healthcare.Device
                     unsortedTypes = new BarcodeType[numberOfTypes + 1];
                     status = NativeMethods.BC_GetScanTypes(mDeviceHandle, unsortedTypes, ref numberOfTypes);
                 }
-                if ((int)HCStatus.HC_Success != (int)status)
+                if (HCStatus.HC_Success != status)
                     HandleReturnStatus(status);
 
                 for (uint i = 0; i < numberOfTypes; i++) 
@@ -167,7 +167,7 @@ namespace Intel.Healthcare.Device
                 ReserveDevice();
 
                 HCStatus status = NativeMethods.BC_GetMinimumLen(mDeviceHandle, out minLength);
-                if ((int)HCStatus.HC_Success != (int)status)
+                if (HCStatus.HC_Success != status)
                     HandleReturnStatus(status);                
 
                 return minLength;
@@ -187,7 +187,7 @@ namespace Intel.Healthcare.Device
                     HCStatus status = NativeMethods.BC_SetMinimumLen(mDeviceHandle, mMinLength);
                     // The pending flag is cleared only on success, before HandleReturnStatus can
                     // throw.
-                    if ((int)HCStatus.HC_Success == (int)status)
+                    if (HCStatus.HC_Success == status)
                         mMinLengthSet = false;
                     HandleReturnStatus(status);
                 }
@@ -208,7 +208,7 @@ namespace Intel.Healthcare.Device
                 ReserveDevice();
 
                 HCStatus status = NativeMethods.BC_GetMaximumLen(mDeviceHandle, out maxLength);
-                if ((int)HCStatus.HC_Success != (int)status)
+                if (HCStatus.HC_Success != status)
                     HandleReturnStatus(status);
 
                 return maxLength;
@@ -222,7 +222,7 @@ namespace Intel.Healthcare.Device
                 if (true == mIsReserved)
                 {
                     HCStatus status = NativeMethods.BC_SetMaximumLen(mDeviceHandle, mMaxLength);
-                    if ((int)HCStatus.HC_Success == (int)status)
+                    if (HCStatus.HC_Success == status)
                         mMaxLengthSet = false;
                     HandleReturnStatus(status);
                 }
@@ -244,7 +244,7 @@ namespace Intel.Healthcare.Device
             ReserveDevice();
 
             HCStatus status = NativeMethods.BC_StartScan(mDeviceHandle);
-            if ((int)HCStatus.HC_Success == (int)status)
+            if (HCStatus.HC_Success == status)
                 mScanning = true;
             HandleReturnStatus(status);
         }
@@ -293,14 +293,14 @@ namespace Intel.Healthcare.Device
                     // The first call passes no buffer to learn the required size; only
                     // HC_TargetTooSmall is treated as success here.
                     status = NativeMethods.BC_GetLastError(mDeviceHandle, IntPtr.Zero, ref nSize);                   
-                    if ((int)HCStatus.HC_TargetTooSmall != (int)status)
+                    if (HCStatus.HC_TargetTooSmall != status)
                         return "Unable to get last error";
 
                     // One extra character of capacity is allowed beyond the reported size.
                     StringBuilder outErrorString = new StringBuilder("", nSize + 1);
 
                     status = NativeMethods.BC_GetLastError(mDeviceHandle, outErrorString, ref nSize);
-                    if ((int)HCStatus.HC_Success != (int)status)
+                    if (HCStatus.HC_Success != status)
                         return "Unable to get last error";
 
                     lastError = outErrorString.ToString();
@@ -341,7 +341,7 @@ namespace Intel.Healthcare.Device
 
                 // The handle is written even on failure; mIsReserved is set only on success.
                 status = NativeMethods.BC_Reserve(deviceName, out mDeviceHandle, acquisitionTimeoutMS);
-                if ((int)HCStatus.HC_Success == (int)status)
+                if (HCStatus.HC_Success == status)
                     mIsReserved = true;
                 HandleReturnStatus(status);
             } 
@@ -360,7 +360,7 @@ namespace Intel.Healthcare.Device
             if (true == mMinLengthSet)
             {
                 status = NativeMethods.BC_SetMinimumLen(mDeviceHandle, mMinLength);
-                if ((int)HCStatus.HC_Success == (int)status)
+                if (HCStatus.HC_Success == status)
                     mMinLengthSet = false;
                 HandleReturnStatus(status);
             }
@@ -368,7 +368,7 @@ namespace Intel.Healthcare.Device
             if (true == mMaxLengthSet)
             {
                 status = NativeMethods.BC_SetMaximumLen(mDeviceHandle, mMaxLength);
-                if ((int)HCStatus.HC_Success == (int)status)
+                if (HCStatus.HC_Success == status)
                     mMaxLengthSet = false;
                 HandleReturnStatus(status);
             }
@@ -395,7 +395,7 @@ namespace Intel.Healthcare.Device
 
 
             // process all of the barcodes in the buffer
-            while ((int)HCStatus.HC_Success == (int)status)
+            while (HCStatus.HC_Success == status)
             {
                 Barcode c = new Barcode();
                 c.mBcHandle         = codeHandle;
@@ -415,7 +415,7 @@ namespace Intel.Healthcare.Device
             }
 
             // if we got an unexpected status code, handle it here.
-            if ((int)HCStatus.HC_NoMoreItems != (int)status)
+            if (HCStatus.HC_NoMoreItems != status)
                 HandleReturnStatus(status);
 
             return codes;
