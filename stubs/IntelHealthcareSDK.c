@@ -523,12 +523,12 @@ void SIM_Reset(void) {   /* no devices, nothing presented, no registrations; old
 }
 /* kind 1 barcode reader, 2 RFID reader, 3 camera; name NULL removes the device. */
 int32_t SIM_SetDevice(int32_t kind, const uint16_t *name) {
-  lock(); if (kind < 1 || kind > 3) return unlock_ret(HC_InvalidParameter);
+  lock(); if (kind < K_BC || kind > K_CA) return unlock_ret(HC_InvalidParameter);
   free(dev[kind].name); dev[kind].name = name ? u16dup(name) : NULL; return unlock_ret(HC_Success);
 }
 /* Supported barcode types (kind 1) or RFID protocols (kind 2); all of them are scanned for. */
 int32_t SIM_SetCapabilities(int32_t kind, const int32_t *codes, int32_t n) {
-  lock(); if (kind < 1 || kind > 2 || n < 0 || n > MAXN) return unlock_ret(HC_InvalidParameter);
+  lock(); if (kind < K_BC || kind > K_RF || n < 0 || n > MAXN) return unlock_ret(HC_InvalidParameter);
   if (n) { memcpy(dev[kind].caps, codes, n * sizeof(int)); memcpy(dev[kind].scan, codes, n * sizeof(int)); }
   dev[kind].ncaps = dev[kind].nscan = n; return unlock_ret(HC_Success);
 }

@@ -128,7 +128,7 @@ namespace IntelHealthcare.Tests
                 Assert.Equal("]C1", code.AIMSI);
                 Assert.Equal("1", code.Modifier);
 
-                Sim.SIM_PresentBarcode(0, null, null);
+                Sim.SIM_PresentBarcode(BarcodeType.Unknown, null, null);
                 reader.StartScan();
                 Assert.Throws<TimeoutException>(() => reader.WaitForBarcode(50));
             }
@@ -183,7 +183,7 @@ namespace IntelHealthcare.Tests
                 Assert.Equal(RfidProtocol.ISO15693, tag.Protocol);
                 Assert.Equal(new byte[] { 1, 2, 3 }, tag.Data);
 
-                Sim.SIM_AddTag(null, 0, null, 0);   // all tags leave the field
+                Sim.SIM_AddTag(null, RfidProtocol.None, null, 0);   // all tags leave the field
                 reader.StartScan();
                 Assert.Throws<TimeoutException>(() => reader.WaitForTag(50));
             }
@@ -373,7 +373,7 @@ namespace IntelHealthcare.Tests
             using (var reader = new RfidReader())
             {
                 RfidTag tag = ScanOneTag(reader);
-                Sim.SIM_AddTag(null, 0, null, 0);
+                Sim.SIM_AddTag(null, RfidProtocol.None, null, 0);
                 Assert.Throws<InvalidOperationException>(() => reader.WriteTagData(tag, new byte[1]));   // HC_NoMoreItems
                 Sim.AddTag("T2", RfidProtocol.ISO15693, 3);
                 tag = ScanOneTag(reader);

@@ -1002,9 +1002,9 @@ namespace Intel.Healthcare.Device
 			mVideoSet = false;
 			mVideoFrameRate = DEFAULT_VIDEO_FRAME_RATE;
 
-			mVideoSize = new Size(640, 480);
+			mVideoSize = new Size(DEFAULT_WIDTH, DEFAULT_HEIGHT);
 
-			mImageSize = new Size(640, 480);
+			mImageSize = new Size(DEFAULT_WIDTH, DEFAULT_HEIGHT);
 			mImageSizeSet = false;
 		}
 
