@@ -107,12 +107,10 @@ namespace Intel.Healthcare
         UInt32 bufferSize = 0;
         Byte[] buffer;
 
-        HCHandle cameraHandle = this.mCamera.deviceHandle;
-
         // The first call passes no buffer and only asks for the size. HC_TargetTooSmall is the
         // expected answer there and is not handed on; every other status, including HC_Ok, is.
         status = NativeMethods.CA_GetImage(
-          cameraHandle.rawHandle, this.mImgHandle,
+          this.mCamera.deviceHandle.rawHandle, this.mImgHandle,
           System.IntPtr.Zero, ref bufferSize);
 
         // don't report the error, we're just figuring out the image size.

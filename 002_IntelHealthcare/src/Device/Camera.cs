@@ -322,8 +322,7 @@ namespace Intel.Healthcare.Device
 					HandleReturnStatus(returnValue);
 				}
 
-				Size videoSize = new Size(width, height);
-				return videoSize;
+				return new Size(width, height);
 			}
 			set
 			{
@@ -380,8 +379,7 @@ namespace Intel.Healthcare.Device
 					HandleReturnStatus(returnValue);
 				}
 
-				Size imageSize = new Size(width, height);
-				return imageSize;
+				return new Size(width, height);
 			}
 			set
 			{
@@ -678,8 +676,7 @@ namespace Intel.Healthcare.Device
 		    {
 		        if (option.mDescription == objOptions[i].mDescription)
 		        {
-		            CameraOptionEnum CameraOption = option.mDescription;
-		            returnValue = NativeMethods.CA_SetOptionValue(mDeviceHandle, CameraOption, ref objOptionValue);
+		            returnValue = NativeMethods.CA_SetOptionValue(mDeviceHandle, option.mDescription, ref objOptionValue);
 		            // HC_TargetTooSmall leaves without reporting a status.
 		            if (HCStatus.HC_TargetTooSmall == returnValue)
 		            {
