@@ -91,9 +91,9 @@ public class CameraOption
             {
                 return false;
             }
-            CameraOption options = (CameraOption)obj;
-            return ((this.mDefaultValue.Equals(options.mDefaultValue)) &&
-                (this.mDescription == options.mDescription));
+            CameraOption option = (CameraOption)obj;
+            return ((this.mDefaultValue.Equals(option.mDefaultValue)) &&
+                (this.mDescription == option.mDescription));
         }
 
         public override int GetHashCode()

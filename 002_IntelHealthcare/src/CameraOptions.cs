@@ -16,9 +16,9 @@ namespace Intel.Healthcare
             {
                 for (int i = 0; i < List.Count; i++)                    
                 {
-                    CameraOption tmpOption = (CameraOption)List[i];
-                    if (tmpOption.Description == index)
-                        return tmpOption;
+                    CameraOption option = (CameraOption)List[i];
+                    if (option.Description == index)
+                        return option;
                 }                    
                 return null;
             }

@@ -181,7 +181,7 @@ namespace Intel.Healthcare
          EntryPoint = "CA_GetImage"
          )]
       public static extern HCStatus
-        CA_GetImage(IntPtr myInstance,
+        CA_GetImage(IntPtr cameraHandle,
         IntPtr imageHandle,
         IntPtr image,
         ref UInt32 size);
@@ -195,7 +195,7 @@ namespace Intel.Healthcare
         EntryPoint = "CA_GetImage"
         )]
       public static extern HCStatus
-        CA_GetImage(IntPtr myInstance,
+        CA_GetImage(IntPtr cameraHandle,
         IntPtr imageHandle,
         [In, Out] Byte[] image,
         ref UInt32 size);

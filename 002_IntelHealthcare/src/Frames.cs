@@ -68,7 +68,7 @@ namespace Intel.Healthcare
         private class NativeMethods 
         {
             [DllImport("IntelHealthcareSDK.dll", EntryPoint = "CA_DeleteImage")]
-            internal extern static HCStatus CA_DeleteImage(IntPtr myInstance, IntPtr imageHandle);
+            internal extern static HCStatus CA_DeleteImage(IntPtr cameraHandle, IntPtr imageHandle);
         }
     }
 }

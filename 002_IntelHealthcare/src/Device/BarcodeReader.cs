@@ -115,27 +115,27 @@ namespace Intel.Healthcare.Device
         {
             get
             {
-                BarcodeTypes sortedTypes = new BarcodeTypes();
+                BarcodeTypes types = new BarcodeTypes();
 
                 ReserveDevice();
 
-                BarcodeType[] unsortedTypes = new BarcodeType[BARCODE_INITIAL_SUPPORTEDTYPES_SIZE];
+                BarcodeType[] typeList = new BarcodeType[BARCODE_INITIAL_SUPPORTEDTYPES_SIZE];
                 uint numberOfTypes = BARCODE_INITIAL_SUPPORTEDTYPES_SIZE;
-                HCStatus status = NativeMethods.BC_GetScanTypes(mDeviceHandle, unsortedTypes, ref numberOfTypes);
+                HCStatus status = NativeMethods.BC_GetScanTypes(mDeviceHandle, typeList, ref numberOfTypes);
                 if (HCStatus.HC_TargetTooSmall == status)
                 {
-                    unsortedTypes = new BarcodeType[numberOfTypes + 1];
-                    status = NativeMethods.BC_GetScanTypes(mDeviceHandle, unsortedTypes, ref numberOfTypes);
+                    typeList = new BarcodeType[numberOfTypes + 1];
+                    status = NativeMethods.BC_GetScanTypes(mDeviceHandle, typeList, ref numberOfTypes);
                 }
                 if (HCStatus.HC_Success != status)
                     HandleReturnStatus(status);
 
                 for (uint i = 0; i < numberOfTypes; i++) 
                 {
-                    sortedTypes.Add(unsortedTypes[i]);
+                    types.Add(typeList[i]);
                 }
 
-                return sortedTypes;
+                return types;
             }
             set
             {
@@ -498,16 +498,16 @@ namespace Intel.Healthcare.Device
         private BarcodeType GetBarcodeType(IntPtr barcodeHandle, out string modifier)
         {
             HCStatus status;
-            int msgSize = 0;
+            int typeCode = 0;
             // The modifier buffer holds 10 characters.
-            StringBuilder msgStr = new StringBuilder("", BARCODE_INITIAL_MODIFIER_SIZE);
+            StringBuilder modifierString = new StringBuilder("", BARCODE_INITIAL_MODIFIER_SIZE);
 
-            status = NativeMethods.BC_GetBarcodeType(mDeviceHandle, barcodeHandle, out msgSize, msgStr);
-            modifier = msgStr.ToString();
+            status = NativeMethods.BC_GetBarcodeType(mDeviceHandle, barcodeHandle, out typeCode, modifierString);
+            modifier = modifierString.ToString();
             HandleReturnStatus(status);
             // The native type is an int cast straight to BarcodeType, so values outside the enum
             // pass through unchanged.
-            return (BarcodeType)msgSize;
+            return (BarcodeType)typeCode;
         }
 
         /// <summary>

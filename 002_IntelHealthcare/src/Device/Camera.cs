@@ -1020,10 +1020,10 @@ namespace Intel.Healthcare.Device
 				//throw argumentexception
 				throw new ArgumentException(Properties.Resources.cannotBeNull, "CameraOption");
 			}
-			CameraOptionEnum CameraOption = option.mDescription;
+			CameraOptionEnum optionEnum = option.mDescription;
 			ReserveDevice();
 
-			HCStatus returnValue = NativeMethods.CA_GetOptionValue(mDeviceHandle, CameraOption, ref value);
+			HCStatus returnValue = NativeMethods.CA_GetOptionValue(mDeviceHandle, optionEnum, ref value);
 			if (HCStatus.HC_Success != returnValue)
 			{
 				HandleReturnStatus(returnValue);
