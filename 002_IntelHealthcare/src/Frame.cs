@@ -107,12 +107,10 @@ namespace Intel.Healthcare
         UInt32 bufferSize = 0;
         Byte[] buffer;
 
-        HCHandle cameraHandle = this.mCamera.deviceHandle;
-
         // The first call passes no buffer and only asks for the size. HC_TargetTooSmall is the
         // expected answer there and is not handed on; every other status, including HC_Ok, is.
         status = NativeMethods.CA_GetImage(
-          cameraHandle.rawHandle, this.mImgHandle,
+          this.mCamera.deviceHandle.rawHandle, this.mImgHandle,
           System.IntPtr.Zero, ref bufferSize);
 
         // don't report the error, we're just figuring out the image size.
@@ -122,7 +120,7 @@ namespace Intel.Healthcare
         }
 
         // allocate the buffer size required.
-        buffer = new Byte[(long)bufferSize];
+        buffer = new Byte[bufferSize];
 
         // get the data for this image result.
         status = NativeMethods.CA_GetImage(
@@ -183,7 +181,7 @@ namespace Intel.Healthcare
          EntryPoint = "CA_GetImage"
          )]
       public static extern HCStatus
-        CA_GetImage(IntPtr myInstance,
+        CA_GetImage(IntPtr cameraHandle,
         IntPtr imageHandle,
         IntPtr image,
         ref UInt32 size);
@@ -197,7 +195,7 @@ namespace Intel.Healthcare
         EntryPoint = "CA_GetImage"
         )]
       public static extern HCStatus
-        CA_GetImage(IntPtr myInstance,
+        CA_GetImage(IntPtr cameraHandle,
         IntPtr imageHandle,
         [In, Out] Byte[] image,
         ref UInt32 size);

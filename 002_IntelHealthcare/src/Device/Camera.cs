@@ -322,8 +322,7 @@ namespace Intel.Healthcare.Device
 					HandleReturnStatus(returnValue);
 				}
 
-				Size videoSize = new Size(width, height);
-				return videoSize;
+				return new Size(width, height);
 			}
 			set
 			{
@@ -380,8 +379,7 @@ namespace Intel.Healthcare.Device
 					HandleReturnStatus(returnValue);
 				}
 
-				Size imageSize = new Size(width, height);
-				return imageSize;
+				return new Size(width, height);
 			}
 			set
 			{
@@ -678,8 +676,7 @@ namespace Intel.Healthcare.Device
 		    {
 		        if (option.mDescription == objOptions[i].mDescription)
 		        {
-		            CameraOptionEnum CameraOption = option.mDescription;
-		            returnValue = NativeMethods.CA_SetOptionValue(mDeviceHandle, CameraOption, ref objOptionValue);
+		            returnValue = NativeMethods.CA_SetOptionValue(mDeviceHandle, option.mDescription, ref objOptionValue);
 		            // HC_TargetTooSmall leaves without reporting a status.
 		            if (HCStatus.HC_TargetTooSmall == returnValue)
 		            {
@@ -1002,9 +999,9 @@ namespace Intel.Healthcare.Device
 			mVideoSet = false;
 			mVideoFrameRate = DEFAULT_VIDEO_FRAME_RATE;
 
-			mVideoSize = new Size(640, 480);
+			mVideoSize = new Size(DEFAULT_WIDTH, DEFAULT_HEIGHT);
 
-			mImageSize = new Size(640, 480);
+			mImageSize = new Size(DEFAULT_WIDTH, DEFAULT_HEIGHT);
 			mImageSizeSet = false;
 		}
 
@@ -1023,10 +1020,10 @@ namespace Intel.Healthcare.Device
 				//throw argumentexception
 				throw new ArgumentException(Properties.Resources.cannotBeNull, "CameraOption");
 			}
-			CameraOptionEnum CameraOption = option.mDescription;
+			CameraOptionEnum optionEnum = option.mDescription;
 			ReserveDevice();
 
-			HCStatus returnValue = NativeMethods.CA_GetOptionValue(mDeviceHandle, CameraOption, ref value);
+			HCStatus returnValue = NativeMethods.CA_GetOptionValue(mDeviceHandle, optionEnum, ref value);
 			if (HCStatus.HC_Success != returnValue)
 			{
 				HandleReturnStatus(returnValue);
