@@ -11,7 +11,7 @@ using Xunit;
 namespace CfgEditor.Tests
 {
     /// <summary>
-    /// Advanced mode with Update XMLs, the merge-config mode and Update configuration (issue 8)
+    /// Advanced mode with Update XMLs, the merge-config mode and Update configuration
     /// </summary>
     public class AdvancedMergeTests
     {

@@ -158,7 +158,7 @@ namespace CfgEditor.Tests
     }
 
     /// <summary>
-    /// One test per job of issue 4, through the editor as Main builds it.
+    /// One test per job, through the editor as Main builds it.
     /// </summary>
     public class CoreJobTests
     {

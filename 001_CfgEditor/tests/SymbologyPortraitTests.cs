@@ -10,7 +10,7 @@ namespace CfgEditor.Tests
 {
     /// <summary>
     /// Barcode symbologies kept in step with the default handlers, the camera portrait mode keys
-    /// and the camera MRU values (issue 7).
+    /// and the camera MRU values.
     /// </summary>
     public class SymbologyPortraitTests : IDisposable
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace CfgEditor.Tests
 {
     /// <summary>
-    /// The grid's value editors (issue 5), each opened from its cell on the General page of the
+    /// The grid's value editors, each opened from its cell on the General page of the
     /// editor as Main builds it, and the rules they rest on.
     /// </summary>
     public class ValueEditorTests
