@@ -35,19 +35,19 @@ namespace CfgEditor {
 
                             switch (objChildTag.Type) {
                                 case NodeType.APPLICATION:
-                                    if (20 == iCount) {
+                                    if (mApplicationNodeLimit == iCount) {
                                         tempNode.ToolTipText = "";
                                         return;
                                     }
                                     break;
                                 case NodeType.DEFAULTDATA:
-                                    if (20 == iCount) {
+                                    if (mDefaultHandlerLimit == iCount) {
                                         tempNode.ToolTipText = "";
                                         return;
                                     }
                                     break;
                                 case NodeType.LOOPBACKDATA:
-                                    if (20 == iCount) {
+                                    if (mLoopbackDataLimit == iCount) {
                                         tempNode.ToolTipText = "";
                                         return;
                                     }

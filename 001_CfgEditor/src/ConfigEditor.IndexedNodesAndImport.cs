@@ -250,15 +250,15 @@ namespace CfgEditor
                                 switch (tag.Type)
                                 {
                                     case NodeType.APPLICATION:
-                                        if (20 == count)
+                                        if (mApplicationNodeLimit == count)
                                             return;
                                         break;
                                     case NodeType.DEFAULTDATA:
-                                        if (20 == count)
+                                        if (mDefaultHandlerLimit == count)
                                             return;
                                         break;
                                     case NodeType.LOOPBACKDATA:
-                                        if (20 == count)
+                                        if (mLoopbackDataLimit == count)
                                             return;
                                         break;
                                 }
