@@ -405,7 +405,7 @@ namespace CfgEditor {
                     System.Xml.XmlNode objTemp = xmlManager.GetTemplateNode(strTemplateToClone, false);
                     //get keybase
                     System.Xml.XmlNode objKeyBaseNode = GetKeyBaseNode(objTemp);
-                    System.Xml.XmlNode objTempClone = (System.Xml.XmlNode)objKeyBaseNode.Clone();
+                    System.Xml.XmlNode objTempClone = objKeyBaseNode.Clone();
 
                     //replace the value & assign the cloned dll key with the values
                     string strKeybasenodeValue = objKeyBaseNode.InnerText.ToString();
@@ -639,7 +639,7 @@ namespace CfgEditor {
                 intNodeIndex = ((TreeNodeTag)objtreenode.Tag).DataIndex;
                 System.Xml.XmlNode objclonenode = GetFormattedButtonNode(objnode, NodeText, intNodeIndex.ToString());
                 if (objclonenode["configgroup"] != null) {
-                    UpdateIndexedHashtable((System.Xml.XmlNode)objclonenode["configgroup"], objtreenode, intNodeIndex, blnRegNew);
+                    UpdateIndexedHashtable(objclonenode["configgroup"], objtreenode, intNodeIndex, blnRegNew);
                 }
             }
         }

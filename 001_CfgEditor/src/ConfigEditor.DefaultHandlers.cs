@@ -490,9 +490,7 @@ namespace CfgEditor
             XmlNode AppSettingsTmpl = xmlManager.GetTemplateNode("DefaultHandleApplication", true);
             string strKeyBase = AppSettingsTmpl.InnerText;
             TreeNode selectedNode = treeView1.SelectedNode;
-            // DataIndex is already an int; the ToString and parse round trip leaves its value
-            // unchanged.
-            int intSelectedNodeIndex = int.Parse(((TreeNodeTag)selectedNode.Tag).DataIndex.ToString());
+            int intSelectedNodeIndex = ((TreeNodeTag)selectedNode.Tag).DataIndex;
 
             string strConstructedAppSettingKey = "";
             string strAppNameForKey = "";

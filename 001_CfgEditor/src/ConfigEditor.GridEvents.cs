@@ -778,7 +778,7 @@ namespace CfgEditor
             // Header rows and header columns (index -1) are ignored.
             if ((ColumnIndex > -1) && (RowIndex > -1))
             {
-                DataGridViewRow row = (DataGridViewRow) dgvWrapperControl.Rows[RowIndex];
+                DataGridViewRow row = dgvWrapperControl.Rows[RowIndex];
                 string strKey = row.Cells[Key.Index].Tag.ToString();
                 string cellValue = "";
                 if (row.Cells[Value.Index].Value != null)
