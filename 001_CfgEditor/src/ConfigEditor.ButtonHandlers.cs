@@ -777,8 +777,7 @@ namespace CfgEditor {
                 System.Collections.Hashtable objtemphashtable = (System.Collections.Hashtable)mIndexedData.Clone();
                 if (TagNode.Nodes.Count > 0) {
                     foreach (TreeNode chieldtreenode in TagNode.Nodes) {
-                        TreeNode tn = chieldtreenode;
-                        string appName = tn.Text;
+                        string appName = chieldtreenode.Text;
                         string keyProp = keybase.Substring(0, keybase.LastIndexOf("/")).Replace("...", intDataIndex.ToString());
                         string appPath = "";
                         // The application path is taken from the application table when set,
@@ -824,8 +823,7 @@ namespace CfgEditor {
         }
 
         private void GetDefaultHandlerList() {
-            ArrayList arrlist = new ArrayList();
-            objDefaultHandlersList = arrlist = FillListControlDataSource();
+            objDefaultHandlersList = FillListControlDataSource();
         }
 
         private ArrayList FillListControlDataSource() {

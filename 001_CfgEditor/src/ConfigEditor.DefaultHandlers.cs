@@ -339,8 +339,7 @@ namespace CfgEditor
                                 {
                                     if (DHchildnodes.Name == "section")
                                     {
-                                        string Index = DHchildnodes.Attributes["UseTemplate"].Value;
-                                        arrAvailableTmpl.Add(Index);
+                                        arrAvailableTmpl.Add(DHchildnodes.Attributes["UseTemplate"].Value);
                                     }
                                 }
                             }
@@ -443,8 +442,7 @@ namespace CfgEditor
                 // removed, the key is compared with the template key with "[...]/" taken out.
                 string replaceKey = regex.Replace(Item.Key.ToString(), "", 1);
                 replaceKey = replaceKey.Replace("[]/", "");
-                bool retvalue = replaceKey.EndsWith(strReplacedkey);
-                if (retvalue)
+                if (replaceKey.EndsWith(strReplacedkey))
                 {
                     Match matches = regex.Match(Item.Key.ToString());
                     // The first number in a matching key is taken as its instance index. For

@@ -924,9 +924,7 @@ namespace CfgEditor
 
                             if (objDefaultHandlersList != null)
                             {
-                                ArrayList allDefHandlersList = objDefaultHandlersList;
-
-                                foreach (AddValue av in allDefHandlersList)
+                                foreach (AddValue av in objDefaultHandlersList)
                                 {
                                     if (av.Value == itemData)
                                     {

@@ -558,8 +558,7 @@ namespace CfgEditor
                     if (((TreeNodeTag)(Treenode.Parent.Tag)).Type == NodeType.APPLICATION)
                     {
                         // Default Handler application index "0,1,2..."
-                        int tag = ((TreeNodeTag)(Treenode.Parent.Tag)).DataIndex;
-                        string strDHAppIndex = tag.ToString();
+                        string strDHAppIndex = ((TreeNodeTag)(Treenode.Parent.Tag)).DataIndex.ToString();
 
                         string prefix = "/Intel/HealthcareSDK/ToolTray/DefaultHandler/Application[" + strDHAppIndex + "]/Prefix";
                         // The DLL name is looked up in order: user edits, then indexed data, then
