@@ -228,8 +228,7 @@ namespace CfgEditor {
             try {
                 ConfigManager.UpdateConfig(mUserCfgData, arrRemovedData);
                 ConfigManager.CloseConfigFile(false);
-            } catch (IOException ex) {
-                string exMsg = ex.Message;
+            } catch (IOException) {
                 MessageBox.Show(Resources.IDS_COPYCONFIG);
                 if (File.Exists(CfgMgr.TempConfigFile))
                     File.Delete(CfgMgr.TempConfigFile);
@@ -561,8 +560,6 @@ namespace CfgEditor {
 
 
         private void dataGridView1_CellClick(object sender, DataGridViewCellEventArgs e) {
-            DataGridView dgvGridView = (DataGridView)sender;
-
             if (txbtnControl.Visible)
                 txbtnControl.textbox1.Focus();
         }

@@ -138,9 +138,8 @@ namespace CfgEditor
                                 dgvWrapperControl.Rows.Add(dgvr);
                             }
                         }
-                        catch (ArgumentException ex)
+                        catch (ArgumentException)
                         {
-                            string sd = ex.Message;
                         }
 
                         // Checked-list cells are made read-only, so the grid never opens its own

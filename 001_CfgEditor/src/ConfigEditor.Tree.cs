@@ -76,9 +76,8 @@ namespace CfgEditor
                             }
                         }
                     }
-                    catch (IOException exp)
+                    catch (IOException)
                     {
-                        String strMessage = exp.Message;
                         MessageBox.Show(Resources.IDS_COPYCONFIG);
                         if (File.Exists(CfgMgr.TempConfigFile))
                         {
@@ -144,9 +143,8 @@ namespace CfgEditor
                             }
                         }
                     }
-                    catch (IOException exp)
+                    catch (IOException)
                     {
-                        String strMessage = exp.Message;
                         MessageBox.Show(Resources.IDS_COPYCONFIG);
                         if (File.Exists(CfgMgr.TempConfigFile))
                         { File.Delete(CfgMgr.TempConfigFile); }
@@ -518,7 +516,6 @@ namespace CfgEditor
             else
             {
                 node = IndexedXmlNode(Treenode.Parent, ((TreeNodeTag)(Treenode.Tag)).DataIndex);
-                String strType = ((TreeNodeTag)(Treenode.Tag)).Type.ToString();
             }
 
             if (!IsAbsoluteDefaultHandler)
