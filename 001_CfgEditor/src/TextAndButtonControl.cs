@@ -41,7 +41,7 @@ namespace CfgEditor
 		// called when the button was clicked; catch it and show a FileBrowser
 		private void button1_Click(object sender, EventArgs e)
 		{
-			bool publishAgent = false;
+			bool isApplicationKey = false;
 			TreeNodeTag tags = new TreeNodeTag();
 			tags.Type = NodeType.UNKNOWN;
 
@@ -82,7 +82,7 @@ namespace CfgEditor
 				}
 				
 				// Application keys get the executable-only filter below.
-				publishAgent = true;
+				isApplicationKey = true;
 			}
 
 			// Folder
@@ -104,7 +104,7 @@ namespace CfgEditor
 					// The Text override returns the text box content, so the current cell value
 					// seeds the starting folder.
 					dialog.InitialDirectory = this.Text;
-					if (publishAgent)
+					if (isApplicationKey)
 						dialog.Filter = Resources.IDS_FILE_EXE;
 					else
 						dialog.Filter = Resources.IDS_DLLSEXES;
@@ -123,7 +123,7 @@ namespace CfgEditor
 						// cell keeps its name.
 						while ((result = dialog.ShowDialog()) == DialogResult.OK)
 						{
-							bool httpStackRegistered = true;
+							bool isNameUnique = true;
 							fileName = dialog.FileName;
 							// Any FileFullPath value other than "false" (case-insensitive),
 							// including the default empty string, keeps only the file name and
@@ -142,7 +142,7 @@ namespace CfgEditor
 								// "app.exe".
 								if (DefaultHandlerConfig.regApp.IsMatch((string)entry.Key) && string.Compare((string)entry.Value, fileName, true) == 0)
 								{
-									httpStackRegistered = false;
+									isNameUnique = false;
 									string message = string.Format(Resources.IDS_APP_UNIQUE, fileName);
 									MessageBox.Show(message,
 										Resources.IDS_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -151,7 +151,7 @@ namespace CfgEditor
 								}
 							}
 
-							if (httpStackRegistered)
+							if (isNameUnique)
 								break;
 						}
 
