@@ -173,15 +173,15 @@ namespace CfgEditor
         /// user is asked first unless the sync is automatic; the name gives the scan-type value
         /// to drop.
         /// </summary>
-        internal bool IsSymbologyExistsInDefaultHandler(string strKeyBase, ref Hashtable htDefaultHandlers, ref bool bCheckDHStateFirst, out string strDefaultHandlerName)
+        internal bool IsSymbologyExistsInDefaultHandler(string strKeyBase, ref Hashtable htDefaultHandlers, ref bool bCheckDHStateFirst, out string strSymbologyName)
         {
-            strDefaultHandlerName = GetSymbologyName(strKeyBase.Trim());
+            strSymbologyName = GetSymbologyName(strKeyBase.Trim());
             bCheckDHStateFirst = !IsAutomaticSync;
             foreach (BCDHSymbologyList dhValue in this._defaultHandlerSymbologies)
             {
                 foreach (string value in dhValue.DefaultHandlerValue.Split(','))
                 {
-                    if (string.Compare(value.Trim(), strDefaultHandlerName, true) == 0)
+                    if (string.Compare(value.Trim(), strSymbologyName, true) == 0)
                     {
                         htDefaultHandlers[dhValue.DefaultHandlerName] = dhValue.DefaultHandlerValue;
                     }
@@ -193,12 +193,12 @@ namespace CfgEditor
         /// <summary>
         /// The scan-type list without the named symbology; "0" (all enabled ones) when nothing is left.
         /// </summary>
-        internal string GetNewKeyValue(string[] values, string strDefaultHandlerName)
+        internal string GetNewKeyValue(string[] values, string strSymbologyName)
         {
             string strNewValue = "";
             foreach (string value in values)
             {
-                if (value.Trim().Length > 0 && string.Compare(value.Trim(), strDefaultHandlerName, true) != 0)
+                if (value.Trim().Length > 0 && string.Compare(value.Trim(), strSymbologyName, true) != 0)
                 {
                     strNewValue += (strNewValue.Length > 0 ? "," : "") + value.Trim();
                 }

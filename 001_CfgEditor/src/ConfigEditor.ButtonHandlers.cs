@@ -104,11 +104,11 @@ namespace CfgEditor {
             } else if (int.Parse(cellValue) == 0) {
                 Hashtable tempDefaultHandlerSymbologies = new Hashtable();
                 bool bCheckDHStateFirst = false;
-                string strDefaultHandlerName;
+                string strSymbologyName;
                 // The handler check fills the table and flag by reference, so it must run before
                 // the sync check reads them; when the sync check is false nothing is touched
                 // except disabling the type.
-                if (symb.IsSymbologyExistsInDefaultHandler(keyBase, ref tempDefaultHandlerSymbologies, ref bCheckDHStateFirst, out strDefaultHandlerName) && BarcodeSymbologies.IsSynchronized) {
+                if (symb.IsSymbologyExistsInDefaultHandler(keyBase, ref tempDefaultHandlerSymbologies, ref bCheckDHStateFirst, out strSymbologyName) && BarcodeSymbologies.IsSynchronized) {
                     // The flag decides whether the user is asked first; when it is false the
                     // affected handler keys are rewritten without a prompt.
                     if (bCheckDHStateFirst) {
@@ -118,7 +118,7 @@ namespace CfgEditor {
                                 foreach (DictionaryEntry dh in tempDefaultHandlerSymbologies) {
                                     // Each handler value is a comma separated list of symbologies;
                                     // the new value is built from that list and the handler name.
-                                    string newValue = symb.GetNewKeyValue(dh.Value.ToString().Split(','), strDefaultHandlerName);
+                                    string newValue = symb.GetNewKeyValue(dh.Value.ToString().Split(','), strSymbologyName);
                                     if (mUserCfgData.ContainsKey(dh.Key)) {
                                         if (!blnRestoreDefaultClicked && !blnLastSettingClicked)
                                             mUserCfgData[dh.Key] = newValue;
@@ -157,7 +157,7 @@ namespace CfgEditor {
                     } else {
                         if (tempDefaultHandlerSymbologies.Count > 0) {
                             foreach (DictionaryEntry dh in tempDefaultHandlerSymbologies) {
-                                string newValue = symb.GetNewKeyValue(dh.Value.ToString().Split(','), strDefaultHandlerName);
+                                string newValue = symb.GetNewKeyValue(dh.Value.ToString().Split(','), strSymbologyName);
                                 if (mUserCfgData.ContainsKey(dh.Key)) {
                                     if (!blnRestoreDefaultClicked && !blnLastSettingClicked)
                                         mUserCfgData[dh.Key] = newValue;
