@@ -143,8 +143,8 @@ namespace CfgEditor {
                                 DataGridViewTextBoxCell txtboxCell = (DataGridViewTextBoxCell)dgvWrapperControl.CurrentCell;
                                 txtboxCell.Value = "1";
                             } else {
-                                DataGridViewComboBoxCell txtboxCell = (DataGridViewComboBoxCell)dgvWrapperControl.CurrentCell;
-                                txtboxCell.Value = "1";
+                                DataGridViewComboBoxCell comboCell = (DataGridViewComboBoxCell)dgvWrapperControl.CurrentCell;
+                                comboCell.Value = "1";
                             }
                             // Escape abandons the open editor so the restored value of 1 is shown
                             // instead of the text the user typed ("{ESC}" is the key name both
@@ -266,12 +266,12 @@ namespace CfgEditor {
             if (keyName.Contains("CA-DefaultPath") || keyName.Contains("CA-DefaultImageType")) {
                 // The camera name sits between the last slash and the last star, for example
                 // "/A/Cam1*CA-DefaultPath" gives "Cam1".
-                int first = keyName.LastIndexOf('*');
-                if (first > 0) {
-                    int second = keyName.LastIndexOf('/');
+                int starIndex = keyName.LastIndexOf('*');
+                if (starIndex > 0) {
+                    int slashIndex = keyName.LastIndexOf('/');
                     cameraNamePath = keyName.Substring(
-                                    second + 1,
-                                    first - second - 1 > 0 ? first - second - 1 : 0);
+                                    slashIndex + 1,
+                                    starIndex - slashIndex - 1 > 0 ? starIndex - slashIndex - 1 : 0);
                 }
             } else {
                 return;
@@ -660,10 +660,10 @@ namespace CfgEditor {
         internal System.Xml.XmlNode GetFormattedButtonNode(System.Xml.XPath.IXPathNavigable objtempnode, string strdllname, string strDataCount) {
             int intDataIndex;
             Debug.Assert(objtempnode != null);
-            System.Xml.XmlNode objtempnode1 = (System.Xml.XmlNode)objtempnode;
+            System.Xml.XmlNode objtempXmlNode = (System.Xml.XmlNode)objtempnode;
 
             //get the object node of the key base "configgroup/keybase"
-            System.Xml.XmlNode objKeyBase = GetKeyBaseNode(objtempnode1);
+            System.Xml.XmlNode objKeyBase = GetKeyBaseNode(objtempXmlNode);
             string strformattedValue = objKeyBase.InnerText;
 
             // An empty name uses the selected node's parent text, so a tree selection must exist.
@@ -728,10 +728,10 @@ namespace CfgEditor {
             objclonekeybasenode.InnerText = strformattedValue;
 
             // The template node itself is changed and returned, not a copy.
-            if (objtempnode1["configgroup"] != null)
-                objtempnode1["configgroup"].ReplaceChild(objclonekeybasenode, objKeyBase);
+            if (objtempXmlNode["configgroup"] != null)
+                objtempXmlNode["configgroup"].ReplaceChild(objclonekeybasenode, objKeyBase);
 
-            return objtempnode1;
+            return objtempXmlNode;
         }
 
         //retrieve the keybase node from the passed in node
@@ -808,12 +808,12 @@ namespace CfgEditor {
             System.Xml.XmlNode objch = (System.Xml.XmlNode)dgRow.Cells[1].Tag;
             // Only a change to the Prefix row rebuilds the handler application nodes.
             if (objch.Attributes["key"] != null && (objch.Attributes["key"].Value.ToString() == "Prefix".ToString())) {
-                int intCount = ((TreeNodeTag)treeView1.SelectedNode.Tag).DataIndex;
+                int intDataIndex = ((TreeNodeTag)treeView1.SelectedNode.Tag).DataIndex;
                 System.Xml.XmlNode objclone = objch.ParentNode;
                 if (objclone.ParentNode != null && objclone.ParentNode.Name == "section") {
                     System.Xml.XmlNode objParentNode = objclone.ParentNode;
                     System.Windows.Forms.TreeNode TagNode = treeView1.SelectedNode;
-                    DisplayDefaultHandlerData(objParentNode["DefaultHandlerData"], TagNode, intCount,
+                    DisplayDefaultHandlerData(objParentNode["DefaultHandlerData"], TagNode, intDataIndex,
                                                  true, blnRegNew);
                 }
             }

@@ -385,7 +385,7 @@ namespace CfgEditor
         private void UpdateApplicationData(TreeNode tempnode, string strAppname)
         {
             _bcSymbology = BarcodeSymbologies.InitializeBarcodeSymbologies();
-            DefaultHandlerConfig AppData = DefaultHandlerConfig.InitializeDHConfig();
+            DefaultHandlerConfig dhConfig = DefaultHandlerConfig.InitializeDHConfig();
             // Iterate a snapshot, because entries are removed from mIndexedData during the loop.
             Hashtable htTempIndexedData = (Hashtable)mIndexedData.Clone();
             if (tempnode.Nodes.Count > 0)
@@ -412,7 +412,7 @@ namespace CfgEditor
                             // Each removed key is also passed to the symbology and handler
                             // configuration so they stay in step with the removed settings.
                             _bcSymbology.RemoveApplicationSymbologies(item.Key.ToString(), strAppname);
-                            AppData.UpdateApplicationData(item.Key.ToString());
+                            dhConfig.UpdateApplicationData(item.Key.ToString());
                         }
                     }
                 }

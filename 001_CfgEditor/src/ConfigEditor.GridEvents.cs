@@ -562,14 +562,14 @@ namespace CfgEditor
 
         private ITEM_TYPE GetCellControlType(int rowIndex)
         {
-            ITEM_TYPE unknown = ITEM_TYPE.UNKNOWN;
+            ITEM_TYPE itemType = ITEM_TYPE.UNKNOWN;
             DataGridViewCell cell = dgvWrapperControl.Rows[rowIndex].Cells[Value.Index];
             if (cell != null)
             {
                 XmlNode item = (XmlNode) cell.Tag;
-                unknown = xmlManager.GetITEMType(item);
+                itemType = xmlManager.GetITEMType(item);
             }
-            return unknown;
+            return itemType;
         }
 
         private System.Collections.ArrayList GetVirtualKeys()

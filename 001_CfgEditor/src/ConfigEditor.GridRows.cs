@@ -252,15 +252,15 @@ namespace CfgEditor
                         }
 
 
-                        string tempKeyVariable = launchAppCmdLineData;
+                        string launchAppCmdLineKey = launchAppCmdLineData;
                         // The path built above is only a lookup key. Its value comes from the
                         // config file, or from the user data when that key was edited.
                         launchAppCmdLineData = (string)htConfigData[launchAppCmdLineData];
-                        if (string.IsNullOrEmpty(launchAppCmdLineData) || mUserCfgData.ContainsKey(tempKeyVariable))
+                        if (string.IsNullOrEmpty(launchAppCmdLineData) || mUserCfgData.ContainsKey(launchAppCmdLineKey))
                         {
-                            if (mUserCfgData.ContainsKey(tempKeyVariable))
+                            if (mUserCfgData.ContainsKey(launchAppCmdLineKey))
                             {
-                                launchAppCmdLineData = (string)mUserCfgData[tempKeyVariable];
+                                launchAppCmdLineData = (string)mUserCfgData[launchAppCmdLineKey];
                             }
                         }
                     }
@@ -942,11 +942,11 @@ namespace CfgEditor
                             bool flag = false;
                             if (dgvComboBoxCell != null && dgvComboBoxCell.DataSource != null)
                             {
-                                ArrayList performerFriendlyName = (ArrayList)dgvComboBoxCell.DataSource;
+                                ArrayList entries = (ArrayList)dgvComboBoxCell.DataSource;
 
-                                for (int i = 0; i < performerFriendlyName.Count; i++)
+                                for (int i = 0; i < entries.Count; i++)
                                 {
-                                    AddValue cb = (AddValue)performerFriendlyName[i];
+                                    AddValue cb = (AddValue)entries[i];
                                     if (cb != null && string.Compare(cb.Value, itemData, true) == 0)
                                     {
                                         flag = true;
@@ -976,24 +976,24 @@ namespace CfgEditor
                             string prefName = "";
                             if (dgvCheckedListbox != null && dgvCheckedListbox.DataSource != null)
                             {
-                                ArrayList performerFriendlyName = (ArrayList)dgvCheckedListbox.DataSource;
+                                ArrayList entries = (ArrayList)dgvCheckedListbox.DataSource;
 
-                                for (int i = 0; i < performerFriendlyName.Count; i++)
+                                for (int i = 0; i < entries.Count; i++)
                                 {                                    
                                     // Unlike the builder, this loop does not stop at the first
                                     // match, so a value repeated in the stored list adds its
                                     // display name again.
                                     for (int index = 0; index < valuesArry.Length; index++)
                                     {
-                                        if (string.Compare(((AddValue)performerFriendlyName[i]).Value, valuesArry[index].Trim(), true) == 0)
+                                        if (string.Compare(((AddValue)entries[i]).Value, valuesArry[index].Trim(), true) == 0)
                                         {
                                             if (prefName.Length == 0)
                                             {
-                                                prefName = ((AddValue)performerFriendlyName[i]).Display;
+                                                prefName = ((AddValue)entries[i]).Display;
                                             }
                                             else
                                             {
-                                                prefName = prefName + "," + ((AddValue)performerFriendlyName[i]).Display;
+                                                prefName = prefName + "," + ((AddValue)entries[i]).Display;
                                             }
                                             flag = true;                                            
                                         }
