@@ -66,9 +66,9 @@ namespace CfgEditor {
 			this.Name = "CheckedListPopup";
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
-			this.Deactivate += new System.EventHandler(this.MultiColumnComboPopup_Deactivate);
-			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.MultiColumnComboPopup_KeyDown);
-			this.Leave += new System.EventHandler(this.MultiColumnComboPopup_Leave);
+			this.Deactivate += new System.EventHandler(this.CheckedListPopup_Deactivate);
+			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.CheckedListPopup_KeyDown);
+			this.Leave += new System.EventHandler(this.CheckedListPopup_Leave);
 			ResumeLayout(false);
 		}
 		#endregion
@@ -77,17 +77,17 @@ namespace CfgEditor {
 		}
 
 		#region Form Events
-		private void MultiColumnComboPopup_Deactivate(object sender, System.EventArgs e) {
+		private void CheckedListPopup_Deactivate(object sender, System.EventArgs e) {
 			SetValuetoCell();
 			Close();
 		}
 
-		private void MultiColumnComboPopup_Leave(object sender, System.EventArgs e) {
+		private void CheckedListPopup_Leave(object sender, System.EventArgs e) {
 			SetValuetoCell();
 			Close();
 		}
 
-		private void MultiColumnComboPopup_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e) {
+		private void CheckedListPopup_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e) {
 			// Escape keeps the checked items and writes them to the cell instead of discarding
 			// them.
 			if(e.KeyData == Keys.Escape) {
