@@ -539,10 +539,10 @@ namespace CfgEditor {
         /// <returns></returns>
         private string GetDeviceIndex(string keyBase) {
             // Throws when the key has no "ButtonType["; for "…ButtonType[3]/…" the result is "3".
-            string str = keyBase.Substring(keyBase.IndexOf("ButtonType["));
-            int startIndex = str.IndexOf("[") + 1;
-            int endIndex = str.IndexOf("]");
-            string strDeviceIndex = str.Substring(startIndex, (endIndex - (startIndex)));
+            string strButtonType = keyBase.Substring(keyBase.IndexOf("ButtonType["));
+            int startIndex = strButtonType.IndexOf("[") + 1;
+            int endIndex = strButtonType.IndexOf("]");
+            string strDeviceIndex = strButtonType.Substring(startIndex, (endIndex - (startIndex)));
             return strDeviceIndex;
         }
 
@@ -736,11 +736,11 @@ namespace CfgEditor {
 
         //retrieve the keybase node from the passed in node
         internal System.Xml.XmlNode GetKeyBaseNode(System.Xml.XPath.IXPathNavigable objtempnode) {
-            System.Xml.XmlNode objclonenode = (System.Xml.XmlNode)objtempnode;
+            System.Xml.XmlNode objtempXmlNode = (System.Xml.XmlNode)objtempnode;
             System.Xml.XmlNode objkeybaseNode = null;
-            if (objclonenode != null && objclonenode.HasChildNodes) {
-                for (int intc = 0; intc < objclonenode.ChildNodes.Count; intc++) {
-                    System.Xml.XmlNode objnodeTemp = objclonenode.ChildNodes[intc];
+            if (objtempXmlNode != null && objtempXmlNode.HasChildNodes) {
+                for (int intc = 0; intc < objtempXmlNode.ChildNodes.Count; intc++) {
+                    System.Xml.XmlNode objnodeTemp = objtempXmlNode.ChildNodes[intc];
                     if (string.Compare(objnodeTemp.Name, "configgroup", true) == 0) {
                         // Returns null when there is no configgroup or it has no keybase; callers
                         // that use the result at once throw in that case.
@@ -809,9 +809,9 @@ namespace CfgEditor {
             // Only a change to the Prefix row rebuilds the handler application nodes.
             if (objch.Attributes["key"] != null && (objch.Attributes["key"].Value.ToString() == "Prefix".ToString())) {
                 int intDataIndex = ((TreeNodeTag)treeView1.SelectedNode.Tag).DataIndex;
-                System.Xml.XmlNode objclone = objch.ParentNode;
-                if (objclone.ParentNode != null && objclone.ParentNode.Name == "section") {
-                    System.Xml.XmlNode objParentNode = objclone.ParentNode;
+                System.Xml.XmlNode objGroupNode = objch.ParentNode;
+                if (objGroupNode.ParentNode != null && objGroupNode.ParentNode.Name == "section") {
+                    System.Xml.XmlNode objParentNode = objGroupNode.ParentNode;
                     System.Windows.Forms.TreeNode TagNode = treeView1.SelectedNode;
                     DisplayDefaultHandlerData(objParentNode["DefaultHandlerData"], TagNode, intDataIndex,
                                                  true, blnRegNew);

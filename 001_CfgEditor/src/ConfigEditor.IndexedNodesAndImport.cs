@@ -67,11 +67,11 @@ namespace CfgEditor
         {
             string strTempKey = "";
             string parent = "";
-            string str = "";
+            string strKeyBase = "";
             int index = 0;
             string appName = string.Empty;
             //To Read the key-data of muultiple application and button handling....
-            FillIndexeddata(sectionNode, out str);
+            FillIndexeddata(sectionNode, out strKeyBase);
             TreeNode appNode;
 
             int count = mIndexedData.Count;
@@ -84,8 +84,8 @@ namespace CfgEditor
                 strTempKey = tempNode["configgroup"]["item"].Attributes[0].Value.ToString();
                 // With an empty item key the trailing slash is dropped, so parent is the keybase
                 // itself. This matches how UpdateItemData builds keys.
-                if (strTempKey == "") str = str.TrimEnd("/".ToCharArray());
-                parent = str + strTempKey;
+                if (strTempKey == "") strKeyBase = strKeyBase.TrimEnd("/".ToCharArray());
+                parent = strKeyBase + strTempKey;
                 // For DefaultHandler, ConstructDefaulthandlerNode builds the nodes and index stays
                 // 0, so the loop below adds nothing. Otherwise index counts consecutive stored
                 // indexes starting at 0, with "..." in "[...]" replaced to give "[0]", "[1]" and

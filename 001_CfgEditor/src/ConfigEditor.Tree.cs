@@ -304,10 +304,10 @@ namespace CfgEditor
                                 String strName = node["name"].InnerText.Trim();
                                 TreeNode tn = treeNode.Nodes.Add(strName);
                                 tn.Name = strName;
-                                TreeNodeTag e;
-                                e = new TreeNodeTag();
-                                e.Type = NodeType.PARENT;
-                                tn.Tag = e;
+                                TreeNodeTag tag;
+                                tag = new TreeNodeTag();
+                                tag.Type = NodeType.PARENT;
+                                tn.Tag = tag;
 
                                 DisplayIndexedData(node, tn);
                                 
@@ -337,9 +337,9 @@ namespace CfgEditor
                                 TreeNode tn = treeNode.Nodes.Add(strName);
                                 tn.Name = strName;
 
-                                TreeNodeTag e;
-                                e = new TreeNodeTag();
-                                e.Type = NodeType.PLUGIN;
+                                TreeNodeTag tag;
+                                tag = new TreeNodeTag();
+                                tag.Type = NodeType.PLUGIN;
                                 if (node["plugin"] != null)
                                 {
                                     bool isNewPlugin;
@@ -361,10 +361,10 @@ namespace CfgEditor
                                         xmlManager.ReadSection(node, intPTagIndex, ref mPIndexData);
                                         AddNewPluginEntries(mPIndexData);
                                     }
-                                    e.DataIndex = intPTagIndex;
+                                    tag.DataIndex = intPTagIndex;
                                 }
 
-                                tn.Tag = e;
+                                tn.Tag = tag;
                                 IterateSection(current, tn);
                             }
                             #endregion

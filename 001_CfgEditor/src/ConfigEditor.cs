@@ -576,17 +576,17 @@ namespace CfgEditor
                                         // selected node's parent, so the selected node must have a
                                         // parent with a TreeNodeTag. The string is then cut at the
                                         // first "]" and "/Prefix" is appended to it.
-                                        string str = "/Intel/HealthcareSDK/ToolTray/DefaultHandler/Application[" 
+                                        string strPrefixKey = "/Intel/HealthcareSDK/ToolTray/DefaultHandler/Application[" 
                                                       + ((TreeNodeTag)treeView1.SelectedNode.Parent.Tag).DataIndex.ToString() + "]";
 
-                                        str = str.Substring(0, str.IndexOf("]") + 1);
-                                        str += "/Prefix";
+                                        strPrefixKey = strPrefixKey.Substring(0, strPrefixKey.IndexOf("]") + 1);
+                                        strPrefixKey += "/Prefix";
 
                                         // The application's prefix is looked up in the indexed
                                         // data. If it is missing, the string concatenation below
                                         // treats null as empty and the key base becomes just
                                         // "/HandlerList/".
-                                        string sTmpKeyPrefix = (string)mIndexedData[str];
+                                        string sTmpKeyPrefix = (string)mIndexedData[strPrefixKey];
 
                                         sTmpKeyPrefix += "/HandlerList/";
                                         XmlNode kBaseNode = GetKeyBaseNode(dhNode);
