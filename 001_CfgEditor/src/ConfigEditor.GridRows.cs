@@ -273,8 +273,6 @@ namespace CfgEditor
 
             ITEM_TYPE itemType = xmlManager.GetITEMType(itemNode);
 
-            XmlAttributeCollection itemAttribs = itemNode.Attributes;
-
             // An item without child elements yields an empty row.
             if (!(itemNode.HasChildNodes)) 
                 return row;

@@ -173,8 +173,6 @@ namespace CfgEditor
                         
             blnLastSettingClicked = true;
             blnLastGoodSettingForMRU = true;
-            TreeNode selectedNode = treeView1.SelectedNode;
-            TreeNode previousNode = selectedNode.PrevNode;
 
             // A text-and-button editor for a range pair, file or directory cell may be showing
             // over the grid; it is hidden before the rows it belongs to are cleared.
