@@ -542,8 +542,7 @@ namespace CfgEditor {
             string strButtonType = keyBase.Substring(keyBase.IndexOf("ButtonType["));
             int startIndex = strButtonType.IndexOf("[") + 1;
             int endIndex = strButtonType.IndexOf("]");
-            string strDeviceIndex = strButtonType.Substring(startIndex, (endIndex - (startIndex)));
-            return strDeviceIndex;
+            return strButtonType.Substring(startIndex, (endIndex - (startIndex)));
         }
 
         private void dataGridView1_CellMouseEnter(object sender, DataGridViewCellEventArgs e) {
@@ -812,8 +811,7 @@ namespace CfgEditor {
                 System.Xml.XmlNode objGroupNode = objch.ParentNode;
                 if (objGroupNode.ParentNode != null && objGroupNode.ParentNode.Name == "section") {
                     System.Xml.XmlNode objParentNode = objGroupNode.ParentNode;
-                    System.Windows.Forms.TreeNode TagNode = treeView1.SelectedNode;
-                    DisplayDefaultHandlerData(objParentNode["DefaultHandlerData"], TagNode, intDataIndex,
+                    DisplayDefaultHandlerData(objParentNode["DefaultHandlerData"], treeView1.SelectedNode, intDataIndex,
                                                  true, blnRegNew);
                 }
             }

@@ -433,9 +433,8 @@ namespace CfgEditor
                 parentNode = nodeChild;
 
             TreeNodeTag tag = new TreeNodeTag();
-            TreeNode selectedNode = nodeChild;
             // Disposed because a new menu is built on the next right click.
-            selectedNode.ContextMenu.Dispose();
+            nodeChild.ContextMenu.Dispose();
 
             // The child count is the next free index: when the children are 0..2, the new entry
             // gets index 3.

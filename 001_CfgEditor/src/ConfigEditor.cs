@@ -212,8 +212,7 @@ namespace CfgEditor
             ConfigManager.GetCfgData();
             IterateSection(xmlManager.getXMLNode(), tmpNode);
             tmpNode.Expand();
-            BarcodeSymbologies bcSymbology = BarcodeSymbologies.InitializeBarcodeSymbologies();
-            bcSymbology.RestoreToDefaultValues(CfgMgr.CfgData);
+            BarcodeSymbologies.InitializeBarcodeSymbologies().RestoreToDefaultValues(CfgMgr.CfgData);
             DefaultHandlerConfig.InitializeDHConfig().RestoreToDefaultValues(CfgMgr.CfgData);
             treeView1.SelectedNode = tmpNode;
 
@@ -351,8 +350,7 @@ namespace CfgEditor
                         defaultValuesOnly.Add(DValue.Key, ((ItemValue)DValue.Value).DefaultValue);
                     }
 
-                    BarcodeSymbologies bcSymbology = BarcodeSymbologies.InitializeBarcodeSymbologies();
-                    bcSymbology.RestoreToDefaultValues(defaultValuesOnly);
+                    BarcodeSymbologies.InitializeBarcodeSymbologies().RestoreToDefaultValues(defaultValuesOnly);
 
                     blnRestoreDefaultLastKnown = true;
                     DefaultHandlerConfig.InitializeDHConfig().RestoreToDefaultValues(defaultValuesOnly);
