@@ -297,17 +297,17 @@ namespace CfgEditor
         /// <summary>
         /// This method is used to display Default Handler Application if value is pre-defined else undefined one
         /// </summary>
-        /// <param name="objtemploopback"></param>
+        /// <param name="htIndexedData"></param>
         /// <param name="strhashkeytosearch"></param>
         /// <param name="TagNode"></param>
         /// <param name="blnUpdatehashtable"></param>
         /// <param name="blnRegNew"></param>
-        private void DisplayHandlerApplicationNodes(Hashtable objtemploopback, String strhashkeytosearch, String strApplPrefixkey, TreeNode TagNode, Boolean blnUpdatehashtable, Boolean blnRegNew)
+        private void DisplayHandlerApplicationNodes(Hashtable htIndexedData, String strhashkeytosearch, String strApplPrefixkey, TreeNode TagNode, Boolean blnUpdatehashtable, Boolean blnRegNew)
         {
             string stringkeyvalue = string.Empty;
             XmlNode tempNode = null;
             string strCurrentKey = "";
-            foreach (DictionaryEntry Item in objtemploopback)
+            foreach (DictionaryEntry Item in htIndexedData)
             {
                 strCurrentKey = Item.Key.ToString();
 
@@ -430,10 +430,10 @@ namespace CfgEditor
             string sectionNodeName;
             TreeNode objTreenode;
 
-            ArrayList arrHash = new ArrayList();
+            ArrayList arrIndexes = new ArrayList();
             // Index 0 is always present, so at least one node is created even when no matching
             // keys exist.
-            arrHash.Add(0);
+            arrIndexes.Add(0);
             Regex regex = new Regex("[0-9]+");
             strReplacedkey = key.Replace("[...]/", "");
             foreach (DictionaryEntry Item in mIndexedData)
@@ -449,18 +449,18 @@ namespace CfgEditor
                     // example, "X[4]/Y" gives 4.
                     string val = matches.Captures[0].Value;
                     int intVal = int.Parse(val);
-                    if (!arrHash.Contains(intVal))
+                    if (!arrIndexes.Contains(intVal))
                     {
-                        arrHash.Add(intVal);
+                        arrIndexes.Add(intVal);
                     }
                 }
             }
             // Indexes are sorted so the child nodes appear in numeric order, for example [0], [2],
             // [5].
-            arrHash.Sort();
-            for (int intIterator = 0; intIterator < arrHash.Count; intIterator++)
+            arrIndexes.Sort();
+            for (int intIterator = 0; intIterator < arrIndexes.Count; intIterator++)
             {
-                sectionNodeName = sectionNode["name"].InnerText.Trim().Replace("[...]", "[" + arrHash[intIterator] + "]");
+                sectionNodeName = sectionNode["name"].InnerText.Trim().Replace("[...]", "[" + arrIndexes[intIterator] + "]");
                 objTreenode = treeNode.Nodes.Add(sectionNodeName);
                 objTreenode.Name = sectionNodeName;
                 TreeNodeTag tag = new TreeNodeTag();
@@ -473,7 +473,7 @@ namespace CfgEditor
                     treeNode.Name = treeNode.Text;
                     strDefaultHandlerParentName = treeNode.Name;
                 }
-                tag.DataIndex = int.Parse(arrHash[intIterator].ToString());
+                tag.DataIndex = int.Parse(arrIndexes[intIterator].ToString());
                 objTreenode.Tag = tag;
             }
         }

@@ -61,7 +61,7 @@ namespace CfgEditor
                         string[] keyBaseFullpath = strKeyBase.Split(suppKeyBase, StringSplitOptions.RemoveEmptyEntries);
                         string strKeyBaseTranscript = "";
                         // A new keyBase is declared on every pass, so each case starts from empty.
-                        // With "A[...]B[...]C", DataIndex 3 and mDeviceCount 2, the result is "A"
+                        // With "A[...]B[...]C", DataIndex 3 and mDeviceIndex 2, the result is "A"
                         // + "[3]B" + "[2]C" = "A[3]B[2]C". Segments past the third add nothing.
                         for (int index = 0; index < keyBaseFullpath.Length; index++)
                         {
@@ -88,7 +88,7 @@ namespace CfgEditor
                                     break;
 
                                 case 2:
-                                    keyBase = keyBase + '[' + mDeviceCount + ']' + keyBaseFullpath[index];
+                                    keyBase = keyBase + '[' + mDeviceIndex + ']' + keyBaseFullpath[index];
                                     break;
                             }
                             strKeyBaseTranscript += keyBase;

@@ -656,7 +656,7 @@ namespace CfgEditor
             for (int iplugCount = 0; iplugCount < deviceplugsNodeItems.Count; iplugCount++)
             {
                 XmlNode deviceplugNodeItems = deviceplugsNodeItems[iplugCount];
-                mDeviceCount = iplugCount;
+                mDeviceIndex = iplugCount;
 
                 if (deviceplugNodeItems.HasChildNodes == true)
                 {

@@ -107,7 +107,7 @@ namespace CfgEditor
         bool advancedMode;
         bool createMergeConfig;
         TextAndButtonControl txbtnControl;
-        int mDeviceCount;
+        int mDeviceIndex;
         TreeNode m_prevSelTreeNode;
         internal static bool blnLastSettingClicked;
         internal static bool blnRestoreDefaultClicked;
