@@ -202,19 +202,19 @@ namespace CfgEditor
             arrRemovedData.Clear();
             CfgMgr.CfgData.Clear();
             XMLMgr.mIndexedDefaults.Clear();
-            TreeNode tmpNode = treeView1.Nodes.Add(Resources.IDS_TREEROOT);
+            TreeNode rootNode = treeView1.Nodes.Add(Resources.IDS_TREEROOT);
             TreeNodeTag tag = new TreeNodeTag();
             tag.Type = NodeType.PLUGIN;
-            tmpNode.Tag = tag;
+            rootNode.Tag = tag;
 
             // The config data is reloaded before the tree is rebuilt so that IterateSection and
             // the restore calls below read the last known good values.
             ConfigManager.GetCfgData();
-            IterateSection(xmlManager.getXMLNode(), tmpNode);
-            tmpNode.Expand();
+            IterateSection(xmlManager.getXMLNode(), rootNode);
+            rootNode.Expand();
             BarcodeSymbologies.InitializeBarcodeSymbologies().RestoreToDefaultValues(CfgMgr.CfgData);
             DefaultHandlerConfig.InitializeDHConfig().RestoreToDefaultValues(CfgMgr.CfgData);
-            treeView1.SelectedNode = tmpNode;
+            treeView1.SelectedNode = rootNode;
 
             toolStripStatusLabel1.Text = Resources.IDS_STATUSLABEL_RESTORELASTKNOWNGOOD;
             BtnApply.Enabled = true;
@@ -336,12 +336,12 @@ namespace CfgEditor
 
                     treeView1.Nodes.Clear();
                     dgvWrapperControl.Rows.Clear();
-                    TreeNode tmpNode = treeView1.Nodes.Add(Resources.IDS_TREEROOT);
+                    TreeNode rootNode = treeView1.Nodes.Add(Resources.IDS_TREEROOT);
                     TreeNodeTag tag = new TreeNodeTag();
                     tag.Type = NodeType.PLUGIN;
-                    tmpNode.Tag = tag;
-                    IterateSection(xmlManager.getXMLNode(), tmpNode);
-                    tmpNode.Expand();
+                    rootNode.Tag = tag;
+                    IterateSection(xmlManager.getXMLNode(), rootNode);
+                    rootNode.Expand();
                     // The barcode and default handler helpers take plain key-to-value pairs, so
                     // the ItemValue wrappers are unwrapped into a separate table first.
                     Hashtable defaultValuesOnly = new Hashtable();
@@ -384,7 +384,7 @@ namespace CfgEditor
                     else
                     {
                         // default it to root element
-                        treeView1.SelectedNode = tmpNode;
+                        treeView1.SelectedNode = rootNode;
                     }
 
                     // Clearing the tree leaves no node selected, so whenever no match was found,
@@ -394,7 +394,7 @@ namespace CfgEditor
                         // if for some thing the above way of 
                         // setting the treenode failed then 
                         // forcibily set the root node.
-                        treeView1.SelectedNode = tmpNode;
+                        treeView1.SelectedNode = rootNode;
                     }
                 }
 
