@@ -107,7 +107,7 @@ namespace CfgEditor
         bool advancedMode;
         bool createMergeConfig;
         TextAndButtonControl txbtnControl;
-        int mDeviceCount;
+        int mDeviceIndex;
         TreeNode m_prevSelTreeNode;
         internal static bool blnLastSettingClicked;
         internal static bool blnRestoreDefaultClicked;
@@ -173,8 +173,6 @@ namespace CfgEditor
                         
             blnLastSettingClicked = true;
             blnLastGoodSettingForMRU = true;
-            TreeNode selectedNode = treeView1.SelectedNode;
-            TreeNode previousNode = selectedNode.PrevNode;
 
             // A text-and-button editor for a range pair, file or directory cell may be showing
             // over the grid; it is hidden before the rows it belongs to are cleared.
@@ -204,20 +202,19 @@ namespace CfgEditor
             arrRemovedData.Clear();
             CfgMgr.CfgData.Clear();
             XMLMgr.mIndexedDefaults.Clear();
-            TreeNode tmpNode = treeView1.Nodes.Add(Resources.IDS_TREEROOT);
+            TreeNode rootNode = treeView1.Nodes.Add(Resources.IDS_TREEROOT);
             TreeNodeTag tag = new TreeNodeTag();
             tag.Type = NodeType.PLUGIN;
-            tmpNode.Tag = tag;
+            rootNode.Tag = tag;
 
             // The config data is reloaded before the tree is rebuilt so that IterateSection and
             // the restore calls below read the last known good values.
             ConfigManager.GetCfgData();
-            IterateSection(xmlManager.getXMLNode(), tmpNode);
-            tmpNode.Expand();
-            BarcodeSymbologies bcSymbology = BarcodeSymbologies.InitializeBarcodeSymbologies();
-            bcSymbology.RestoreToDefaultValues(CfgMgr.CfgData);
+            IterateSection(xmlManager.getXMLNode(), rootNode);
+            rootNode.Expand();
+            BarcodeSymbologies.InitializeBarcodeSymbologies().RestoreToDefaultValues(CfgMgr.CfgData);
             DefaultHandlerConfig.InitializeDHConfig().RestoreToDefaultValues(CfgMgr.CfgData);
-            treeView1.SelectedNode = tmpNode;
+            treeView1.SelectedNode = rootNode;
 
             toolStripStatusLabel1.Text = Resources.IDS_STATUSLABEL_RESTORELASTKNOWNGOOD;
             BtnApply.Enabled = true;
@@ -339,12 +336,12 @@ namespace CfgEditor
 
                     treeView1.Nodes.Clear();
                     dgvWrapperControl.Rows.Clear();
-                    TreeNode tmpNode = treeView1.Nodes.Add(Resources.IDS_TREEROOT);
+                    TreeNode rootNode = treeView1.Nodes.Add(Resources.IDS_TREEROOT);
                     TreeNodeTag tag = new TreeNodeTag();
                     tag.Type = NodeType.PLUGIN;
-                    tmpNode.Tag = tag;
-                    IterateSection(xmlManager.getXMLNode(), tmpNode);
-                    tmpNode.Expand();
+                    rootNode.Tag = tag;
+                    IterateSection(xmlManager.getXMLNode(), rootNode);
+                    rootNode.Expand();
                     // The barcode and default handler helpers take plain key-to-value pairs, so
                     // the ItemValue wrappers are unwrapped into a separate table first.
                     Hashtable defaultValuesOnly = new Hashtable();
@@ -353,8 +350,7 @@ namespace CfgEditor
                         defaultValuesOnly.Add(DValue.Key, ((ItemValue)DValue.Value).DefaultValue);
                     }
 
-                    BarcodeSymbologies bcSymbology = BarcodeSymbologies.InitializeBarcodeSymbologies();
-                    bcSymbology.RestoreToDefaultValues(defaultValuesOnly);
+                    BarcodeSymbologies.InitializeBarcodeSymbologies().RestoreToDefaultValues(defaultValuesOnly);
 
                     blnRestoreDefaultLastKnown = true;
                     DefaultHandlerConfig.InitializeDHConfig().RestoreToDefaultValues(defaultValuesOnly);
@@ -388,7 +384,7 @@ namespace CfgEditor
                     else
                     {
                         // default it to root element
-                        treeView1.SelectedNode = tmpNode;
+                        treeView1.SelectedNode = rootNode;
                     }
 
                     // Clearing the tree leaves no node selected, so whenever no match was found,
@@ -398,7 +394,7 @@ namespace CfgEditor
                         // if for some thing the above way of 
                         // setting the treenode failed then 
                         // forcibily set the root node.
-                        treeView1.SelectedNode = tmpNode;
+                        treeView1.SelectedNode = rootNode;
                     }
                 }
 
@@ -576,17 +572,17 @@ namespace CfgEditor
                                         // selected node's parent, so the selected node must have a
                                         // parent with a TreeNodeTag. The string is then cut at the
                                         // first "]" and "/Prefix" is appended to it.
-                                        string str = "/Intel/HealthcareSDK/ToolTray/DefaultHandler/Application[" 
+                                        string strPrefixKey = "/Intel/HealthcareSDK/ToolTray/DefaultHandler/Application[" 
                                                       + ((TreeNodeTag)treeView1.SelectedNode.Parent.Tag).DataIndex.ToString() + "]";
 
-                                        str = str.Substring(0, str.IndexOf("]") + 1);
-                                        str += "/Prefix";
+                                        strPrefixKey = strPrefixKey.Substring(0, strPrefixKey.IndexOf("]") + 1);
+                                        strPrefixKey += "/Prefix";
 
                                         // The application's prefix is looked up in the indexed
                                         // data. If it is missing, the string concatenation below
                                         // treats null as empty and the key base becomes just
                                         // "/HandlerList/".
-                                        string sTmpKeyPrefix = (string)mIndexedData[str];
+                                        string sTmpKeyPrefix = (string)mIndexedData[strPrefixKey];
 
                                         sTmpKeyPrefix += "/HandlerList/";
                                         XmlNode kBaseNode = GetKeyBaseNode(dhNode);

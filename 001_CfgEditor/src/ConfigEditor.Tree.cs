@@ -76,9 +76,8 @@ namespace CfgEditor
                             }
                         }
                     }
-                    catch (IOException exp)
+                    catch (IOException)
                     {
-                        String strMessage = exp.Message;
                         MessageBox.Show(Resources.IDS_COPYCONFIG);
                         if (File.Exists(CfgMgr.TempConfigFile))
                         {
@@ -144,9 +143,8 @@ namespace CfgEditor
                             }
                         }
                     }
-                    catch (IOException exp)
+                    catch (IOException)
                     {
-                        String strMessage = exp.Message;
                         MessageBox.Show(Resources.IDS_COPYCONFIG);
                         if (File.Exists(CfgMgr.TempConfigFile))
                         { File.Delete(CfgMgr.TempConfigFile); }
@@ -306,10 +304,10 @@ namespace CfgEditor
                                 String strName = node["name"].InnerText.Trim();
                                 TreeNode tn = treeNode.Nodes.Add(strName);
                                 tn.Name = strName;
-                                TreeNodeTag e;
-                                e = new TreeNodeTag();
-                                e.Type = NodeType.PARENT;
-                                tn.Tag = e;
+                                TreeNodeTag tag;
+                                tag = new TreeNodeTag();
+                                tag.Type = NodeType.PARENT;
+                                tn.Tag = tag;
 
                                 DisplayIndexedData(node, tn);
                                 
@@ -339,9 +337,9 @@ namespace CfgEditor
                                 TreeNode tn = treeNode.Nodes.Add(strName);
                                 tn.Name = strName;
 
-                                TreeNodeTag e;
-                                e = new TreeNodeTag();
-                                e.Type = NodeType.PLUGIN;
+                                TreeNodeTag tag;
+                                tag = new TreeNodeTag();
+                                tag.Type = NodeType.PLUGIN;
                                 if (node["plugin"] != null)
                                 {
                                     bool isNewPlugin;
@@ -363,10 +361,10 @@ namespace CfgEditor
                                         xmlManager.ReadSection(node, intPTagIndex, ref mPIndexData);
                                         AddNewPluginEntries(mPIndexData);
                                     }
-                                    e.DataIndex = intPTagIndex;
+                                    tag.DataIndex = intPTagIndex;
                                 }
 
-                                tn.Tag = e;
+                                tn.Tag = tag;
                                 IterateSection(current, tn);
                             }
                             #endregion
@@ -518,7 +516,6 @@ namespace CfgEditor
             else
             {
                 node = IndexedXmlNode(Treenode.Parent, ((TreeNodeTag)(Treenode.Tag)).DataIndex);
-                String strType = ((TreeNodeTag)(Treenode.Tag)).Type.ToString();
             }
 
             if (!IsAbsoluteDefaultHandler)
@@ -558,8 +555,7 @@ namespace CfgEditor
                     if (((TreeNodeTag)(Treenode.Parent.Tag)).Type == NodeType.APPLICATION)
                     {
                         // Default Handler application index "0,1,2..."
-                        int tag = ((TreeNodeTag)(Treenode.Parent.Tag)).DataIndex;
-                        string strDHAppIndex = tag.ToString();
+                        string strDHAppIndex = ((TreeNodeTag)(Treenode.Parent.Tag)).DataIndex.ToString();
 
                         string prefix = "/Intel/HealthcareSDK/ToolTray/DefaultHandler/Application[" + strDHAppIndex + "]/Prefix";
                         // The DLL name is looked up in order: user edits, then indexed data, then
@@ -660,7 +656,7 @@ namespace CfgEditor
             for (int iplugCount = 0; iplugCount < deviceplugsNodeItems.Count; iplugCount++)
             {
                 XmlNode deviceplugNodeItems = deviceplugsNodeItems[iplugCount];
-                mDeviceCount = iplugCount;
+                mDeviceIndex = iplugCount;
 
                 if (deviceplugNodeItems.HasChildNodes == true)
                 {

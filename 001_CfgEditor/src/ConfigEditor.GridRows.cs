@@ -61,7 +61,7 @@ namespace CfgEditor
                         string[] keyBaseFullpath = strKeyBase.Split(suppKeyBase, StringSplitOptions.RemoveEmptyEntries);
                         string strKeyBaseTranscript = "";
                         // A new keyBase is declared on every pass, so each case starts from empty.
-                        // With "A[...]B[...]C", DataIndex 3 and mDeviceCount 2, the result is "A"
+                        // With "A[...]B[...]C", DataIndex 3 and mDeviceIndex 2, the result is "A"
                         // + "[3]B" + "[2]C" = "A[3]B[2]C". Segments past the third add nothing.
                         for (int index = 0; index < keyBaseFullpath.Length; index++)
                         {
@@ -88,7 +88,7 @@ namespace CfgEditor
                                     break;
 
                                 case 2:
-                                    keyBase = keyBase + '[' + mDeviceCount + ']' + keyBaseFullpath[index];
+                                    keyBase = keyBase + '[' + mDeviceIndex + ']' + keyBaseFullpath[index];
                                     break;
                             }
                             strKeyBaseTranscript += keyBase;
@@ -138,9 +138,8 @@ namespace CfgEditor
                                 dgvWrapperControl.Rows.Add(dgvr);
                             }
                         }
-                        catch (ArgumentException ex)
+                        catch (ArgumentException)
                         {
-                            string sd = ex.Message;
                         }
 
                         // Checked-list cells are made read-only, so the grid never opens its own
@@ -253,15 +252,15 @@ namespace CfgEditor
                         }
 
 
-                        string tempKeyVariable = launchAppCmdLineData;
+                        string launchAppCmdLineKey = launchAppCmdLineData;
                         // The path built above is only a lookup key. Its value comes from the
                         // config file, or from the user data when that key was edited.
                         launchAppCmdLineData = (string)htConfigData[launchAppCmdLineData];
-                        if (string.IsNullOrEmpty(launchAppCmdLineData) || mUserCfgData.ContainsKey(tempKeyVariable))
+                        if (string.IsNullOrEmpty(launchAppCmdLineData) || mUserCfgData.ContainsKey(launchAppCmdLineKey))
                         {
-                            if (mUserCfgData.ContainsKey(tempKeyVariable))
+                            if (mUserCfgData.ContainsKey(launchAppCmdLineKey))
                             {
-                                launchAppCmdLineData = (string)mUserCfgData[tempKeyVariable];
+                                launchAppCmdLineData = (string)mUserCfgData[launchAppCmdLineKey];
                             }
                         }
                     }
@@ -273,8 +272,6 @@ namespace CfgEditor
             string data = "";
 
             ITEM_TYPE itemType = xmlManager.GetITEMType(itemNode);
-
-            XmlAttributeCollection itemAttribs = itemNode.Attributes;
 
             // An item without child elements yields an empty row.
             if (!(itemNode.HasChildNodes)) 
@@ -924,9 +921,7 @@ namespace CfgEditor
 
                             if (objDefaultHandlersList != null)
                             {
-                                ArrayList allDefHandlersList = objDefaultHandlersList;
-
-                                foreach (AddValue av in allDefHandlersList)
+                                foreach (AddValue av in objDefaultHandlersList)
                                 {
                                     if (av.Value == itemData)
                                     {
@@ -945,11 +940,11 @@ namespace CfgEditor
                             bool flag = false;
                             if (dgvComboBoxCell != null && dgvComboBoxCell.DataSource != null)
                             {
-                                ArrayList performerFriendlyName = (ArrayList)dgvComboBoxCell.DataSource;
+                                ArrayList entries = (ArrayList)dgvComboBoxCell.DataSource;
 
-                                for (int i = 0; i < performerFriendlyName.Count; i++)
+                                for (int i = 0; i < entries.Count; i++)
                                 {
-                                    AddValue cb = (AddValue)performerFriendlyName[i];
+                                    AddValue cb = (AddValue)entries[i];
                                     if (cb != null && string.Compare(cb.Value, itemData, true) == 0)
                                     {
                                         flag = true;
@@ -979,24 +974,24 @@ namespace CfgEditor
                             string prefName = "";
                             if (dgvCheckedListbox != null && dgvCheckedListbox.DataSource != null)
                             {
-                                ArrayList performerFriendlyName = (ArrayList)dgvCheckedListbox.DataSource;
+                                ArrayList entries = (ArrayList)dgvCheckedListbox.DataSource;
 
-                                for (int i = 0; i < performerFriendlyName.Count; i++)
+                                for (int i = 0; i < entries.Count; i++)
                                 {                                    
                                     // Unlike the builder, this loop does not stop at the first
                                     // match, so a value repeated in the stored list adds its
                                     // display name again.
                                     for (int index = 0; index < valuesArry.Length; index++)
                                     {
-                                        if (string.Compare(((AddValue)performerFriendlyName[i]).Value, valuesArry[index].Trim(), true) == 0)
+                                        if (string.Compare(((AddValue)entries[i]).Value, valuesArry[index].Trim(), true) == 0)
                                         {
                                             if (prefName.Length == 0)
                                             {
-                                                prefName = ((AddValue)performerFriendlyName[i]).Display;
+                                                prefName = ((AddValue)entries[i]).Display;
                                             }
                                             else
                                             {
-                                                prefName = prefName + "," + ((AddValue)performerFriendlyName[i]).Display;
+                                                prefName = prefName + "," + ((AddValue)entries[i]).Display;
                                             }
                                             flag = true;                                            
                                         }

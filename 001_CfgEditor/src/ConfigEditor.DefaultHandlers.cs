@@ -297,17 +297,17 @@ namespace CfgEditor
         /// <summary>
         /// This method is used to display Default Handler Application if value is pre-defined else undefined one
         /// </summary>
-        /// <param name="objtemploopback"></param>
+        /// <param name="htIndexedData"></param>
         /// <param name="strhashkeytosearch"></param>
         /// <param name="TagNode"></param>
         /// <param name="blnUpdatehashtable"></param>
         /// <param name="blnRegNew"></param>
-        private void DisplayHandlerApplicationNodes(Hashtable objtemploopback, String strhashkeytosearch, String strApplPrefixkey, TreeNode TagNode, Boolean blnUpdatehashtable, Boolean blnRegNew)
+        private void DisplayHandlerApplicationNodes(Hashtable htIndexedData, String strhashkeytosearch, String strApplPrefixkey, TreeNode TagNode, Boolean blnUpdatehashtable, Boolean blnRegNew)
         {
             string stringkeyvalue = string.Empty;
             XmlNode tempNode = null;
             string strCurrentKey = "";
-            foreach (DictionaryEntry Item in objtemploopback)
+            foreach (DictionaryEntry Item in htIndexedData)
             {
                 strCurrentKey = Item.Key.ToString();
 
@@ -339,8 +339,7 @@ namespace CfgEditor
                                 {
                                     if (DHchildnodes.Name == "section")
                                     {
-                                        string Index = DHchildnodes.Attributes["UseTemplate"].Value;
-                                        arrAvailableTmpl.Add(Index);
+                                        arrAvailableTmpl.Add(DHchildnodes.Attributes["UseTemplate"].Value);
                                     }
                                 }
                             }
@@ -386,7 +385,7 @@ namespace CfgEditor
         private void UpdateApplicationData(TreeNode tempnode, string strAppname)
         {
             _bcSymbology = BarcodeSymbologies.InitializeBarcodeSymbologies();
-            DefaultHandlerConfig AppData = DefaultHandlerConfig.InitializeDHConfig();
+            DefaultHandlerConfig dhConfig = DefaultHandlerConfig.InitializeDHConfig();
             // Iterate a snapshot, because entries are removed from mIndexedData during the loop.
             Hashtable htTempIndexedData = (Hashtable)mIndexedData.Clone();
             if (tempnode.Nodes.Count > 0)
@@ -413,7 +412,7 @@ namespace CfgEditor
                             // Each removed key is also passed to the symbology and handler
                             // configuration so they stay in step with the removed settings.
                             _bcSymbology.RemoveApplicationSymbologies(item.Key.ToString(), strAppname);
-                            AppData.UpdateApplicationData(item.Key.ToString());
+                            dhConfig.UpdateApplicationData(item.Key.ToString());
                         }
                     }
                 }
@@ -431,10 +430,10 @@ namespace CfgEditor
             string sectionNodeName;
             TreeNode objTreenode;
 
-            ArrayList arrHash = new ArrayList();
+            ArrayList arrIndexes = new ArrayList();
             // Index 0 is always present, so at least one node is created even when no matching
             // keys exist.
-            arrHash.Add(0);
+            arrIndexes.Add(0);
             Regex regex = new Regex("[0-9]+");
             strReplacedkey = key.Replace("[...]/", "");
             foreach (DictionaryEntry Item in mIndexedData)
@@ -443,26 +442,25 @@ namespace CfgEditor
                 // removed, the key is compared with the template key with "[...]/" taken out.
                 string replaceKey = regex.Replace(Item.Key.ToString(), "", 1);
                 replaceKey = replaceKey.Replace("[]/", "");
-                bool retvalue = replaceKey.EndsWith(strReplacedkey);
-                if (retvalue)
+                if (replaceKey.EndsWith(strReplacedkey))
                 {
                     Match matches = regex.Match(Item.Key.ToString());
                     // The first number in a matching key is taken as its instance index. For
                     // example, "X[4]/Y" gives 4.
                     string val = matches.Captures[0].Value;
                     int intVal = int.Parse(val);
-                    if (!arrHash.Contains(intVal))
+                    if (!arrIndexes.Contains(intVal))
                     {
-                        arrHash.Add(intVal);
+                        arrIndexes.Add(intVal);
                     }
                 }
             }
             // Indexes are sorted so the child nodes appear in numeric order, for example [0], [2],
             // [5].
-            arrHash.Sort();
-            for (int intIterator = 0; intIterator < arrHash.Count; intIterator++)
+            arrIndexes.Sort();
+            for (int intIterator = 0; intIterator < arrIndexes.Count; intIterator++)
             {
-                sectionNodeName = sectionNode["name"].InnerText.Trim().Replace("[...]", "[" + arrHash[intIterator] + "]");
+                sectionNodeName = sectionNode["name"].InnerText.Trim().Replace("[...]", "[" + arrIndexes[intIterator] + "]");
                 objTreenode = treeNode.Nodes.Add(sectionNodeName);
                 objTreenode.Name = sectionNodeName;
                 TreeNodeTag tag = new TreeNodeTag();
@@ -475,7 +473,7 @@ namespace CfgEditor
                     treeNode.Name = treeNode.Text;
                     strDefaultHandlerParentName = treeNode.Name;
                 }
-                tag.DataIndex = int.Parse(arrHash[intIterator].ToString());
+                tag.DataIndex = int.Parse(arrIndexes[intIterator].ToString());
                 objTreenode.Tag = tag;
             }
         }
@@ -490,9 +488,7 @@ namespace CfgEditor
             XmlNode AppSettingsTmpl = xmlManager.GetTemplateNode("DefaultHandleApplication", true);
             string strKeyBase = AppSettingsTmpl.InnerText;
             TreeNode selectedNode = treeView1.SelectedNode;
-            // DataIndex is already an int; the ToString and parse round trip leaves its value
-            // unchanged.
-            int intSelectedNodeIndex = int.Parse(((TreeNodeTag)selectedNode.Tag).DataIndex.ToString());
+            int intSelectedNodeIndex = ((TreeNodeTag)selectedNode.Tag).DataIndex;
 
             string strConstructedAppSettingKey = "";
             string strAppNameForKey = "";

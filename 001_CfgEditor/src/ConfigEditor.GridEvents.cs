@@ -562,14 +562,14 @@ namespace CfgEditor
 
         private ITEM_TYPE GetCellControlType(int rowIndex)
         {
-            ITEM_TYPE unknown = ITEM_TYPE.UNKNOWN;
+            ITEM_TYPE itemType = ITEM_TYPE.UNKNOWN;
             DataGridViewCell cell = dgvWrapperControl.Rows[rowIndex].Cells[Value.Index];
             if (cell != null)
             {
                 XmlNode item = (XmlNode) cell.Tag;
-                unknown = xmlManager.GetITEMType(item);
+                itemType = xmlManager.GetITEMType(item);
             }
-            return unknown;
+            return itemType;
         }
 
         private System.Collections.ArrayList GetVirtualKeys()
@@ -778,7 +778,7 @@ namespace CfgEditor
             // Header rows and header columns (index -1) are ignored.
             if ((ColumnIndex > -1) && (RowIndex > -1))
             {
-                DataGridViewRow row = (DataGridViewRow) dgvWrapperControl.Rows[RowIndex];
+                DataGridViewRow row = dgvWrapperControl.Rows[RowIndex];
                 string strKey = row.Cells[Key.Index].Tag.ToString();
                 string cellValue = "";
                 if (row.Cells[Value.Index].Value != null)

@@ -35,19 +35,19 @@ namespace CfgEditor {
 
                             switch (objChildTag.Type) {
                                 case NodeType.APPLICATION:
-                                    if (20 == iCount) {
+                                    if (mApplicationNodeLimit == iCount) {
                                         tempNode.ToolTipText = "";
                                         return;
                                     }
                                     break;
                                 case NodeType.DEFAULTDATA:
-                                    if (20 == iCount) {
+                                    if (mDefaultHandlerLimit == iCount) {
                                         tempNode.ToolTipText = "";
                                         return;
                                     }
                                     break;
                                 case NodeType.LOOPBACKDATA:
-                                    if (20 == iCount) {
+                                    if (mLoopbackDataLimit == iCount) {
                                         tempNode.ToolTipText = "";
                                         return;
                                     }
@@ -104,11 +104,11 @@ namespace CfgEditor {
             } else if (int.Parse(cellValue) == 0) {
                 Hashtable tempDefaultHandlerSymbologies = new Hashtable();
                 bool bCheckDHStateFirst = false;
-                string strDefaultHandlerName;
+                string strSymbologyName;
                 // The handler check fills the table and flag by reference, so it must run before
                 // the sync check reads them; when the sync check is false nothing is touched
                 // except disabling the type.
-                if (symb.IsSymbologyExistsInDefaultHandler(keyBase, ref tempDefaultHandlerSymbologies, ref bCheckDHStateFirst, out strDefaultHandlerName) && BarcodeSymbologies.IsSynchronized) {
+                if (symb.IsSymbologyExistsInDefaultHandler(keyBase, ref tempDefaultHandlerSymbologies, ref bCheckDHStateFirst, out strSymbologyName) && BarcodeSymbologies.IsSynchronized) {
                     // The flag decides whether the user is asked first; when it is false the
                     // affected handler keys are rewritten without a prompt.
                     if (bCheckDHStateFirst) {
@@ -118,7 +118,7 @@ namespace CfgEditor {
                                 foreach (DictionaryEntry dh in tempDefaultHandlerSymbologies) {
                                     // Each handler value is a comma separated list of symbologies;
                                     // the new value is built from that list and the handler name.
-                                    string newValue = symb.GetNewKeyValue(dh.Value.ToString().Split(','), strDefaultHandlerName);
+                                    string newValue = symb.GetNewKeyValue(dh.Value.ToString().Split(','), strSymbologyName);
                                     if (mUserCfgData.ContainsKey(dh.Key)) {
                                         if (!blnRestoreDefaultClicked && !blnLastSettingClicked)
                                             mUserCfgData[dh.Key] = newValue;
@@ -143,8 +143,8 @@ namespace CfgEditor {
                                 DataGridViewTextBoxCell txtboxCell = (DataGridViewTextBoxCell)dgvWrapperControl.CurrentCell;
                                 txtboxCell.Value = "1";
                             } else {
-                                DataGridViewComboBoxCell txtboxCell = (DataGridViewComboBoxCell)dgvWrapperControl.CurrentCell;
-                                txtboxCell.Value = "1";
+                                DataGridViewComboBoxCell comboCell = (DataGridViewComboBoxCell)dgvWrapperControl.CurrentCell;
+                                comboCell.Value = "1";
                             }
                             // Escape abandons the open editor so the restored value of 1 is shown
                             // instead of the text the user typed ("{ESC}" is the key name both
@@ -157,7 +157,7 @@ namespace CfgEditor {
                     } else {
                         if (tempDefaultHandlerSymbologies.Count > 0) {
                             foreach (DictionaryEntry dh in tempDefaultHandlerSymbologies) {
-                                string newValue = symb.GetNewKeyValue(dh.Value.ToString().Split(','), strDefaultHandlerName);
+                                string newValue = symb.GetNewKeyValue(dh.Value.ToString().Split(','), strSymbologyName);
                                 if (mUserCfgData.ContainsKey(dh.Key)) {
                                     if (!blnRestoreDefaultClicked && !blnLastSettingClicked)
                                         mUserCfgData[dh.Key] = newValue;
@@ -228,8 +228,7 @@ namespace CfgEditor {
             try {
                 ConfigManager.UpdateConfig(mUserCfgData, arrRemovedData);
                 ConfigManager.CloseConfigFile(false);
-            } catch (IOException ex) {
-                string exMsg = ex.Message;
+            } catch (IOException) {
                 MessageBox.Show(Resources.IDS_COPYCONFIG);
                 if (File.Exists(CfgMgr.TempConfigFile))
                     File.Delete(CfgMgr.TempConfigFile);
@@ -267,12 +266,12 @@ namespace CfgEditor {
             if (keyName.Contains("CA-DefaultPath") || keyName.Contains("CA-DefaultImageType")) {
                 // The camera name sits between the last slash and the last star, for example
                 // "/A/Cam1*CA-DefaultPath" gives "Cam1".
-                int first = keyName.LastIndexOf('*');
-                if (first > 0) {
-                    int second = keyName.LastIndexOf('/');
+                int starIndex = keyName.LastIndexOf('*');
+                if (starIndex > 0) {
+                    int slashIndex = keyName.LastIndexOf('/');
                     cameraNamePath = keyName.Substring(
-                                    second + 1,
-                                    first - second - 1 > 0 ? first - second - 1 : 0);
+                                    slashIndex + 1,
+                                    starIndex - slashIndex - 1 > 0 ? starIndex - slashIndex - 1 : 0);
                 }
             } else {
                 return;
@@ -405,7 +404,7 @@ namespace CfgEditor {
                     System.Xml.XmlNode objTemp = xmlManager.GetTemplateNode(strTemplateToClone, false);
                     //get keybase
                     System.Xml.XmlNode objKeyBaseNode = GetKeyBaseNode(objTemp);
-                    System.Xml.XmlNode objTempClone = (System.Xml.XmlNode)objKeyBaseNode.Clone();
+                    System.Xml.XmlNode objTempClone = objKeyBaseNode.Clone();
 
                     //replace the value & assign the cloned dll key with the values
                     string strKeybasenodeValue = objKeyBaseNode.InnerText.ToString();
@@ -540,11 +539,10 @@ namespace CfgEditor {
         /// <returns></returns>
         private string GetDeviceIndex(string keyBase) {
             // Throws when the key has no "ButtonType["; for "…ButtonType[3]/…" the result is "3".
-            string str = keyBase.Substring(keyBase.IndexOf("ButtonType["));
-            int startIndex = str.IndexOf("[") + 1;
-            int endIndex = str.IndexOf("]");
-            string strDeviceIndex = str.Substring(startIndex, (endIndex - (startIndex)));
-            return strDeviceIndex;
+            string strButtonType = keyBase.Substring(keyBase.IndexOf("ButtonType["));
+            int startIndex = strButtonType.IndexOf("[") + 1;
+            int endIndex = strButtonType.IndexOf("]");
+            return strButtonType.Substring(startIndex, (endIndex - (startIndex)));
         }
 
         private void dataGridView1_CellMouseEnter(object sender, DataGridViewCellEventArgs e) {
@@ -561,8 +559,6 @@ namespace CfgEditor {
 
 
         private void dataGridView1_CellClick(object sender, DataGridViewCellEventArgs e) {
-            DataGridView dgvGridView = (DataGridView)sender;
-
             if (txbtnControl.Visible)
                 txbtnControl.textbox1.Focus();
         }
@@ -639,7 +635,7 @@ namespace CfgEditor {
                 intNodeIndex = ((TreeNodeTag)objtreenode.Tag).DataIndex;
                 System.Xml.XmlNode objclonenode = GetFormattedButtonNode(objnode, NodeText, intNodeIndex.ToString());
                 if (objclonenode["configgroup"] != null) {
-                    UpdateIndexedHashtable((System.Xml.XmlNode)objclonenode["configgroup"], objtreenode, intNodeIndex, blnRegNew);
+                    UpdateIndexedHashtable(objclonenode["configgroup"], objtreenode, intNodeIndex, blnRegNew);
                 }
             }
         }
@@ -663,10 +659,10 @@ namespace CfgEditor {
         internal System.Xml.XmlNode GetFormattedButtonNode(System.Xml.XPath.IXPathNavigable objtempnode, string strdllname, string strDataCount) {
             int intDataIndex;
             Debug.Assert(objtempnode != null);
-            System.Xml.XmlNode objtempnode1 = (System.Xml.XmlNode)objtempnode;
+            System.Xml.XmlNode objtempXmlNode = (System.Xml.XmlNode)objtempnode;
 
             //get the object node of the key base "configgroup/keybase"
-            System.Xml.XmlNode objKeyBase = GetKeyBaseNode(objtempnode1);
+            System.Xml.XmlNode objKeyBase = GetKeyBaseNode(objtempXmlNode);
             string strformattedValue = objKeyBase.InnerText;
 
             // An empty name uses the selected node's parent text, so a tree selection must exist.
@@ -731,19 +727,19 @@ namespace CfgEditor {
             objclonekeybasenode.InnerText = strformattedValue;
 
             // The template node itself is changed and returned, not a copy.
-            if (objtempnode1["configgroup"] != null)
-                objtempnode1["configgroup"].ReplaceChild(objclonekeybasenode, objKeyBase);
+            if (objtempXmlNode["configgroup"] != null)
+                objtempXmlNode["configgroup"].ReplaceChild(objclonekeybasenode, objKeyBase);
 
-            return objtempnode1;
+            return objtempXmlNode;
         }
 
         //retrieve the keybase node from the passed in node
         internal System.Xml.XmlNode GetKeyBaseNode(System.Xml.XPath.IXPathNavigable objtempnode) {
-            System.Xml.XmlNode objclonenode = (System.Xml.XmlNode)objtempnode;
+            System.Xml.XmlNode objtempXmlNode = (System.Xml.XmlNode)objtempnode;
             System.Xml.XmlNode objkeybaseNode = null;
-            if (objclonenode != null && objclonenode.HasChildNodes) {
-                for (int intc = 0; intc < objclonenode.ChildNodes.Count; intc++) {
-                    System.Xml.XmlNode objnodeTemp = objclonenode.ChildNodes[intc];
+            if (objtempXmlNode != null && objtempXmlNode.HasChildNodes) {
+                for (int intc = 0; intc < objtempXmlNode.ChildNodes.Count; intc++) {
+                    System.Xml.XmlNode objnodeTemp = objtempXmlNode.ChildNodes[intc];
                     if (string.Compare(objnodeTemp.Name, "configgroup", true) == 0) {
                         // Returns null when there is no configgroup or it has no keybase; callers
                         // that use the result at once throw in that case.
@@ -777,8 +773,7 @@ namespace CfgEditor {
                 System.Collections.Hashtable objtemphashtable = (System.Collections.Hashtable)mIndexedData.Clone();
                 if (TagNode.Nodes.Count > 0) {
                     foreach (TreeNode chieldtreenode in TagNode.Nodes) {
-                        TreeNode tn = chieldtreenode;
-                        string appName = tn.Text;
+                        string appName = chieldtreenode.Text;
                         string keyProp = keybase.Substring(0, keybase.LastIndexOf("/")).Replace("...", intDataIndex.ToString());
                         string appPath = "";
                         // The application path is taken from the application table when set,
@@ -812,20 +807,18 @@ namespace CfgEditor {
             System.Xml.XmlNode objch = (System.Xml.XmlNode)dgRow.Cells[1].Tag;
             // Only a change to the Prefix row rebuilds the handler application nodes.
             if (objch.Attributes["key"] != null && (objch.Attributes["key"].Value.ToString() == "Prefix".ToString())) {
-                int intCount = ((TreeNodeTag)treeView1.SelectedNode.Tag).DataIndex;
-                System.Xml.XmlNode objclone = objch.ParentNode;
-                if (objclone.ParentNode != null && objclone.ParentNode.Name == "section") {
-                    System.Xml.XmlNode objParentNode = objclone.ParentNode;
-                    System.Windows.Forms.TreeNode TagNode = treeView1.SelectedNode;
-                    DisplayDefaultHandlerData(objParentNode["DefaultHandlerData"], TagNode, intCount,
+                int intDataIndex = ((TreeNodeTag)treeView1.SelectedNode.Tag).DataIndex;
+                System.Xml.XmlNode objGroupNode = objch.ParentNode;
+                if (objGroupNode.ParentNode != null && objGroupNode.ParentNode.Name == "section") {
+                    System.Xml.XmlNode objParentNode = objGroupNode.ParentNode;
+                    DisplayDefaultHandlerData(objParentNode["DefaultHandlerData"], treeView1.SelectedNode, intDataIndex,
                                                  true, blnRegNew);
                 }
             }
         }
 
         private void GetDefaultHandlerList() {
-            ArrayList arrlist = new ArrayList();
-            objDefaultHandlersList = arrlist = FillListControlDataSource();
+            objDefaultHandlersList = FillListControlDataSource();
         }
 
         private ArrayList FillListControlDataSource() {
