@@ -1,5 +1,4 @@
 using System;
-using CommonUtilities;
 using System.IO;
 using System.Diagnostics;
 using System.Collections;
