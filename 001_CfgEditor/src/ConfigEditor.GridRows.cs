@@ -806,22 +806,22 @@ namespace CfgEditor
         /// </summary>
         private DataGridViewCell CreateComboControl(string ctrlValue, ITEM_TYPE ctrlType, string piType)
         {
-            ArrayList performerFriendlyName = new ArrayList();
+            ArrayList pluginFriendlyNames = new ArrayList();
             if (ctrlType == ITEM_TYPE.FRIENDLYNAME || ctrlType == ITEM_TYPE.PLUGIN)
             {
-                performerFriendlyName = xmlManager.GetPluginsFriendlyNames(piType);
+                pluginFriendlyNames = xmlManager.GetPluginsFriendlyNames(piType);
             }
 
             DataGridViewComboBoxCell createValuesControl = new DataGridViewComboBoxCell();
-            if (performerFriendlyName.Count > 0)
+            if (pluginFriendlyNames.Count > 0)
             {
-                createValuesControl.DataSource = performerFriendlyName;
+                createValuesControl.DataSource = pluginFriendlyNames;
                 createValuesControl.DisplayMember = "Display";
                 createValuesControl.ValueMember = "Value";
                 bool flag = false;
-                for (int i = 0; i < performerFriendlyName.Count; i++)
+                for (int i = 0; i < pluginFriendlyNames.Count; i++)
                 {
-                    AddValue cb = (AddValue)performerFriendlyName[i];                    
+                    AddValue cb = (AddValue)pluginFriendlyNames[i];                    
                     if (cb != null && string.Compare(cb.Value, ctrlValue, true) == 0)
                     {
                         ctrlValue = cb.Value;
