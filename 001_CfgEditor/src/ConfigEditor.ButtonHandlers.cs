@@ -406,29 +406,11 @@ namespace CfgEditor {
                     System.Xml.XmlNode objTempClone = objKeyBaseNode.Clone();
 
                     //replace the value & assign the cloned dll key with the values
-                    string strKeybasenodeValue = objKeyBaseNode.InnerText.ToString();
-                    // A key base ending in a star is turned into a folder path, for example
-                    // "A/[###]/[###]*" becomes "A/[###]/[###]/".
-                    if (!strKeybasenodeValue.EndsWith("/")) {
-                        strKeybasenodeValue = strKeybasenodeValue.TrimEnd("*".ToCharArray()) + "/";
-                    }
-
-                    // Key bases without "DefaultHandler" need that segment put in front of the dll
-                    // name.
-                    if (strKeybasenodeValue.Contains("DefaultHandler")) {
-                        if (DefaultHandlerConfig.regAppDH.IsMatch(keyBase)) {
-                            // Application handlers add the selected application name and a closing
-                            // star after the dll path.
-                            objTempClone.InnerText = strKeybasenodeValue.Replace("[###]/[###]", strdllname) + treeView1.SelectedNode.Parent.Text + "*";
-                        } else {
-                            objTempClone.InnerText = strKeybasenodeValue.Replace("[###]/[###]", strdllname);
-                        }
-                    } else {
-                        if (DefaultHandlerConfig.regAppDH.IsMatch(keyBase)) {
-                            objTempClone.InnerText = strKeybasenodeValue.Replace("[###]/[###]", "DefaultHandler/" + strdllname) + treeView1.SelectedNode.Parent.Text + "*";
-                        } else {
-                            objTempClone.InnerText = strKeybasenodeValue.Replace("[###]/[###]", "DefaultHandler/" + strdllname);
-                        }
+                    objTempClone.InnerText = DefaultHandlerConfig.FormKeyBase(objKeyBaseNode.InnerText.ToString(), strdllname);
+                    // Application handlers add the selected application name and a closing star
+                    // after the dll path.
+                    if (DefaultHandlerConfig.regAppDH.IsMatch(keyBase)) {
+                        objTempClone.InnerText += treeView1.SelectedNode.Parent.Text + "*";
                     }
 
                     // Swapping the cloned key base into the template makes the grid below build

@@ -89,9 +89,8 @@ namespace CfgEditor
         }
 
         /// <summary>
-        /// A template key base under the absolute default handler's DLL, as
-        /// CheckForDefaultHandlerTemplateChange forms it: a key base ending in "*" becomes a
-        /// folder, and "DefaultHandler/" goes in only where the key base lacks it
+        /// A template key base with the handler DLL in place of "[###]/[###]": a key base ending
+        /// in "*" becomes a folder, and "DefaultHandler/" goes in only where the key base lacks it
         /// </summary>
         internal static string FormKeyBase(string strKeyBase, string strDll)
         {
